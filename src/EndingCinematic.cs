@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EndingCinematic : Cinematic
+{
+    protected override void Finish()
+    {
+        GameManager.instance.GoToCredits();
+    }
+}

@@ -1,0 +1,18 @@
+public enum GameButton {
+  LEFT,
+  RIGHT,
+  UP,
+  DOWN,
+  MENU,
+  SUBMIT,
+  CANCEL,
+  LADDER,
+  ATTACK,
+  POWERUP,
+  SUPERPOWER,
+  START,
+  MENU_RIGHT,
+  MENU_LEFT,
+  MENU_UP,
+  MENU_DOWN
+}

@@ -1,0 +1,4 @@
+public interface IAnimationListener {
+  void OnAnimationStateEnter(int hash);
+  void OnAnimationStateExit(int hash);
+}

@@ -1,0 +1,3 @@
+public interface IAvatarListener : IListener {
+  void OnAvatarDie(int id);
+}

@@ -1,0 +1,3 @@
+public interface IBoosted {
+  bool boosted { get; }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public interface IDisableListener {
+  void OnGameObjectDisable(GameObject other);
+}

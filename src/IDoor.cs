@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public interface IDoor {
+  Vector2 GetDestination();
+}

@@ -1,0 +1,6 @@
+public interface IGroundUser {
+  void NotifyEnteringMud();
+  void NotifyLeavingMud();
+  void NotifyEnteringIce();
+  void NotifyLeavingIce();
+}

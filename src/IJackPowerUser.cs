@@ -1,0 +1,6 @@
+public interface IJackPowerUser : IAvatar, ICharacter, IActor {
+  float GetJackPowerDuration();
+
+  float GetJackPowerVelocity();
+  void SetJackDamageZoneEnable(bool enable);
+}

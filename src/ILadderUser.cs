@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public interface ILadderUser : IListener {
+  void OnLadderDisable(GameObject ladder);
+}

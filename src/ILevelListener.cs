@@ -1,0 +1,4 @@
+public interface ILevelListener : IListener {
+  void OnLevelWon();
+  void OnLevelDisapear();
+}

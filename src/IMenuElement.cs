@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public interface IMenuElement {
+  GameObject gameObject { get; }
+
+  void Normal();
+  void Appear();
+  void Disappear();
+}

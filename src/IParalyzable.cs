@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IParalyzable {
+  void Release();
+
+  void Teleport(Vector2 position);
+}

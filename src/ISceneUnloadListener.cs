@@ -1,0 +1,3 @@
+public interface ISceneUnloadListener : IListener {
+  void OnSceneUnload();
+}

@@ -1,0 +1,7 @@
+public interface ITransitionListener : IListener {
+  void OnTransitionStart();
+
+  void OnTransitionUpdate(float ratio);
+
+  void OnTransitionEnd();
+}

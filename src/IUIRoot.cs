@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IUIRoot {
+  GameObject gameObject { get; }
+
+  bool locked { get; }
+}

@@ -1,0 +1,5 @@
+public enum MenuSound {
+  VALIDATE,
+  MOVE,
+  BACK
+}

@@ -1,0 +1,6 @@
+public enum PlayMode {
+  NONE,
+  COOP,
+  TIME_ATTACK,
+  DEATH_MATCH
+}

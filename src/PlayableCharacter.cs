@@ -1,0 +1,6 @@
+public enum PlayableCharacter {
+  KUKU,
+  VANILLE,
+  REGLISSE,
+  ANIS
+}

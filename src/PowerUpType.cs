@@ -1,0 +1,6 @@
+public enum PowerUpType {
+  NONE,
+  MISSILE,
+  MINE,
+  BOMB
+}

@@ -1,0 +1,4 @@
+public struct Resol {
+  public int width;
+  public int height;
+}

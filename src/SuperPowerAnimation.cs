@@ -1,0 +1,8 @@
+public enum SuperPowerAnimation {
+  NONE,
+  PRALINE,
+  VANILLE,
+  REGLISSE,
+  ANIS,
+  ANIS_REGLISSE
+}

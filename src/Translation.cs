@@ -1,0 +1,6 @@
+public struct Translation {
+  public string name;
+  public string path;
+  public string code;
+  public string font;
+}

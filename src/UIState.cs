@@ -1,0 +1,6 @@
+public enum UIState {
+  SHOWING,
+  HIDING,
+  SHOWN,
+  HIDDEN
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public static class VersionString
+{
+	public static string Value = "V:4d62bed5a248+";
+}

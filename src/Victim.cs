@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public struct Victim {
+  public GameObject gameObject;
+
+  public AttackResult attackResult;
+}

@@ -24,7 +24,7 @@ public class AnimatedSubMenu : SubMenu
             }
             SetState(value);
 
-            if (value == UIState.SHOWN || value == UIState.APPEARING)
+            if (value == UIState.SHOWN || value == UIState.SHOWING)
             {
                 gameObject.SetActive(true);
                 if (value == UIState.SHOWN)

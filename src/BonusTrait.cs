@@ -1,4 +1,4 @@
-using StateMachine;
+using static StateMachine;
 using UnityEngine;
 using UnityEngine.Rendering;
 

@@ -1,4 +1,4 @@
-using StateMachine;
+using static StateMachine;
 using UnityEngine;
 
 public class BoostFollowMoveTrait : BaseMoveLadderTrait, IHurtable, IBoosted, IKillListener, ICuicuiPowerVictim

@@ -185,7 +185,7 @@ public class BossLevel : BaseLevel
             if (flowered)
             {
                 if (anis.gameObject.activeInHierarchy)
-                    anis.DisablePower();
+                    anis.DisablePower(0f);
                 
                 if (reglisse.gameObject.activeInHierarchy)
                     reglisse.DisablePower(anis.gameObject.activeInHierarchy ? parameters.vulnerableSoundDelay : 0f);

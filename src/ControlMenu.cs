@@ -51,7 +51,7 @@ public class ControlMenu : AnimatedSubMenu
             {
                 menuName = $"{Translator.GetTranslation(joystickHash)} {InputModule.instance.controller}";
             }
-            if (InputManager.instance.GetControllerType(InputModule.instance.controller) == ControllerType.CONTROLLER_TYPE_KEYBOARD)
+            if (InputManager.instance.GetControllerType(InputModule.instance.controller) == ControllerType.KEYBOARD)
             {
                 upElement.SetActive(true);
                 downElement.SetActive(true);
@@ -114,7 +114,7 @@ public class ControlMenu : AnimatedSubMenu
         toBeAssigned = button;
         dontAssign = true;
         string caption;
-        if(InputManager.instance.GetControllerType(InputModule.instance.controller) == ControllerType.CONTROLLER_TYPE_KEYBOARD)
+        if(InputManager.instance.GetControllerType(InputModule.instance.controller) == ControllerType.KEYBOARD)
         {
             caption = Translator.GetTranslation(pressKeyHash);
         }

@@ -4,6 +4,6 @@ public class EndingCinematic : Cinematic
 {
     protected override void Finish()
     {
-        GameManager.instance.GoToCredits();
+        GameManager.instance.GoToCredits(false);
     }
 }

@@ -17,7 +17,7 @@ public class FadingSubMenu : SubMenu
             }
             SetState(value);
 
-            if (value == UIState.SHOWN || value == UIState.APPEARING)
+            if (value == UIState.SHOWN || value == UIState.SHOWING)
             {
                 gameObject.SetActive(true);
                 if (value == UIState.SHOWN)

@@ -29,7 +29,7 @@ public class JackPowerState : StateMachine.State
 
         if (Time.fixedTime >= _endTime)
         {
-            self.Respawn(true);
+            self.Respawn(true, false);
 
             return null;
         }
@@ -56,7 +56,7 @@ public class JackPowerState : StateMachine.State
 
         newPosition = new Vector2(Mathf.Clamp(newPosition.x, minX, maxX), Mathf.Clamp(newPosition.y, minY, maxY));
 
-        self.KinematicMove(newPosition);
+        self.KinematicMove(newPosition, false);
 
         if (hMove > 0f)
         {

@@ -80,7 +80,7 @@ public class KukuPowerState : StateMachine.CoroutineState
                         position.y = Mathf.Floor(position.y) - self.extents.y / 2f;
 
                         self.isKinematic = true;
-                        self.KinematicMove(position);
+                        self.KinematicMove(position, false);
 
                         yield return this;
 

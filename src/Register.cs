@@ -59,7 +59,7 @@ public class Register : PeldariaBehaviour
         return null;
     }
 
-    static public UnityEngine.GameObject Find(Scene scene, string objectName)
+    static public UnityEngine.GameObject Find(UnityEngine.SceneManagement.Scene scene, string objectName)
     {
         return Find(scene.buildIndex, objectName);
     }

@@ -92,6 +92,7 @@ public class MainMenu : SubMenu
         _helper.showWaitingPlayer = false;
 
         _maintain = false;
+        InputModule.instance.controller = GameManager.instance.initialController;
 
         if(musics.menuLoop != null)
             MusicManager.instance.Play(musics.menuIntro, musics.menuLoop, MenuSoundManager.instance.fadeTime);

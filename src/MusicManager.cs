@@ -76,7 +76,7 @@ public class MusicManager : MonoBehaviour
         }
     }
 
-    public void Play(AudioClip intro, AudioClip loop, float time)
+    public void Play(AudioClip intro, AudioClip loop, float time = 0.0f)
     {        
         if (_currentState == 1 && loopSource1.clip == loop || _currentState == 2 && loopSource2.clip == loop)
         {

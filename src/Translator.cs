@@ -30,7 +30,7 @@ public static class Translator
 			if (string.IsNullOrEmpty (line)) {
 				continue;
 			}
-			var split = line.Split (null, 4, StringSplitOptions.RemoveEmptyEntries);
+			var split = line.Split ((char[])null, 4, StringSplitOptions.RemoveEmptyEntries);
 			if (split.Length < 4) {
 				Debug.LogError ("Bad line in index file : " + line);
 				continue;

@@ -172,7 +172,7 @@ namespace UnityEngine
             Attach(c);
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type needed in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+                    if (needed != null && !needed.IsAbstract && GetComponent(needed) == null) AddComponent(needed);
             if (activeInHierarchy) Engine.Appear(c);
             return c;
         }
@@ -309,6 +309,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) { return _gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { _gameObject.GetComponentsInChildren(includeInactive, results); }
         public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
         public T[] GetComponentsInParent<T>(bool includeInactive) { return _gameObject.GetComponentsInParent<T>(includeInactive); }
     }

@@ -63,6 +63,7 @@ namespace UnityEngine
             _toDestroy.Clear();
             Time.Reset();
             Input.Reset();
+            Physics2D.Reset();
             PlayerPrefs.Reload();
             Application.Reset();
             SceneManager.Reset();
@@ -88,17 +89,17 @@ namespace UnityEngine
                 }
             }
 
-            Time._inFixed = true;
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 0.0001f && Time.timeScale > 0f)
             {
                 Time.fixedTime += Time.fixedDeltaTime;
+                Time._inFixed = true;
                 Each("FixedUpdate");
                 foreach (MonoBehaviour mb in Behaviours())
                     foreach (Coroutine co in mb._coroutines.ToArray())
                         if (mb.isActiveAndEnabled) co.Advance(true);
                 Physics2D.Simulate(Time.fixedDeltaTime);
+                Time._inFixed = false;
             }
-            Time._inFixed = false;
 
             Each("Update");
             foreach (MonoBehaviour mb in Behaviours())

@@ -1,0 +1,18 @@
+public enum AttackType
+{
+    PLAYER,
+    MAID,
+    KUKU_POWER,
+    JACK_POWER,
+    TWINS_POWER,
+    POWER_UP_MISSILE,
+    POWER_UP_MINE,
+    POWER_UP_BOMB,
+    ENEMY,
+    BOOSTED_ENEMY,
+    ENEMY_MISSILE,
+    ENEMY_TONGUE,
+    BONUS_ENEMY,
+    SNOWFLAKE,
+    KNOCK
+}

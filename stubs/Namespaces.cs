@@ -1,0 +1,10 @@
+namespace UnityEngine { class _Placeholder {} }
+namespace UnityEngine.UI { class _Placeholder {} }
+namespace UnityEngine.EventSystems { class _Placeholder {} }
+namespace UnityEngine.SceneManagement { class _Placeholder {} }
+namespace UnityEngine.Audio { class _Placeholder {} }
+namespace UnityEngine.Rendering { class _Placeholder {} }
+namespace UnityEngine.Events { class _Placeholder {} }
+namespace UnityEngine.Serialization { class _Placeholder {} }
+namespace TMPro { class _Placeholder {} }
+namespace Steamworks { class _Placeholder {} }

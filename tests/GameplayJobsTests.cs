@@ -1,0 +1,240 @@
+using UnityEngine;
+using Xunit;
+using static SceneKit;
+
+[Collection("Engine")]
+public class GameplayJobsTests
+{
+    // Two floors joined by a ladder at x 1.5: the lower one (top 0.5) walled at x -4.5 and 4.5, the upper one
+    // (top 4.5) from x 0 to 6
+    static GameObject Floors()
+    {
+        Game();
+        Level level = Level<Level>();
+        GameObject root = level.gameObject;
+        Floor(root, 0f, 0f, 12f);
+        Block(root, -4.5f, 1f);
+        Block(root, -4.5f, 2f);
+        Block(root, 4.5f, 1f);
+        Block(root, 4.5f, 2f);
+        Floor(root, 3f, 4f, 6f);
+        Ladder(root, 1.5f, 0.5f, 4.5f);
+        return root;
+    }
+
+    static void Start(GameObject root)
+    {
+        Play(root.GetComponent<Level>());
+    }
+
+    [Fact]
+    public void C7_AnEnemyOfEachMoveFamilyWalksAndTurnsAtAWall()
+    {
+        Engine.Reset();
+        GameObject root = Floors();
+        Character[] enemies =
+        {
+            Enemy<DieOnHitTrait, CycleMoveTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
+            Enemy<DieOnHitTrait, RandomMoveTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
+            Enemy<DieOnHitTrait, FollowMoveTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
+            Enemy<DieOnHitTrait, SpawnerTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
+        };
+        Start(root);
+        foreach (Character enemy in enemies)
+            enemy.gameObject.SetActive(true);
+
+        Engine.Frames(30);
+
+        foreach (Character enemy in enemies)
+        {
+            Assert.False(enemy.direction);
+            Assert.True(enemy.position.x < 3.5f, enemy.name);
+            Assert.True(enemy.isOnGround, enemy.name);
+        }
+    }
+
+    [Fact]
+    public void C7_AFollowerClimbsToThePlayerAbove_ARunnerClimbsAwayFromThePlayerBeside()
+    {
+        Engine.Reset();
+        GameObject root = Floors();
+        Kuku kuku = Avatar<Kuku>(root, 1);
+        Character follower = Enemy<DieOnHitTrait, FollowMoveTrait>(root, -2f, 1.31f).GetComponent<Character>();
+        Start(root);
+        Spawn(kuku, 5f, 5.31f);
+        follower.gameObject.SetActive(true);
+
+        Engine.Frames(150);
+        Assert.Equal(5.31f, follower.position.y, 1);
+        Assert.True(follower.direction);
+
+        kuku.position = new Vector2(-3f, 1.31f);
+        GameObject bonus = Enemy<BonusTrait>(root, 0f, 1.31f);
+        Activate(bonus);
+        Engine.Frames(150);
+        Assert.Equal(5.31f, bonus.transform.position.y, 1);
+    }
+
+    [Fact]
+    public void B6_DestroyingTheBonusEnemiesWinsTheBonusLevel()
+    {
+        Engine.Reset();
+        Game();
+        Music();
+        BonusLevel level = Level<BonusLevel>();
+        level.time = 30f;
+        GameObject root = level.gameObject;
+        Floor(root, 0f, 0f, 20f);
+        Kuku kuku = Avatar<Kuku>(root, 1);
+        GameObject bonus = Enemy<BonusTrait>(root, 0.9f, 1.31f, 0f);
+        bonus.tag = "Bonus";
+        bonus.SetActive(true);
+        Play(level);
+        Spawn(kuku, 0f, 1.31f);
+        Engine.Frames(3);
+
+        Press(KeyCode.X);
+        Engine.Frames(20);
+
+        Assert.False(bonus.activeSelf);
+        Assert.True(Achieved("ACH_PARFAIT"));
+    }
+
+    [Fact]
+    public void B7_TheBossMadeVulnerableByTheFlowersIsKilled()
+    {
+        Engine.Reset();
+        BossLevel.Reset();
+        Game();
+        Music();
+        GameObject root = Node("BossLevel");
+        root.SetActive(false);
+        root.AddComponent<AudioSource>();
+        GameObject flower = Node("Flower", root, 20f, 20f);
+        Box(flower, 1f, 1f, "Stepable", "Flower");
+        flower.AddComponent<Animator>();
+        FlowerBlock flowerBlock = flower.AddComponent<FlowerBlock>();
+        Floor(root, 0f, 0f, 20f);
+        BossLevel level = root.AddComponent<BossLevel>();
+        level.parameters = ScriptableObject.CreateInstance<BossParameters>();
+        level.parameters.nbLife = 1;
+        level.parameters.vulnerableTime = 10f;
+        level.spawnAnis = level.spawnReglisse = Node("Spawn", root, 0.9f, 1.31f).transform;
+        level.spawnPrefab = "Poupoune";
+        level.anis = Boss<BossCannelle>(root);
+        level.reglisse = Boss<BossReglisse>(root);
+        root.SetActive(true);
+        Cuicui cuicui = Avatar<Cuicui>(root, 2);
+        Play(level);
+        Spawn(cuicui, 0f, 1.31f);
+        Engine.Frames(3);
+
+        Press(KeyCode.X);
+        Engine.Frames(20);
+        Assert.False(level.reglisse.isDead);
+
+        flowerBlock.Claim(2);
+        Engine.Frames(2);
+        Press(KeyCode.X);
+        Engine.Frames(150);
+
+        Assert.True(level.reglisse.isDead);
+        Assert.False(level.reglisse.gameObject.activeSelf);
+        Assert.True(Achieved("ACH_DEFI"));
+    }
+
+    static T Boss<T>(GameObject root) where T : Boss
+    {
+        GameObject go = Character(root, typeof(T).Name, 0f, 0f);
+        Node("PowerDamageZone", go);
+        Sound(go, "VulnerableSound");
+        Sound(go, "DeathSound");
+        T boss = go.AddComponent<T>();
+        boss.gravity = 40f;
+        boss.maxFallVelocity = 15f;
+        boss.deathDuration = boss.disappearDuration = 0.1f;
+        return boss;
+    }
+
+    // The gauge full, SUPERPOWER pressed: the cut-in plays, then the power
+    static void UsePower(Avatar avatar)
+    {
+        avatar.player.SetNbFlowerForSuperPower(1);
+        avatar.player.GiveFlowerForSuperPower();
+        Press(KeyCode.V);
+        Assert.True(avatar.isUsingSuperPower);
+        Engine.Frames(10);
+    }
+
+    [Fact]
+    public void C5_KukuPowerKillsWhatItTouchesForItsDuration()
+    {
+        Engine.Reset();
+        Kuku kuku = Stage<Kuku>(1, out GameObject root);
+        kuku.powerDuration = 0.5f;
+        Character enemy = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 1f, 1.31f, 0f));
+
+        UsePower(kuku);
+        Assert.True(enemy.isDead);
+
+        Engine.Frames(30);
+        Assert.False(kuku.isUsingSuperPower);
+        Assert.False(kuku.transform.Find("PowerDamageZone").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void C5_CuicuiPowerKillsOrStunsEveryEnemyUntilItEnds()
+    {
+        Engine.Reset();
+        Cuicui cuicui = Stage<Cuicui>(2, out GameObject root);
+        cuicui.superPowerDuration = 0.5f;
+        Character dies = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 5f, 1.31f, 0f));
+        Character stuns = Activate(Enemy<ParalizeOnHitTrait, CycleMoveTrait>(root, -5f, 1.31f, 0f));
+        StateMachine.State walking = stuns.currentState;
+
+        UsePower(cuicui);
+        Assert.True(dies.isDead);
+        Assert.NotSame(walking, stuns.currentState);
+        Assert.Equal(cuicui.id, CuicuiPower.instance.id);
+
+        Engine.Frames(30);
+        Assert.Equal(-1, CuicuiPower.instance.id);
+        Assert.False(cuicui.isUsingSuperPower);
+        Assert.Same(walking, stuns.currentState);
+    }
+
+    [Fact]
+    public void C5_ReglissePowerKillsWhatItTouchesForItsDuration()
+    {
+        Engine.Reset();
+        Reglisse reglisse = Stage<Reglisse>(3, out GameObject root);
+        reglisse.powerDuration = 0.5f;
+        Character enemy = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 1f, 1.31f, 0f));
+
+        UsePower(reglisse);
+        Assert.True(enemy.isDead);
+
+        Engine.Frames(30);
+        Assert.False(reglisse.isUsingSuperPower);
+        Assert.False(reglisse.transform.Find("PowerDamageZone").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void C5_JackFliesKillingWhatHeTouches_ThenWaitsToRespawn()
+    {
+        Engine.Reset();
+        Jack jack = Stage<Jack>(4, out GameObject root);
+        jack.powerDuration = 0.5f;
+        jack.powerVelocity = 5f;
+        Character enemy = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 1f, 1.31f, 0f));
+
+        UsePower(jack);
+        Assert.True(enemy.isDead);
+        Press(KeyCode.UpArrow, 10);
+        Assert.True(jack.position.y > 2f);
+
+        Engine.Frames(30);
+        Assert.False(jack.isUsingSuperPower);
+        Assert.False(jack.gameObject.activeSelf);
+    }
+}

@@ -1,0 +1,186 @@
+using TMPro;
+using UnityEngine;
+using Steamworks;
+using Xunit;
+
+[Collection("Engine")]
+public class ServicesTests
+{
+    // The game launched (main scene woken, first frame run), as after a start or a restart.
+    static GameManager Launch()
+    {
+        GameManager manager = MainScene.Build();
+        Engine.Frame();
+        return manager;
+    }
+
+    static GameObject Child(string name, GameObject parent)
+    {
+        return MainScene.Child(name, parent);
+    }
+
+    // F1: the map raises the save past the tutorial; it is written and read back at the next launch.
+    [Fact]
+    public void SaveRaisedByTheMapIsReadBackAfterARestart()
+    {
+        Engine.Reset();
+        PlayerPrefs.DeleteKey("Save");
+        Launch();
+        Assert.Equal(0, SaveManager.Save);
+
+        GameObject root = new GameObject("Root");
+        root.SetActive(false);
+        root.AddComponent<Animator>();
+        root.AddComponent<AudioSource>();
+        GameObject canvas = Child("Canvas", root);
+        canvas.AddComponent<Canvas>();
+        Child("Text", Child("Helper", canvas)).AddComponent<TextMeshProUGUI>();
+        Map map = root.AddComponent<Map>();
+        map.characterVelocity = 5f;
+        map.tutoPoint = Dot(root, 0);
+        map.swampPaht = new[] { Dot(root, 1) };
+        map.castlePaht = new[] { Dot(root, 2) };
+        map.pyramidPaht = new[] { Dot(root, 3) };
+        map.icePaht = new[] { Dot(root, 4) };
+        map.forestPaht = new[] { Dot(root, 5) };
+        map.towerPaht = new[] { Dot(root, 6) };
+        map.praline = Child("Praline", root).transform;
+        map.vanille = Child("Vanille", root).transform;
+        map.anis = Child("Anis", root).transform;
+        map.reglisse = Child("Reglisse", root).transform;
+        root.SetActive(true);
+        Engine.Frame();
+
+        map.Kick();
+        Engine.Frames(2);
+        Assert.Equal(1, SaveManager.Save);
+
+        Engine.Reset();
+        Assert.Equal(1, PlayerPrefs.GetInt("Save"));
+        Launch();
+        Assert.True(SaveManager.IsInitialized);
+        Assert.Equal(1, SaveManager.Save);
+    }
+
+    static MapDot Dot(GameObject parent, float x)
+    {
+        GameObject go = Child("Dot", parent);
+        go.transform.position = new Vector3(x, 0f, 0f);
+        go.AddComponent<Animator>();
+        go.AddComponent<AudioSource>();
+        return go.AddComponent<MapDot>();
+    }
+
+    static bool Achieved(string name)
+    {
+        return SteamUserStats.GetAchievement(name, out bool achieved) && achieved;
+    }
+
+    // F2: an unlock reaches Steam only once the stats asked at launch have arrived; clearing resets them.
+    [Fact]
+    public void UnlockReachesSteamOnceStatsArrived_ClearResets()
+    {
+        Engine.Reset();
+        MainScene.Build();
+        Achievement.Unlock("ACH_PEACE");
+        Engine.Frame();
+        Assert.False(Achieved("ACH_PEACE"));
+
+        Achievement.Unlock("ACH_PEACE");
+        Achievement.Unlock("ACH_PEACE");
+        Engine.Frame();
+        Assert.True(Achieved("ACH_PEACE"));
+        Assert.False(Achieved("ACH_DEFI"));
+
+        Achievement.Clear();
+        Assert.False(Achieved("ACH_PEACE"));
+        Achievement.Unlock("ACH_PEACE");
+        Assert.True(Achieved("ACH_PEACE"));
+    }
+
+    static TextMeshProUGUI Text(string tag)
+    {
+        GameObject go = new GameObject(tag);
+        go.SetActive(false);
+        TextMeshProUGUI text = go.AddComponent<TextMeshProUGUI>();
+        go.AddComponent<TextTranslator>().key = tag;
+        go.SetActive(true);
+        return text;
+    }
+
+    static int IndexOf(string language)
+    {
+        var translations = TranslationManager.instance.availableTranslations;
+        for (int i = 0; i < translations.Count; i++)
+            if (translations[i].path == language)
+                return i;
+        return -1;
+    }
+
+    // E4: switching the language translates the texts again; an unknown tag shows as such.
+    [Fact]
+    public void SwitchingLanguageRetranslatesTexts()
+    {
+        Engine.Reset();
+        PlayerPrefs.DeleteKey("Lang");
+        Application.systemLanguage = SystemLanguage.English;
+        Launch();
+        TextMeshProUGUI yes = Text("BUTTON_YES");
+        TextMeshProUGUI unknown = Text("NO_SUCH_TAG");
+        Engine.Frame();
+        Assert.Equal("Yes", yes.text);
+        Assert.Equal("!!!NO_SUCH_TAG!!!", unknown.text);
+
+        TranslationManager.instance.usedTranslation = IndexOf("French");
+        Assert.Equal("Oui", yes.text);
+        Assert.Equal("!!!NO_SUCH_TAG!!!", unknown.text);
+        Assert.Same(Translator.font, yes.font);
+    }
+
+    // E4: the language chosen is saved on quit and wins over the system's at the next launch.
+    [Fact]
+    public void SavedLanguageIsUsedAtTheNextLaunch()
+    {
+        Engine.Reset();
+        PlayerPrefs.DeleteKey("Lang");
+        Application.systemLanguage = SystemLanguage.English;
+        Launch();
+        TranslationManager.instance.usedTranslation = IndexOf("French");
+        Application.Quit();
+
+        Engine.Reset();
+        Application.systemLanguage = SystemLanguage.English;
+        Launch();
+        Assert.Equal(IndexOf("French"), TranslationManager.instance.usedTranslation);
+        Assert.Equal("Non", Text("BUTTON_NO").text);
+        PlayerPrefs.DeleteKey("Lang");
+    }
+
+    // E2: the display settings applied are kept across a restart, whatever the screen starts with.
+    [Fact]
+    public void DisplaySettingsAreKeptAcrossARestart()
+    {
+        Engine.Reset();
+        Screen.SetResolution(1920, 1080, true);
+        QualitySettings.vSyncCount = 1;
+        foreach (string key in new[] { "ScreenWidth", "ScreenHeight", "FullScreen", "VSync" })
+            PlayerPrefs.DeleteKey(key);
+        Launch();
+        Assert.True(ResolutionManager.enabled);
+        int small = System.Array.IndexOf(ResolutionManager.resolutionStrings, "1280 x 720");
+        Assert.Equal(ResolutionManager.resolutionStrings.Length, new System.Collections.Generic.HashSet<string>(ResolutionManager.resolutionStrings).Count);
+
+        ResolutionManager.Apply(small, false, false);
+        Engine.Reset();
+        Screen.SetResolution(1920, 1080, true);
+        QualitySettings.vSyncCount = 1;
+        Launch();
+        Assert.Equal(small, ResolutionManager.currentResolutionIndex);
+        Assert.Equal(1280, Screen.width);
+        Assert.False(Screen.fullScreen);
+        Assert.Equal(0, QualitySettings.vSyncCount);
+
+        ResolutionManager.Apply(System.Array.IndexOf(ResolutionManager.resolutionStrings, "1920 x 1080"), true, true);
+        Engine.Reset();
+    }
+}

@@ -22,7 +22,8 @@ public static class MainScene
 
         Root("TimeManager", roots).AddComponent<TimeManager>();
         Root("TranslationManager", roots).AddComponent<TranslationManager>();
-        Root("AudioManager", roots).AddComponent<AudioManager>().mainMixer = Resources.Load<AudioMixer>("MainMixer");
+        var mixer = new AudioMixer("MasterVolume", "SoundVolume", "MusicVolume");
+        Root("AudioManager", roots).AddComponent<AudioManager>().mainMixer = mixer;
 
         GameObject music = Root("MusicManager", roots);
         MusicManager musicManager = music.AddComponent<MusicManager>();
@@ -30,9 +31,9 @@ public static class MainScene
         musicManager.loopSource1 = Child("Loop1", music).AddComponent<AudioSource>();
         musicManager.introSource2 = Child("Intro2", music).AddComponent<AudioSource>();
         musicManager.loopSource2 = Child("Loop2", music).AddComponent<AudioSource>();
-        musicManager.snapshot0 = Resources.Load<AudioMixerSnapshot>("Silence");
-        musicManager.snapshot1 = Resources.Load<AudioMixerSnapshot>("Music1");
-        musicManager.snapshot2 = Resources.Load<AudioMixerSnapshot>("Music2");
+        musicManager.snapshot0 = new AudioMixerSnapshot(mixer, "Silence");
+        musicManager.snapshot1 = new AudioMixerSnapshot(mixer, "Music1");
+        musicManager.snapshot2 = new AudioMixerSnapshot(mixer, "Music2");
 
         Root("CanvasManager", roots).AddComponent<CanvasManager>().camera = camera;
 

@@ -172,9 +172,30 @@ namespace UnityEngine
             Attach(c);
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type needed in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (needed != null && !needed.IsAbstract && GetComponent(needed) == null) AddComponent(needed);
+                {
+                    if (needed == typeof(RectTransform) && !(transform is RectTransform)) SwapToRectTransform();
+                    else if (needed != null && !needed.IsAbstract && GetComponent(needed) == null) AddComponent(needed);
+                }
             if (activeInHierarchy) Engine.Appear(c);
             return c;
+        }
+
+        // A UI component turns the object's Transform into a RectTransform, as Unity does.
+        void SwapToRectTransform()
+        {
+            Transform old = transform;
+            var rect = new RectTransform();
+            rect._gameObject = this;
+            rect.name = name;
+            rect._parent = old._parent;
+            if (old._parent != null) old._parent._children[old._parent._children.IndexOf(old)] = rect;
+            rect._children.AddRange(old._children);
+            foreach (Transform child in old._children) child._parent = rect;
+            rect.localPosition = old.localPosition;
+            rect.localRotation = old.localRotation;
+            rect.localScale = old.localScale;
+            old._destroyed = true;
+            _components[0] = rect;
         }
 
         public Component GetComponent(Type type)

@@ -64,6 +64,8 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Physics2D.Reset();
+            AudioListener.Reset();
+            Steamworks.SteamAPI.Reset();
             PlayerPrefs.Reload();
             Application.Reset();
             SceneManager.Reset();
@@ -373,6 +375,8 @@ namespace UnityEngine
                 foreach (object item in list) copy.Add(Remap(item, map, false));
                 return copy;
             }
+            if (value is Events.UnityEvent || value != null && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(Events.UnityEvent<>))
+                return Activator.CreateInstance(value.GetType());
             if (deep && value != null && value.GetType().IsGenericType && value is System.Collections.IEnumerable && !(value is string))
                 return Activator.CreateInstance(value.GetType(), value);
             return value;

@@ -154,6 +154,7 @@ public class GameplayCoreTests
 
         Load("Level_Test");
         Level level = Level<Level>();
+        level.gameObject.SetActive(true); // as PreKick does
         GameObject taken = pool.Get();
         taken.transform.SetParent(level.transform, false);
         taken.SetActive(true);
@@ -223,11 +224,8 @@ public class GameplayCoreTests
         Activate(stuns.gameObject);
         StateMachine.State walking = stuns.currentState;
 
-        System.Console.WriteLine($"DBG before {kuku.currentState} {kuku.isOnGround} {kuku.position} enemy {dies.position} {dies.currentState}");
         Press(KeyCode.X);
-        System.Console.WriteLine($"DBG press {kuku.currentState} {kuku.attackButtonPressed}");
         Engine.Frames(2);
-        System.Console.WriteLine($"DBG after {kuku.currentState} {dies.isDead}");
         Assert.True(dies.isDead);
 
         kuku.direction = false;

@@ -37,7 +37,7 @@ public class GameplayJobsTests
             Enemy<DieOnHitTrait, CycleMoveTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
             Enemy<DieOnHitTrait, RandomMoveTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
             Enemy<DieOnHitTrait, FollowMoveTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
-            Enemy<DieOnHitTrait, SpawnerTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
+            Enemy<BonusTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
         };
         Start(root);
         foreach (Character enemy in enemies)

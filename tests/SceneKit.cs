@@ -3,7 +3,8 @@ using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 
 // Small scenes for the gameplay tests: just the objects the game's code looks up, built as a loaded scene holds
-// them (under an inactive root, fields set, then activated). Tiles are 1 unit; a floor's top is its y + 0.5.
+// them (under an inactive root, fields set, then activated). Positions are local (roots stay at the origin).
+// Tiles are 1 unit; a floor's top is its y + 0.5.
 static class SceneKit
 {
     public static GameObject Node(string name, GameObject parent = null, float x = 0f, float y = 0f)
@@ -11,7 +12,7 @@ static class SceneKit
         GameObject go = new GameObject(name);
         if (parent != null)
             go.transform.SetParent(parent.transform, false);
-        go.transform.position = new Vector3(x, y, 0f);
+        go.transform.localPosition = new Vector3(x, y, 0f);
         return go;
     }
 

@@ -10,6 +10,9 @@ public static class Scenes
             case "PressStart":
                 Root<PressStart>();
                 break;
+            case "Title":
+                Title.Build();
+                break;
         }
     }
 

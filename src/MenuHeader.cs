@@ -2,11 +2,12 @@ using UnityEngine;
 using TMPro;
 
 // Title bar shared by the sub menus.
+[RequireComponent(typeof(TextMeshProUGUI), typeof(Animator))]
 public class MenuHeader : PeldariaBehaviour
 {
     public void SetText(string text)
     {
-        GetComponentInChildren<TextMeshProUGUI>(true).text = text;
+        GetComponent<TextMeshProUGUI>().text = text;
     }
 
     public void Appear()

@@ -43,10 +43,12 @@ public class MultiMenu : PeldariaBehaviour, IRoot, IUIRoot, ICancelHandler
         Gradient2DRenderer.enable = false;
     }
 
+    // Back at the title, the players of the last game are gone.
     public void Kick()
     {
         _halted = false;
         TimeManager.instance.locked = false;
+        GameManager.instance.DestroyAllPlayers();
         if (firstMenu != null)
             EnterRootMenu(firstMenu, false);
     }

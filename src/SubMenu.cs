@@ -59,6 +59,8 @@ public class SubMenu : PeldariaBehaviour, ITranslatable, IListener
     {
         base.OnEnable();
 
+        if (menuName != null && _header != null)
+            _header.SetText(menuName);
         if (first != null)
             EventSystem.current.SetSelectedGameObject(first);
     }

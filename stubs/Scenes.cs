@@ -10,6 +10,7 @@ namespace UnityEngine
         internal string sceneName;
         internal SceneManagement.LoadSceneMode mode;
         internal int frame;
+        internal bool stale;
 
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
@@ -103,7 +104,12 @@ namespace UnityEngine.SceneManagement
         {
             _scenes.Clear();
             _build.Clear();
-            _pending.Clear();
+            // A load the game still holds (its Scene objects are static) outlives the reset, without holding the new ones.
+            foreach (AsyncOperation op in _pending)
+            {
+                op.stale = true;
+                op.frame = -1;
+            }
             sceneLoaded = null;
             sceneUnloaded = null;
             _loading = 0;
@@ -198,13 +204,18 @@ namespace UnityEngine.SceneManagement
         // Called by the frame loop: finishes the loads that were asked on an earlier frame, in order.
         internal static void Process()
         {
-            while (_pending.Count > 0)
+            for (int i = 0; i < _pending.Count;)
             {
-                AsyncOperation op = _pending[0];
+                AsyncOperation op = _pending[i];
                 if (op.frame >= Time.frameCount) return;
                 op.progress = 0.9f;
-                if (!op.allowSceneActivation) return;
-                _pending.RemoveAt(0);
+                if (!op.allowSceneActivation)
+                {
+                    if (!op.stale) return;
+                    i++;
+                    continue;
+                }
+                _pending.RemoveAt(i);
                 if (op.mode == LoadSceneMode.Single)
                     foreach (var s in new List<KeyValuePair<int, SceneData>>(_scenes))
                         if (s.Key != dontDestroyHandle) Drop(s.Key);

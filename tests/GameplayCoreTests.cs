@@ -137,11 +137,14 @@ public class GameplayCoreTests
         Assert.False(trap.isDead);
     }
 
+    // The pool lives in the game scene, the actor moved into the level's (as Snow and SpawnerTrait do): the level's
+    // listeners are reached in every scene
     [Fact]
     public void LevelHalt_SendsThePooledActorsItHoldsBackToTheirPool()
     {
         Engine.Reset();
-        SceneManager_Build();
+        UnityEngine.SceneManagement.SceneManager.SetBuildScenes("Main", "Game", "Level_Test");
+        Load("Game");
         GameObject poolGo = Node("Pool");
         poolGo.SetActive(false);
         GameObject flake = Node("SnowFlake", poolGo);
@@ -166,12 +169,6 @@ public class GameplayCoreTests
         Assert.False(taken.activeSelf);
     }
 
-    static void SceneManager_Build()
-    {
-        UnityEngine.SceneManagement.SceneManager.SetBuildScenes("Main", "Game", "Level_Test");
-        Load("Game");
-    }
-
     [Fact]
     public void C1_AvatarStandsWalksClimbsALadderAndTakesADoor()
     {
@@ -179,20 +176,20 @@ public class GameplayCoreTests
         Game();
         Level level = Level<Level>();
         GameObject root = level.gameObject;
-        Floor(root, 0f, 0f, 12f);
-        Floor(root, 3f, 4f, 6f);
-        Ladder(root, 2.5f, 0.5f, 4.5f);
-        GameObject door = Node("Door", root, 5.5f, 5.5f);
+        Floor(root, 0f, -0.5f, 12f);
+        Floor(root, 3f, 3.5f, 6f);
+        Ladder(root, 2.5f, 0f, 4f);
+        GameObject door = Node("Door", root, 5.5f, 5f);
         Box(door, 1f, 2f, "Ladder", "Door", true);
-        door.AddComponent<Door>().destination = Node("Destination", root, -4.5f, 3.11f);
-        Floor(root, -4.5f, 0f, 1f);
+        door.AddComponent<Door>().destination = Node("Destination", root, -4.5f, 2.61f);
+        Floor(root, -4.5f, -0.5f, 1f);
         Kuku kuku = Avatar<Kuku>(root, 1);
         Play(level);
-        Spawn(kuku, -1.5f, 1.31f);
+        Spawn(kuku, -1.5f, 0.81f);
         Engine.Frames(10);
 
         Assert.True(kuku.isOnGround);
-        Assert.Equal(1.31f, kuku.position.y, 1);
+        Assert.Equal(0.81f, kuku.position.y, 1);
 
         Press(KeyCode.RightArrow, 10);
         Assert.True(kuku.direction);
@@ -204,7 +201,7 @@ public class GameplayCoreTests
         Engine.Frames(5);
         Assert.False(kuku.isOnLadder);
         Assert.True(kuku.isOnGround);
-        Assert.Equal(5.31f, kuku.position.y, 1);
+        Assert.Equal(4.81f, kuku.position.y, 1);
 
         kuku.position = new Vector2(5.5f, kuku.position.y);
         Engine.Frames(2);
@@ -218,8 +215,8 @@ public class GameplayCoreTests
     {
         Engine.Reset();
         Kuku kuku = Stage<Kuku>(1, out GameObject root);
-        Character dies = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 0.9f, 1.31f, 0f));
-        Character stuns = Enemy<ParalizeOnHitTrait, CycleMoveTrait>(root, -0.9f, 1.31f, 0f).GetComponent<Character>();
+        Character dies = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 0.9f, 0.81f, 0f));
+        Character stuns = Enemy<ParalizeOnHitTrait, CycleMoveTrait>(root, -0.9f, 0.81f, 0f).GetComponent<Character>();
         stuns.GetComponent<ParalizeOnHitTrait>().stunRecoveryTime = 0.5f;
         Activate(stuns.gameObject);
         StateMachine.State walking = stuns.currentState;
@@ -261,7 +258,7 @@ public class GameplayCoreTests
         Engine.Reset();
         Kuku kuku = Stage<Kuku>(1, out GameObject root);
         GameObject floor = Floor(root, 0f, -5f, 1f);
-        Character enemy = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 3f, 1.31f));
+        Character enemy = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 3f, 0.81f));
         GameObject body = enemy.transform.Find("Body").gameObject;
 
         Assert.Null(Attack.Hurt(AttackType.PLAYER, floor, kuku.gameObject));
@@ -278,7 +275,7 @@ public class GameplayCoreTests
     {
         Engine.Reset();
         Kuku kuku = Stage<Kuku>(1, out GameObject root);
-        GameObject go = Enemy<ParalizeOnHitTrait, ShooterTrait>(root, 3f, 1.31f);
+        GameObject go = Enemy<ParalizeOnHitTrait, ShooterTrait>(root, 3f, 0.81f);
         go.AddComponent<DieOnHitTrait>();
         Character enemy = Activate(go);
 

@@ -5,20 +5,20 @@ using static SceneKit;
 [Collection("Engine")]
 public class GameplayJobsTests
 {
-    // Two floors joined by a ladder at x 1.5: the lower one (top 0.5) walled at x -4.5 and 4.5, the upper one
-    // (top 4.5) from x 0 to 6
+    // Two floors joined by a ladder at x 1.5: the lower one (top 0) walled at x -4.5 and 4.5, the upper one
+    // (top 4) from x 0 to 6
     static GameObject Floors()
     {
         Game();
         Level level = Level<Level>();
         GameObject root = level.gameObject;
-        Floor(root, 0f, 0f, 12f);
-        Block(root, -4.5f, 1f);
-        Block(root, -4.5f, 2f);
-        Block(root, 4.5f, 1f);
-        Block(root, 4.5f, 2f);
-        Floor(root, 3f, 4f, 6f);
-        Ladder(root, 1.5f, 0.5f, 4.5f);
+        Floor(root, 0f, -0.5f, 12f);
+        Block(root, -4.5f, 0.5f);
+        Block(root, -4.5f, 1.5f);
+        Block(root, 4.5f, 0.5f);
+        Block(root, 4.5f, 1.5f);
+        Floor(root, 3f, 3.5f, 6f);
+        Ladder(root, 1.5f, 0f, 4f);
         return root;
     }
 
@@ -34,10 +34,10 @@ public class GameplayJobsTests
         GameObject root = Floors();
         Character[] enemies =
         {
-            Enemy<DieOnHitTrait, CycleMoveTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
-            Enemy<DieOnHitTrait, RandomMoveTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
-            Enemy<DieOnHitTrait, FollowMoveTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
-            Enemy<BonusTrait>(root, 2.5f, 1.31f).GetComponent<Character>(),
+            Enemy<DieOnHitTrait, CycleMoveTrait>(root, 2.5f, 0.81f).GetComponent<Character>(),
+            Enemy<DieOnHitTrait, RandomMoveTrait>(root, 2.5f, 0.81f).GetComponent<Character>(),
+            Enemy<DieOnHitTrait, FollowMoveTrait>(root, 2.5f, 0.81f).GetComponent<Character>(),
+            Enemy<BonusTrait>(root, 2.5f, 0.81f).GetComponent<Character>(),
         };
         Start(root);
         foreach (Character enemy in enemies)
@@ -54,25 +54,32 @@ public class GameplayJobsTests
     }
 
     [Fact]
-    public void C7_AFollowerClimbsToThePlayerAbove_ARunnerClimbsAwayFromThePlayerBeside()
+    public void C7_AFollowerClimbsUpAndDownAfterThePlayer_ARunnerClimbsAwayFromIt()
     {
         Engine.Reset();
         GameObject root = Floors();
+        Block(root, 5.5f, 4.5f);
         Kuku kuku = Avatar<Kuku>(root, 1);
-        Character follower = Enemy<DieOnHitTrait, FollowMoveTrait>(root, -2f, 1.31f).GetComponent<Character>();
+        Character follower = Enemy<DieOnHitTrait, FollowMoveTrait>(root, -2f, 0.81f).GetComponent<Character>();
         Start(root);
-        Spawn(kuku, 5f, 5.31f);
+        Spawn(kuku, 4.5f, 4.81f);
         follower.gameObject.SetActive(true);
 
         Engine.Frames(150);
-        Assert.Equal(5.31f, follower.position.y, 1);
-        Assert.True(follower.direction);
+        Assert.Equal(4.81f, follower.position.y, 1);
 
-        kuku.position = new Vector2(-3f, 1.31f);
-        GameObject bonus = Enemy<BonusTrait>(root, 0f, 1.31f);
-        Activate(bonus);
-        Engine.Frames(150);
-        Assert.Equal(5.31f, bonus.transform.position.y, 1);
+        kuku.position = new Vector2(-3f, 0.81f);
+        GameObject runner = Enemy<BonusTrait>(root, 0f, 0.81f);
+        runner.SetActive(true);
+        bool climbedDown = false;
+        for (int i = 0; i < 200; ++i)
+        {
+            Engine.Frame();
+            climbedDown |= follower.currentState is LadderDownState;
+        }
+        Assert.True(climbedDown);
+        Assert.Equal(0.81f, follower.position.y, 1);
+        Assert.Equal(4.81f, runner.transform.position.y, 1);
     }
 
     [Fact]
@@ -84,13 +91,13 @@ public class GameplayJobsTests
         BonusLevel level = Level<BonusLevel>();
         level.time = 30f;
         GameObject root = level.gameObject;
-        Floor(root, 0f, 0f, 20f);
+        Floor(root, 0f, -0.5f, 20f);
         Kuku kuku = Avatar<Kuku>(root, 1);
-        GameObject bonus = Enemy<BonusTrait>(root, 0.9f, 1.31f, 0f);
+        GameObject bonus = Enemy<BonusTrait>(root, 0.9f, 0.81f, 0f);
         bonus.tag = "Bonus";
         bonus.SetActive(true);
         Play(level);
-        Spawn(kuku, 0f, 1.31f);
+        Spawn(kuku, 0f, 0.81f);
         Engine.Frames(3);
 
         Press(KeyCode.X);
@@ -114,19 +121,19 @@ public class GameplayJobsTests
         Box(flower, 1f, 1f, "Stepable", "Flower");
         flower.AddComponent<Animator>();
         FlowerBlock flowerBlock = flower.AddComponent<FlowerBlock>();
-        Floor(root, 0f, 0f, 20f);
+        Floor(root, 0f, -0.5f, 20f);
         BossLevel level = root.AddComponent<BossLevel>();
         level.parameters = ScriptableObject.CreateInstance<BossParameters>();
         level.parameters.nbLife = 1;
         level.parameters.vulnerableTime = 10f;
-        level.spawnAnis = level.spawnReglisse = Node("Spawn", root, 0.9f, 1.31f).transform;
+        level.spawnAnis = level.spawnReglisse = Node("Spawn", root, 0.9f, 0.81f).transform;
         level.spawnPrefab = "Poupoune";
         level.anis = Boss<BossCannelle>(root);
         level.reglisse = Boss<BossReglisse>(root);
         root.SetActive(true);
         Cuicui cuicui = Avatar<Cuicui>(root, 2);
         Play(level);
-        Spawn(cuicui, 0f, 1.31f);
+        Spawn(cuicui, 0f, 0.81f);
         Engine.Frames(3);
 
         Press(KeyCode.X);
@@ -163,7 +170,9 @@ public class GameplayJobsTests
         avatar.player.GiveFlowerForSuperPower();
         Press(KeyCode.V);
         Assert.True(avatar.isUsingSuperPower);
+        Assert.True(TimeManager.instance.cinematic);
         Engine.Frames(10);
+        Assert.False(TimeManager.instance.cinematic);
     }
 
     [Fact]
@@ -172,7 +181,7 @@ public class GameplayJobsTests
         Engine.Reset();
         Kuku kuku = Stage<Kuku>(1, out GameObject root);
         kuku.powerDuration = 0.5f;
-        Character enemy = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 1f, 1.31f, 0f));
+        Character enemy = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 1f, 0.81f, 0f));
 
         UsePower(kuku);
         Assert.True(enemy.isDead);
@@ -188,8 +197,8 @@ public class GameplayJobsTests
         Engine.Reset();
         Cuicui cuicui = Stage<Cuicui>(2, out GameObject root);
         cuicui.superPowerDuration = 0.5f;
-        Character dies = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 5f, 1.31f, 0f));
-        Character stuns = Activate(Enemy<ParalizeOnHitTrait, CycleMoveTrait>(root, -5f, 1.31f, 0f));
+        Character dies = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 5f, 0.81f, 0f));
+        Character stuns = Activate(Enemy<ParalizeOnHitTrait, CycleMoveTrait>(root, -5f, 0.81f, 0f));
         StateMachine.State walking = stuns.currentState;
 
         UsePower(cuicui);
@@ -209,7 +218,7 @@ public class GameplayJobsTests
         Engine.Reset();
         Reglisse reglisse = Stage<Reglisse>(3, out GameObject root);
         reglisse.powerDuration = 0.5f;
-        Character enemy = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 1f, 1.31f, 0f));
+        Character enemy = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 1f, 0.81f, 0f));
 
         UsePower(reglisse);
         Assert.True(enemy.isDead);
@@ -226,12 +235,12 @@ public class GameplayJobsTests
         Jack jack = Stage<Jack>(4, out GameObject root);
         jack.powerDuration = 0.5f;
         jack.powerVelocity = 5f;
-        Character enemy = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 1f, 1.31f, 0f));
+        Character enemy = Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(root, 1f, 0.81f, 0f));
 
         UsePower(jack);
         Assert.True(enemy.isDead);
         Press(KeyCode.UpArrow, 10);
-        Assert.True(jack.position.y > 2f);
+        Assert.True(jack.position.y > 1.5f);
 
         Engine.Frames(30);
         Assert.False(jack.isUsingSuperPower);

@@ -40,7 +40,7 @@ public class InputTests : IDisposable
     }
 
     // The main scene's EventSystem, menu sounds and dialog
-    static GameObject Main()
+    static GameObject MainScene()
     {
         GameObject root = new GameObject("Main");
         root.SetActive(false);
@@ -56,27 +56,47 @@ public class InputTests : IDisposable
         UI("Canvas/Yes", dialog).AddComponent<Button>();
         UI("Canvas/No", dialog).AddComponent<Button>();
         dialog.AddComponent<ModalDialog>();
+        // The buttons' wiring, that lets the cancel go by.
+        UI("Canvas/No", dialog).AddComponent<EventTrigger>();
         return root;
     }
 
-    // The title's control menu, for the controller chosen in ControlSelectMenu; its Left row assigns LEFT
-    static ControlMenu Controls(int controller, out GameObject left)
+    // The title's controls: START on a controller in ControlSelectMenu enters ControlMenu; its Left row assigns LEFT
+    static ControlMenu Controls(KeyCode start, out GameObject left)
     {
-        GameObject root = Main();
+        GameObject root = MainScene();
+        GameObject fader = UI("Fader", root);
+        fader.AddComponent<CanvasGroup>();
+        fader.AddComponent<Fader>();
         GameObject menus = UI("Menus", root);
-        UI("Header", menus).AddComponent<MenuHeader>();
+        MultiMenu multi = menus.AddComponent<MultiMenu>();
+        GameObject header = UI("Header", menus);
+        header.AddComponent<TextMeshProUGUI>();
+        header.AddComponent<Animator>();
+        header.AddComponent<MenuHeader>();
         UI("Helper", menus).AddComponent<MenuHelper>().gameObject.SetActive(false);
+
+        GameObject select = UI("ControlSelect", menus);
+        select.SetActive(false);
+        UI("Text", select).AddComponent<TextMeshProUGUI>();
+        ControlSelectMenu selectMenu = select.AddComponent<ControlSelectMenu>();
+        multi.firstMenu = selectMenu;
+
         GameObject control = UI("Control", menus);
         control.SetActive(false);
         foreach (string row in new[] { "Up", "Down", "Left", "Right", "Ladder", "Power" })
             UI($"ScrollViewFrame/ScrollView/Viewport/Content/{row}/{row}Button", control).AddComponent<MenuScrollViewButton>();
         ControlMenu menu = control.AddComponent<ControlMenu>();
+        selectMenu.showTime = selectMenu.hideTime = menu.showTime = menu.hideTime = 0.1f;
         left = control.transform.Find("ScrollViewFrame/ScrollView/Viewport/Content/Left/LeftButton").gameObject;
         left.AddComponent<Button>().onClick.AddListener(menu.AssignLeft);
+
         root.SetActive(true);
-        InputModule.instance.controller = controller;
-        control.SetActive(true);
-        Engine.Frame();
+        Fader.instance.HideInstant();
+        Engine.Frames(10);
+        SceneKit.Press(start);
+        Engine.Frames(20);
+        Assert.Equal(UIState.SHOWN, menu.state);
         return menu;
     }
 
@@ -85,28 +105,29 @@ public class InputTests : IDisposable
     [Fact]
     public void RebindingAKeyInTheControlMenuMovesWithItAndIsKeptAcrossRestarts()
     {
-        Controls(0, out GameObject left);
+        Controls(KeyCode.Return, out GameObject left);
         EventSystem.current.SetSelectedGameObject(left);
         SceneKit.Press(KeyCode.Return);
         Engine.Frame();
         Assert.True(asking);
 
-        SceneKit.Press(KeyCode.A);
+        // Even the menus' CANCEL key is taken: the menus do not hear it meanwhile.
+        SceneKit.Press(KeyCode.Backspace);
         Assert.False(asking);
-        Assert.Equal(ButtonName.A, input.GetButtonName(0, GameButton.LEFT));
-        Input.SetKey(KeyCode.A, true);
+        Assert.Equal(ButtonName.Backspace, input.GetButtonName(0, GameButton.LEFT));
+        Input.SetKey(KeyCode.Backspace, true);
         Engine.Frame();
         Assert.Equal(-1f, input.GetAxisPosition(0, GameAxis.LEFT_X));
 
         Engine.Reset();
         input._Init();
-        Assert.Equal(ButtonName.A, input.GetButtonName(0, GameButton.LEFT));
+        Assert.Equal(ButtonName.Backspace, input.GetButtonName(0, GameButton.LEFT));
     }
 
     [Fact]
     public void AKeyOfAnotherGameplayButtonIsSwappedNotShared()
     {
-        ControlMenu menu = Controls(0, out _);
+        ControlMenu menu = Controls(KeyCode.Return, out _);
         menu.AssignAttack();
         Engine.Frame();
         SceneKit.Press(KeyCode.Space);
@@ -118,7 +139,7 @@ public class InputTests : IDisposable
     [Fact]
     public void AnUnansweredRebindingTimesOutAndLeavesTheBinding()
     {
-        ControlMenu menu = Controls(1, out _);
+        ControlMenu menu = Controls(KeyCode.Joystick1Button7, out _);
         menu.AssignLadder();
         Engine.Frames(510);
         Assert.False(asking);
@@ -127,6 +148,28 @@ public class InputTests : IDisposable
         Engine.Frame();
         Assert.Equal(ButtonName.GamepadA, input.GetButtonName(1, GameButton.LADDER));
         Assert.True(EventSystem.current.sendNavigationEvents);
+    }
+
+    [Fact]
+    public void AHeldDirectionMovesOnceThenRepeatsAfterADelay()
+    {
+        ControlMenu menu = Controls(KeyCode.Return, out _);
+        MenuScrollViewButton[] rows = menu.GetComponentsInChildren<MenuScrollViewButton>();
+        for (int i = 0; i < 3; i++)
+            rows[i].below = rows[i + 1].gameObject;
+        Assert.Equal(rows[0].gameObject, EventSystem.current.currentSelectedGameObject);
+
+        Input.SetKey(KeyCode.DownArrow, true);
+        Engine.Frames(20);
+        Assert.Equal(rows[1].gameObject, EventSystem.current.currentSelectedGameObject);
+        Engine.Frames(10);
+        Assert.Equal(rows[2].gameObject, EventSystem.current.currentSelectedGameObject);
+
+        // A new push moves at once.
+        Input.SetKey(KeyCode.DownArrow, false);
+        Engine.Frame();
+        SceneKit.Press(KeyCode.DownArrow);
+        Assert.Equal(rows[3].gameObject, EventSystem.current.currentSelectedGameObject);
     }
 
     [Fact]
@@ -183,7 +226,7 @@ public class InputTests : IDisposable
     [Fact]
     public void OnlyTheMenusControllerCancelsAndTheCancelGoesUpToTheDialog()
     {
-        Main().SetActive(true);
+        MainScene().SetActive(true);
         Engine.Frame();
         bool no = false;
         ModalDialog.instance.Confirm("?", null, () => no = true, 0f);

@@ -23,6 +23,9 @@ public class RootsTests
             case "PressStart":
                 Scenes.Root<PressStart>();
                 break;
+            case "Title":
+                Title.Build();
+                break;
             case "Game":
                 GameObject hud = new GameObject("Hud");
                 GameObject canvas = MainScene.Child("HudCanvas", hud);
@@ -30,7 +33,7 @@ public class RootsTests
                 MainScene.Child("VersusHud", canvas);
                 hud.AddComponent<HudManager>();
                 break;
-            case "Level_Swamp_1":
+            case "Level_Castle_1":
                 // A level played as long as its flower is not claimed
                 GameObject root = new GameObject("Root");
                 root.SetActive(false);
@@ -90,7 +93,7 @@ public class RootsTests
         Engine.Frames(100);
     }
 
-    // A2: only START leaves "PressStart"; the title follows the gamepad that pressed it.
+    // A2: only START leaves "PressStart"; the title's menus follow the gamepad that pressed it.
     [Fact]
     public void StartOnAGamepadReachesTitleWithThatController()
     {
@@ -102,26 +105,27 @@ public class RootsTests
         Assert.Equal("Title", SceneManager.GetActiveScene().name);
         Assert.False(SceneManager.GetSceneByName("PressStart").isLoaded);
         Assert.Equal(2, manager.initialController);
+        Assert.Equal(2, InputModule.instance.controller);
     }
 
-    // B8: after the swamp levels, the time summary shows what GameManager counted; SUBMIT returns to the title.
+    // B8: after playing in the castle, the time summary shows what GameManager counted; SUBMIT returns to the title.
     [Fact]
     public void TimeDisplayShowsTheTimesGameManagerCounted()
     {
         GameManager manager = Launch();
         manager.playMode = PlayMode.COOP;
-        manager.firstLevel = GameManager.firstSwampLevel;
+        manager.firstLevel = GameManager.firstCastleLevel;
         manager.GoToFirstLevel();
         Engine.Frames(250);
-        Assert.True(manager.swampTime > 2f);
         manager.nbDeath = 3;
         manager.hasCheat = true;
 
         manager.GoToTimeDisplay();
         Engine.Frames(100);
-        int seconds = (int)manager.swampTime;
-        Assert.Equal("0" + seconds / 60 + ":0" + seconds % 60, Find<TextMeshProUGUI>("Canvas/Swamp").text);
-        Assert.Equal("--:--", Find<TextMeshProUGUI>("Canvas/Castle").text);
+        int seconds = (int)manager.castleTime;
+        Assert.InRange(seconds, 2, 9);
+        Assert.Equal("00:0" + seconds, Find<TextMeshProUGUI>("Canvas/Castle").text);
+        Assert.Equal("--:--", Find<TextMeshProUGUI>("Canvas/Swamp").text);
         Assert.Equal("3", Find<TextMeshProUGUI>("Canvas/Deaths").text);
         Assert.Equal("0", Find<TextMeshProUGUI>("Canvas/Continues").text);
         Assert.True(Register.FindInActive("Root").transform.Find("Canvas/Cheat").gameObject.activeSelf);

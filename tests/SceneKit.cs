@@ -4,7 +4,8 @@ using UnityEngine.SceneManagement;
 
 // Small scenes for the gameplay tests: just the objects the game's code looks up, built as a loaded scene holds
 // them (under an inactive root, fields set, then activated). Positions are local (roots stay at the origin).
-// Tiles are 1 unit; a floor's top is its y + 0.5.
+// Tiles are 1 unit. The game's ladder checks expect floors' tops at whole heights (a floor at y -0.5 has its top
+// at 0); a character (1.6 tall) stands 0.81 above it.
 static class SceneKit
 {
     public static GameObject Node(string name, GameObject parent = null, float x = 0f, float y = 0f)
@@ -169,16 +170,16 @@ static class SceneKit
         return avatar;
     }
 
-    // A playing level with a long floor (top at 0.5) and the avatar of the character standing at x
+    // A playing level with a long floor (top at 0) and the avatar of the character standing at x
     public static T Stage<T>(int character, out GameObject root, float x = 0f) where T : Avatar
     {
         Game();
         Level level = Level<Level>();
         root = level.gameObject;
-        Floor(root, 0f, 0f, 20f);
+        Floor(root, 0f, -0.5f, 20f);
         T avatar = Avatar<T>(root, character);
         Play(level);
-        Spawn(avatar, x, 1.31f);
+        Spawn(avatar, x, 0.81f);
         return avatar;
     }
 

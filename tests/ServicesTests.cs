@@ -62,6 +62,32 @@ public class ServicesTests
         Assert.Equal(1, SaveManager.Save);
     }
 
+    // F1: a new save starts the story with the tutorial, a saved one (as the map leaves it) at the map with the world selection.
+    [Fact]
+    public void ANewSaveStartsTheTutorial_ASavedOneTheMap()
+    {
+        StartStory(0);
+        Assert.Equal(GameManager.firstTutoLevel, GameManager.instance.firstLevel);
+        Assert.False(GameManager.instance.allowLevelSelection);
+
+        StartStory(3);
+        Assert.Equal(GameManager.firstMapLevel, GameManager.instance.firstLevel);
+        Assert.True(GameManager.instance.allowLevelSelection);
+    }
+
+    // From the title (a fresh install): Story, then a gamepad joins, validates and starts.
+    static void StartStory(int save)
+    {
+        Title t = Title.Boot();
+        SaveManager.Save = save;
+        Title.Press(KeyCode.Return);
+        Title.Until(() => t.chara.state == UIState.SHOWN);
+        Title.Press(KeyCode.Joystick1Button7);
+        Title.Press(KeyCode.Joystick1Button0);
+        Title.Press(KeyCode.Joystick1Button7);
+        Title.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Intro");
+    }
+
     static MapDot Dot(GameObject parent, float x)
     {
         GameObject go = Child("Dot", parent);

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Xunit;
 
 // A scene's button that its menu animates (MainMenu's buttons): the scene's own component, not named in the source.
 public class TitleButton : Button, IMenuElement
@@ -80,10 +79,7 @@ public class Title
         go.AddComponent<Register>();
         t.root = go.AddComponent<MultiMenu>();
 
-        GameObject header = Node("Header", go);
-        header.AddComponent<Animator>();
-        Node("Text", header).AddComponent<TextMeshProUGUI>();
-        t.header = header.AddComponent<MenuHeader>();
+        t.header = Node("Header", go).AddComponent<MenuHeader>();
 
         GameObject helper = Node("Helper", go, true);
         foreach (string entry in new[] { "Validate", "Back", "StartGame", "WaitingPlayer", "Zoom" })
@@ -169,6 +165,7 @@ public class Title
     public static Title Boot()
     {
         Engine.Reset();
+        PlayerPrefs.DeleteAll();
         Title t = null;
         SceneManager.sceneLoaded += (scene, mode) =>
         {
@@ -197,7 +194,8 @@ public class Title
     {
         for (int i = 0; i < frames && !done(); i++)
             Engine.Frame();
-        Assert.True(done());
+        if (!done())
+            throw new TimeoutException("not reached in " + frames + " frames");
     }
 
     public static void Select(GameObject go)

@@ -1,0 +1,258 @@
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static SceneKit;
+
+// The campaign's scenes as the game's code looks them up, built when GameManager loads them: each holds "Root"
+// (Register + the scene's IRoot) and what that root reaches; levels hold "Spawn1".."Spawn4" and their flowers.
+static class CampaignKit
+{
+    // The game launched (after Engine.Reset) and waiting in "PressStart", a co-op story with a player per
+    // character given (controller 0 is the keyboard, then the gamepads).
+    public static GameManager Launch(params int[] characters)
+    {
+        ForgetLoads();
+        GameManager manager = MainScene.Build();
+        SceneManager.sceneLoaded += (scene, mode) => Fill(scene.name);
+        Engine.Frames(100);
+        manager.playMode = PlayMode.COOP;
+        manager.initialNbLife = manager.nbLifeCoop;
+        for (int i = 0; i < characters.Length; i++)
+            manager.CreatePlayer(i, characters[i]);
+        return manager;
+    }
+
+    // The game's scenes are static: those of an earlier test's run forget the loads it left pending
+    static void ForgetLoads()
+    {
+        BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+        FieldInfo operation = typeof(Scene).GetField("_operation", flags);
+        foreach (FieldInfo f in typeof(GameManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+        {
+            if (f.GetValue(null) is Scene scene)
+                operation.SetValue(scene, null);
+            else if (f.GetValue(null) is GameManager.Level[] levels)
+                foreach (GameManager.Level level in levels)
+                    operation.SetValue(level.scene, null);
+        }
+    }
+
+    static void Fill(string scene)
+    {
+        if (scene == "Game")
+            Game();
+        else if (scene == "Intro")
+            Cinematic<IntroCinematic>(5f);
+        else if (scene == "Ending")
+            Cinematic<EndingCinematic>(1f);
+        else if (scene == "Credits")
+            Credits();
+        else if (scene == "TimeDisplay")
+            TimeDisplay();
+        else if (scene == "GameOver")
+            GameOver();
+        else if (scene == "Map")
+            Map();
+        else if (scene.StartsWith("Level_Tuto"))
+            Tuto();
+        else if (scene.StartsWith("Level_"))
+            Level<Level>();
+        else
+            Scenes.Fill(scene);
+    }
+
+    public static GameObject Root() => Register.FindInActive("Root");
+
+    public static T Find<T>(string path) where T : Component => Root().transform.Find(path).GetComponent<T>();
+
+    public static string Active => SceneManager.GetActiveScene().name;
+
+    // Frames until the scene is the active one and its root kicked (the fader hidden)
+    public static void Reach(string scene, int frames = 400)
+    {
+        for (int i = 0; i < frames && !(Active == scene && Fader.instance.state == UIState.HIDDEN); i++)
+            Engine.Frame();
+        Assert.Equal(scene, Active);
+        Engine.Frames(2);
+    }
+
+    public static void Hold(KeyCode key, float seconds)
+    {
+        Press(key, (int)(seconds / 0.02f));
+    }
+
+    // Claims every flower of the level being played, for the player of the character
+    public static void ClaimAll(int character)
+    {
+        foreach (IFlower flower in BaseLevel.current.flowers)
+            flower.Claim(character);
+    }
+
+    // The shared gameplay scene: the HUD, the powers' managers, the pause menu
+    static void Game()
+    {
+        GameObject gameplay = Node("Gameplay");
+        gameplay.AddComponent<CuicuiPower>();
+        gameplay.AddComponent<SuperPowerAnimationManager>().duration = 0.1f;
+        GameObject hud = Node("Hud");
+        GameObject canvas = Node("HudCanvas", hud);
+        Node("CoopHud", canvas);
+        Node("VersusHud", canvas);
+        hud.AddComponent<HudManager>();
+
+        GameObject go = Node("InGameMenu");
+        go.SetActive(false);
+        go.AddComponent<Animator>();
+        GameObject menuCanvas = Node("MenuCanvas", go);
+        Node("Neko", menuCanvas).AddComponent<AudioSource>();
+        GameObject helper = new GameObject("Helper", typeof(RectTransform));
+        helper.transform.SetParent(menuCanvas.transform, false);
+        foreach (string entry in new[] { "Validate", "Back", "StartGame", "WaitingPlayer", "Zoom" })
+            Node(entry, helper).AddComponent<ControlDisplay>();
+        helper.AddComponent<MenuHelper>();
+        GameObject pause = Node("PauseMenu", menuCanvas);
+        pause.SetActive(false);
+        SubMenu pauseMenu = pause.AddComponent<SubMenu>();
+        InGameMenu menu = go.AddComponent<InGameMenu>();
+        menu.cheatAnimationTime = 0.5f;
+        Button resume = Node("ReturnToGame", pause).AddComponent<Button>();
+        resume.onClick.AddListener(menu.OnReturnToGameClicked);
+        pauseMenu.first = resume.gameObject;
+        go.SetActive(true);
+    }
+
+    // A level: a floor, the four spawns and one flower (SceneKit's); a tutorial level has a second flower and
+    // the sprite showing the LADDER key
+    static T Level<T>() where T : BaseLevel
+    {
+        T level = SceneKit.Level<T>("Root");
+        GameObject root = level.gameObject;
+        Floor(root, 0f, 0f, 20f);
+        for (int i = 1; i <= 4; i++)
+            Node("Spawn" + i, root, 2f * i - 5f, 1.31f).AddComponent<Register>();
+        return level;
+    }
+
+    static void Tuto()
+    {
+        GameObject root = Level<TutoLevel>().gameObject;
+        GameObject flower = Node("Flower", root, -20f, 20f);
+        Box(flower, 1f, 1f, "Stepable", "Flower");
+        flower.AddComponent<Animator>();
+        flower.AddComponent<FlowerBlock>();
+        GameObject sprite = Node("TutoSprite", root);
+        sprite.AddComponent<TextMeshPro>();
+        sprite.AddComponent<TutoSprite>().button = GameButton.LADDER;
+    }
+
+    // A root registered as "Root" with the scene's IRoot, left inactive until filled
+    static T Root<T>(out GameObject canvas) where T : Component
+    {
+        GameObject go = Node("Root");
+        go.SetActive(false);
+        go.AddComponent<Register>();
+        canvas = new GameObject("Canvas", typeof(RectTransform));
+        canvas.transform.SetParent(go.transform, false);
+        return go.AddComponent<T>();
+    }
+
+    static void Wake(Component root) => root.gameObject.SetActive(true);
+
+    static void Cinematic<T>(float duration) where T : Cinematic
+    {
+        T cinematic = Root<T>(out GameObject canvas);
+        SkipButton(canvas);
+        cinematic.duration = duration;
+        Wake(cinematic);
+    }
+
+    static void SkipButton(GameObject canvas)
+    {
+        GameObject skip = Node("SkipButton", canvas);
+        skip.AddComponent<Image>();
+        skip.SetActive(false);
+    }
+
+    // One long slide, then the scrolling names, the logo and the thanks
+    static void Credits()
+    {
+        Credits credits = Root<Credits>(out GameObject canvas);
+        SkipButton(canvas);
+        Canvas slide = Node("Slide", canvas).AddComponent<Canvas>();
+        slide.gameObject.AddComponent<CanvasGroup>();
+        credits.slides = new[] { slide };
+        credits.others = new GameObject("Others", typeof(RectTransform)).GetComponent<RectTransform>();
+        credits.others.SetParent(canvas.transform, false);
+        credits.logo = Node("Logo", canvas).AddComponent<Image>();
+        credits.thankyou = Node("ThankYou", canvas).AddComponent<Canvas>();
+        credits.thankyou.gameObject.AddComponent<CanvasGroup>();
+        credits.slideTime = 30f;
+        credits.fadeTime = credits.logoTime = credits.thankyouTime = credits.scrollSpeed = 1f;
+        Wake(credits);
+    }
+
+    static void TimeDisplay()
+    {
+        TimeDisplay display = Root<TimeDisplay>(out GameObject canvas);
+        foreach (string text in new[] { "Swamp", "Castle", "Pyramid", "Ice", "Forest", "Boss", "Deaths", "Continues" })
+            Node(text, canvas).AddComponent<TextMeshProUGUI>();
+        Node("Cheat", canvas);
+        Wake(display);
+    }
+
+    static void GameOver()
+    {
+        GameOver gameOver = Root<GameOver>(out GameObject canvas);
+        gameOver.gameObject.AddComponent<AudioSource>();
+        for (int i = 1; i <= 2; i++)
+        {
+            GameObject image = new GameObject("PlayerImage" + i, typeof(RectTransform));
+            image.transform.SetParent(canvas.transform, false);
+            image.AddComponent<Animator>();
+            image.AddComponent<AudioSource>();
+            image.AddComponent<PlayerImage>().playerIndex = i - 1;
+        }
+        Node("RetryButton", canvas).AddComponent<Button>().onClick.AddListener(gameOver.OnRetryClicked);
+        Node("MenuButton", canvas, 0f, -1f).AddComponent<Button>().onClick.AddListener(gameOver.OnReturnToMenuClicked);
+        gameOver.retryTime = gameOver.menuTime = 0.5f;
+        Wake(gameOver);
+    }
+
+    // The map: a dot for the tutorial, then a one-dot path per world 2 units apart; the four characters' tokens
+    static void Map()
+    {
+        GameObject root = Node("Root");
+        root.SetActive(false);
+        root.AddComponent<Animator>();
+        root.AddComponent<AudioSource>();
+        GameObject canvas = Node("Canvas", root);
+        canvas.AddComponent<Canvas>();
+        Node("Text", Node("Helper", canvas)).AddComponent<TextMeshProUGUI>();
+        Map map = root.AddComponent<Map>();
+        map.tutoPoint = Dot(root, 0);
+        map.swampPaht = new[] { Dot(root, 1) };
+        map.castlePaht = new[] { Dot(root, 2) };
+        map.pyramidPaht = new[] { Dot(root, 3) };
+        map.icePaht = new[] { Dot(root, 4) };
+        map.forestPaht = new[] { Dot(root, 5) };
+        map.towerPaht = new[] { Dot(root, 6) };
+        map.praline = Node("Praline", root).transform;
+        map.vanille = Node("Vanille", root).transform;
+        map.anis = Node("Anis", root).transform;
+        map.reglisse = Node("Reglisse", root).transform;
+        map.characterVelocity = 10f;
+        map.goDelay = map.goTime = 0.2f;
+        root.SetActive(true);
+    }
+
+    static MapDot Dot(GameObject root, int position)
+    {
+        GameObject go = Node("Dot" + position, root, 2f * position, 0f);
+        go.AddComponent<Animator>();
+        go.AddComponent<AudioSource>();
+        return go.AddComponent<MapDot>();
+    }
+}

@@ -1,0 +1,333 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Engine")]
+public class MenuTests
+{
+    static GameObject Selected
+    {
+        get { return EventSystem.current.currentSelectedGameObject; }
+    }
+
+    static void Open(Title t, string button, SubMenu menu)
+    {
+        Title.Select(t.Find(button));
+        Title.Press(KeyCode.Return);
+        Title.Until(() => menu.state == UIState.SHOWN);
+    }
+
+    static bool DialogOpen
+    {
+        get { return ModalDialog.instance.GetChild("Canvas").activeSelf; }
+    }
+
+    // A3: a sub menu opens once the main menu is hidden, with its name in the header; back returns to the button left.
+    [Fact]
+    public void TitleMenuEntersSubMenusAndGoesBack()
+    {
+        Title t = Title.Boot();
+        Assert.Equal(t.main.first, Selected);
+
+        Open(t, "MainMenu/Parameters", t.parameters);
+        Assert.False(t.main.gameObject.activeSelf);
+        Assert.Equal(1, t.root.stackCount);
+        Assert.Equal("Parameters", t.header.GetComponent<TextMeshProUGUI>().text);
+
+        Title.Press(KeyCode.Backspace);
+        Title.Until(() => t.main.state == UIState.SHOWN);
+        Assert.False(t.parameters.gameObject.activeSelf);
+        Assert.Equal(0, t.root.stackCount);
+        Assert.Equal(t.Find("MainMenu/Parameters"), Selected);
+
+        Open(t, "MainMenu/Story", t.chara);
+        Assert.Equal(PlayMode.COOP, GameManager.instance.playMode);
+        Title.Press(KeyCode.Backspace);
+        Title.Until(() => t.main.state == UIState.SHOWN);
+        Assert.False(t.chara.gameObject.activeSelf);
+    }
+
+    // A4: quitting asks first; no keeps the menu and its button, yes quits half a second later.
+    [Fact]
+    public void QuitAsksForConfirmation()
+    {
+        Title t = Title.Boot();
+        GameObject quit = t.Find("MainMenu/Quit");
+        Title.Select(quit);
+        Title.Press(KeyCode.Return);
+        Assert.True(DialogOpen);
+        Assert.Equal("No", Selected.name);
+
+        Title.Press(KeyCode.Return);
+        Assert.False(DialogOpen);
+        Assert.Equal(quit, Selected);
+        Engine.Frames(50);
+        Assert.False(Application.isQuitting);
+
+        Title.Press(KeyCode.Return);
+        Title.Select(ModalDialog.instance.GetChild("Canvas/Yes"));
+        Title.Press(KeyCode.Return);
+        Assert.True(t.root.locked);
+        Title.Until(() => Application.isQuitting, 30);
+    }
+
+    // A6: the gallery turns its pages with left and right and stops at the last; cancel leaves the extras.
+    [Fact]
+    public void GalleryTurnsPagesUpToTheLast()
+    {
+        Title t = Title.Boot();
+        Open(t, "MainMenu/Extra", t.extra);
+        GameObject gallery = t.Find("Extra/Gallery");
+        Assert.Equal(gallery, Selected);
+        Assert.True(t.Find("Extra/Gallery/Pages/Page1").activeSelf);
+
+        for (int i = 0; i < 3; i++)
+            Title.Press(KeyCode.RightArrow);
+        Assert.True(t.Find("Extra/Gallery/Pages/Page3").activeSelf);
+        Assert.False(t.Find("Extra/Gallery/Pages/Page2").activeSelf);
+        Assert.True(gallery.GetComponent<Animator>().GetBool("LockedRight"));
+
+        Title.Press(KeyCode.LeftArrow);
+        Title.Press(KeyCode.LeftArrow);
+        Assert.True(t.Find("Extra/Gallery/Pages/Page1").activeSelf);
+
+        Title.Press(KeyCode.Backspace);
+        Title.Until(() => t.main.state == UIState.SHOWN);
+    }
+
+    // B1: START opens a slot per controller, left/right skips characters taken, SUBMIT creates the player,
+    // a third controller finds no slot in co-op, START starts the story's intro.
+    [Fact]
+    public void TwoPlayersJoinAndStartTheStory()
+    {
+        Title t = Title.Boot();
+        Open(t, "MainMenu/Story", t.chara);
+        PlayerSelect one = t.chara.GetChildComponent<PlayerSelect>("PlayerSelect1");
+        PlayerSelect two = t.chara.GetChildComponent<PlayerSelect>("PlayerSelect2");
+
+        Title.Press(KeyCode.Return);
+        Title.Press(KeyCode.Joystick1Button7);
+        Assert.Equal((0, 1), (one.controller, one.character));
+        Assert.Equal((1, 2), (two.controller, two.character));
+
+        Title.Press(KeyCode.Return);
+        Assert.True(one.validated);
+        Input.SetAxis("Joystick1Axis6", -1f);
+        Engine.Frame();
+        Input.SetAxis("Joystick1Axis6", 0f);
+        Engine.Frame();
+        Assert.Equal(4, two.character);
+        Title.Press(KeyCode.Joystick1Button0);
+        Assert.True(two.validated);
+
+        Title.Press(KeyCode.Joystick2Button7);
+        Assert.False(t.chara.GetChild("PlayerSelect3").activeSelf);
+        Assert.Equal(2, GameManager.instance.GetNbPlayer());
+        Assert.Equal(4, GameManager.instance.GetPlayer(GameManager.instance.GetPlayerUsingController(1)).character);
+
+        Title.Press(KeyCode.Return);
+        Title.Until(() => SceneManager.GetSceneByName("Intro").isLoaded);
+        Assert.Equal(0, GameManager.instance.firstLevel);
+        Assert.Equal(2, GameManager.instance.GetNbPlayer());
+    }
+
+    // D1: the versus selectors set the match in GameManager and are kept in the PlayerPrefs.
+    [Fact]
+    public void VersusSettingsGoToGameManagerAndPrefs()
+    {
+        Title t = Title.Boot();
+        Open(t, "MainMenu/Versus", t.versus);
+
+        Title.Select(t.Find("VersusMenu/PlayModeSelector"));
+        Title.Press(KeyCode.RightArrow);
+        Title.Select(t.Find("VersusMenu/ParameterSelector"));
+        Title.Press(KeyCode.RightArrow);
+        Title.Press(KeyCode.RightArrow);
+        Assert.Equal("5", t.Find("VersusMenu/ParameterSelector/Value").GetComponent<TextMeshProUGUI>().text);
+        Title.Select(t.Find("VersusMenu/EnemySelector"));
+        Title.Press(KeyCode.RightArrow);
+
+        Title.Select(t.Find("VersusMenu/Start"));
+        Title.Press(KeyCode.Return);
+        Assert.Equal(PlayMode.DEATH_MATCH, GameManager.instance.playMode);
+        Assert.Equal(4, GameManager.instance.initialNbLife);
+        Assert.False(GameManager.instance.enemySpawnEnabled);
+        Assert.True(GameManager.instance.superPowerAllowed);
+        Assert.Equal(1, PlayerPrefs.GetInt("VersusPlayMode"));
+        Assert.Equal(2, PlayerPrefs.GetInt("VersusNbLife"));
+        Assert.Equal(1, PlayerPrefs.GetInt("VersusEnemySpawn"));
+        Title.Until(() => t.chara.state == UIState.SHOWN);
+        Assert.True(t.chara.GetChild("PlayerSelect4").activeSelf);
+    }
+
+    // E1: a slider step changes the mixer's volume, saved on quit and set again at the next launch.
+    [Fact]
+    public void AudioSliderSetsTheMixerKeptAfterRestart()
+    {
+        Title t = Title.Boot();
+        Open(t, "MainMenu/Parameters", t.parameters);
+        Open(t, "Parameters/AudioButton", t.audio);
+        MenuSlider master = t.audio.GetChildComponent<MenuSlider>("Master");
+        Assert.Equal(0.5f, master.value, 3);
+
+        Title.Select(master.gameObject);
+        Title.Press(KeyCode.LeftArrow);
+        AudioMixer mixer = ((AudioMenu)t.audio).mainMixer;
+        mixer.GetFloat("MasterVolume", out float volume);
+        Assert.Equal(-12f, volume, 3);
+        Application.Quit();
+
+        Engine.Reset();
+        MainScene.Build();
+        Engine.Frame();
+        Object.FindObjectOfType<AudioManager>().mainMixer.GetFloat("MasterVolume", out volume);
+        Assert.Equal(-12f, volume, 3);
+    }
+
+    // E2: new display settings are applied, then put back when refused or when nobody answers in time.
+    [Fact]
+    public void DisplaySettingsRevertUnlessConfirmed()
+    {
+        Title t = Title.Boot();
+        Open(t, "MainMenu/Parameters", t.parameters);
+        Open(t, "Parameters/DisplayButton", t.display);
+        Selector resolution = t.display.GetChildComponent<Selector>("ResolutionSelector");
+        int width = Screen.width;
+        int index = resolution.index;
+
+        for (int answer = 0; answer < 2; answer++)
+        {
+            Title.Select(resolution.gameObject);
+            Title.Press(KeyCode.RightArrow);
+            Title.Select(t.Find("Display/Apply"));
+            Title.Press(KeyCode.Return);
+            Assert.NotEqual(width, Screen.width);
+            Assert.True(DialogOpen);
+            if (answer == 0)
+                Title.Press(KeyCode.Return);
+            else
+                Title.Until(() => !DialogOpen);
+            Assert.Equal(width, Screen.width);
+            Assert.Equal(index, resolution.index);
+        }
+    }
+
+    // C9: MENU pauses the game and resumes it; return to title asks first, then loads the title.
+    [Fact]
+    public void PauseResumesOrReturnsToTitle()
+    {
+        Engine.Reset();
+        Title t = null;
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name == "Title")
+                t = Title.Build();
+            else
+                Scenes.Fill(scene.name);
+        };
+        MainScene.Build();
+        Engine.Frames(100);
+        GameManager.instance.CreatePlayer(0, 1);
+
+        GameObject go = Title.Node("InGameMenu", null);
+        go.SetActive(false);
+        go.AddComponent<Animator>();
+        GameObject canvas = Title.Node("MenuCanvas", go);
+        Title.Node("Neko", canvas).AddComponent<AudioSource>();
+        Title.Node("Header", canvas).AddComponent<MenuHeader>();
+        GameObject helper = Title.Node("Helper", canvas, true);
+        foreach (string entry in new[] { "Validate", "Back", "StartGame", "WaitingPlayer", "Zoom" })
+        {
+            ControlDisplay display = Title.Node(entry, helper, true).AddComponent<ControlDisplay>();
+            display.text = Title.Node("Text", display.gameObject).AddComponent<Text>();
+            display.image = Title.Node("Image", display.gameObject).AddComponent<Image>();
+        }
+        helper.AddComponent<MenuHelper>();
+        GameObject pause = Title.Node("PauseMenu", canvas, true);
+        pause.SetActive(false);
+        SubMenu pauseMenu = pause.AddComponent<SubMenu>();
+        InGameMenu menu = go.AddComponent<InGameMenu>();
+        pauseMenu.first = Title.Button(pause, "ReturnToGame", menu.OnReturnToGameClicked).gameObject;
+        Button toTitle = Title.Button(pause, "ReturnToTitle", menu.OnReturnToTitleClicked);
+        go.SetActive(true);
+        Engine.Frame();
+
+        Title.Press(KeyCode.Escape);
+        Assert.True(TimeManager.instance.paused);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(pause.activeSelf);
+        Title.Press(KeyCode.Backspace);
+        Engine.Frame();
+        Assert.False(canvas.activeSelf);
+        Assert.False(TimeManager.instance.paused);
+
+        Title.Press(KeyCode.Escape);
+        toTitle.onClick.Invoke();
+        Assert.True(DialogOpen);
+        ModalDialog.instance.GetChildComponent<Button>("Canvas/Yes").onClick.Invoke();
+        Title.Until(() => t != null && t.main.state == UIState.SHOWN);
+        Assert.Equal(0, GameManager.instance.GetNbPlayer());
+        Assert.Equal(0, GameManager.instance.initialController);
+    }
+
+    // One menu at a time: the next one shows only once the current is hidden, and input waits for it to be shown.
+    [Fact]
+    public void SubMenuShowsAfterTheMainMenuHidAndIgnoresInputMeanwhile()
+    {
+        Title t = Title.Boot();
+        Title.Select(t.Find("MainMenu/Parameters"));
+        Input.SetKey(KeyCode.Return, true);
+        Engine.Frame();
+        Input.SetKey(KeyCode.Return, false);
+        Input.SetKey(KeyCode.Backspace, true);
+        while (t.parameters.state != UIState.SHOWN)
+        {
+            Assert.True(t.root.locked);
+            Assert.False(t.parameters.gameObject.activeSelf && t.main.state != UIState.HIDDEN);
+            Engine.Frame();
+            Input.SetKey(KeyCode.Backspace, !Input.GetKey(KeyCode.Backspace));
+        }
+        Assert.Equal(1, t.root.stackCount);
+    }
+
+    // A slot's CANCEL first withdraws its player, then closes it; only then does CANCEL leave the character select.
+    [Fact]
+    public void CancelWithdrawsThePlayerThenClosesTheSlot()
+    {
+        Title t = Title.Boot();
+        Open(t, "MainMenu/Story", t.chara);
+        PlayerSelect one = t.chara.GetChildComponent<PlayerSelect>("PlayerSelect1");
+        Title.Press(KeyCode.Return);
+        Title.Press(KeyCode.Return);
+        Assert.Equal(1, GameManager.instance.GetNbPlayer());
+
+        Title.Press(KeyCode.Backspace);
+        Assert.Equal((true, false, 0), (one.opened, one.validated, GameManager.instance.GetNbPlayer()));
+        Title.Press(KeyCode.Backspace);
+        Assert.Equal((false, -1, 0), (one.opened, one.controller, one.character));
+        Assert.Equal(UIState.SHOWN, t.chara.state);
+        Title.Press(KeyCode.Backspace);
+        Title.Until(() => t.main.state == UIState.SHOWN);
+    }
+
+    // The dialog counts real time: while the game is paused, an unanswered question still times out as no.
+    [Fact]
+    public void DialogTimesOutWhilePaused()
+    {
+        Engine.Reset();
+        MainScene.Build();
+        Engine.Frame();
+        TimeManager.instance.paused = true;
+        bool refused = false;
+        ModalDialog.instance.Confirm("?", null, () => refused = true, 1f);
+        Engine.Frames(48);
+        Assert.False(refused);
+        Engine.Frames(3);
+        Assert.True(refused);
+        Assert.False(DialogOpen);
+    }
+}

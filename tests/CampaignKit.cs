@@ -1,4 +1,3 @@
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,7 +13,6 @@ static class CampaignKit
     // character given (controller 0 is the keyboard, then the gamepads).
     public static GameManager Launch(params int[] characters)
     {
-        ForgetLoads();
         GameManager manager = MainScene.Build();
         SceneManager.sceneLoaded += (scene, mode) => Fill(scene.name);
         Engine.Frames(100);
@@ -23,21 +21,6 @@ static class CampaignKit
         for (int i = 0; i < characters.Length; i++)
             manager.CreatePlayer(i, characters[i]);
         return manager;
-    }
-
-    // The game's scenes are static: those of an earlier test's run forget the loads it left pending
-    static void ForgetLoads()
-    {
-        BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-        FieldInfo operation = typeof(Scene).GetField("_operation", flags);
-        foreach (FieldInfo f in typeof(GameManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-        {
-            if (f.GetValue(null) is Scene scene)
-                operation.SetValue(scene, null);
-            else if (f.GetValue(null) is GameManager.Level[] levels)
-                foreach (GameManager.Level level in levels)
-                    operation.SetValue(level.scene, null);
-        }
     }
 
     static void Fill(string scene)
@@ -124,8 +107,7 @@ static class CampaignKit
         go.SetActive(true);
     }
 
-    // A level: a floor, the four spawns and one flower (SceneKit's); a tutorial level has a second flower and
-    // the sprite showing the LADDER key
+    // A level: a floor, the four spawns and one flower (SceneKit's)
     static T Level<T>() where T : BaseLevel
     {
         T level = SceneKit.Level<T>("Root");
@@ -136,6 +118,7 @@ static class CampaignKit
         return level;
     }
 
+    // A tutorial level has a second flower and the sprite showing the LADDER key
     static void Tuto()
     {
         GameObject root = Level<TutoLevel>().gameObject;

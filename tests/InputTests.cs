@@ -80,7 +80,6 @@ public class InputTests : IDisposable
         select.SetActive(false);
         UI("Text", select).AddComponent<TextMeshProUGUI>();
         ControlSelectMenu selectMenu = select.AddComponent<ControlSelectMenu>();
-        multi.firstMenu = selectMenu;
 
         GameObject control = UI("Control", menus);
         control.SetActive(false);
@@ -93,6 +92,7 @@ public class InputTests : IDisposable
 
         root.SetActive(true);
         Fader.instance.HideInstant();
+        multi.EnterRootMenu(selectMenu, false);
         Engine.Frames(10);
         SceneKit.Press(start);
         Engine.Frames(20);
@@ -157,8 +157,13 @@ public class InputTests : IDisposable
         MenuScrollViewButton[] rows = menu.GetComponentsInChildren<MenuScrollViewButton>();
         for (int i = 0; i < 3; i++)
             rows[i].below = rows[i + 1].gameObject;
+        // While the menu flips (locked), it takes no input.
+        menu.locked = true;
+        SceneKit.Press(KeyCode.DownArrow);
+        Engine.Frame();
         Assert.Equal(rows[0].gameObject, EventSystem.current.currentSelectedGameObject);
 
+        menu.locked = false;
         Input.SetKey(KeyCode.DownArrow, true);
         Engine.Frames(20);
         Assert.Equal(rows[1].gameObject, EventSystem.current.currentSelectedGameObject);

@@ -64,11 +64,17 @@ public static class MainScene
         manager.nbLifeCoop = 5;
         manager.avatarPrefabs = new[]
         {
-            AvatarPrefab<Kuku>("Praline"),
-            AvatarPrefab<Cuicui>("Vanille"),
-            AvatarPrefab<Reglisse>("Reglisse"),
-            AvatarPrefab<Jack>("Anis"),
+            AvatarPrefab<Kuku>(1),
+            AvatarPrefab<Cuicui>(2),
+            AvatarPrefab<Reglisse>(3),
+            AvatarPrefab<Jack>(4),
         };
+
+        // The project's layer collision settings: characters meet the terrain, not each other nor what they step on
+        int characters = LayerMask.NameToLayer("Character");
+        Physics2D.IgnoreLayerCollision(characters, characters);
+        Physics2D.IgnoreLayerCollision(characters, LayerMask.NameToLayer("Default"));
+        Physics2D.IgnoreLayerCollision(characters, LayerMask.NameToLayer("Stepable"));
 
         foreach (GameObject root in roots) root.SetActive(true);
         return manager;
@@ -104,68 +110,66 @@ public static class MainScene
         return sound;
     }
 
-    // An avatar prefab as the avatar's code looks it up: body, collider, pivot and sprite, sounds, power zones.
-    public static GameObject AvatarPrefab<T>(string name) where T : Avatar
+    // An avatar prefab as the avatar's code looks it up: physics box on "Character", pivot and sprite, the hit box
+    // "Body" tagged "Player", sounds, the power zones. 1 Praline/Kuku, 2 Vanille/Cuicui, 3 Réglisse, 4 Anis/Jack.
+    public static GameObject AvatarPrefab<T>(int character) where T : Avatar
     {
-        var go = new GameObject(name);
+        var go = new GameObject(typeof(T).Name);
         Engine.Prefab(go);
-        go.tag = "Player";
-        go.AddComponent<Rigidbody2D>().isKinematic = true;
-        go.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.9f);
+        Box(go, "Character", false);
+        go.AddComponent<Rigidbody2D>().gravityScale = 0f;
         go.AddComponent<Animator>();
-        GameObject pivot = Child("Pivot", go);
-        Child("Sprite", pivot).AddComponent<SpriteRenderer>();
+        Child("Sprite", Child("Pivot", go)).AddComponent<SpriteRenderer>();
         GameObject body = Child("Body", go);
-        body.layer = LayerMask.NameToLayer("Body");
-        body.AddComponent<BoxCollider2D>().isTrigger = true;
+        Box(body, "Body", true);
+        body.tag = "Player";
         foreach (string sound in new[] { "DeathSound", "AttackSound", "LadderSound", "FallSound", "PowerReadySound", "PowerUseSound" })
             AddSound(go, sound);
-        GameObject damage = Child("PowerDamageZone", go);
-        damage.AddComponent<CircleCollider2D>().isTrigger = true;
-        damage.SetActive(false);
-        if (typeof(T) == typeof(Jack))
-        {
-            GameObject flowers = Child("PowerFlowerZone", go);
-            flowers.AddComponent<CircleCollider2D>().isTrigger = true;
-            flowers.AddComponent<FlowerZone>();
-            flowers.SetActive(false);
-        }
+        GameObject zone = Child("PowerDamageZone", go);
+        zone.AddComponent<BoxCollider2D>().size = new Vector2(3f, 3f);
+        zone.GetComponent<BoxCollider2D>().isTrigger = true;
+        PowerDamageZone damage = zone.AddComponent<PowerDamageZone>();
+        damage.owner = go;
+        damage.damageType = character == 1 ? AttackType.KUKU_POWER : character == 3 ? AttackType.TWINS_POWER : AttackType.JACK_POWER;
+        zone.SetActive(false);
+        GameObject flowers = Child("PowerFlowerZone", go);
+        flowers.AddComponent<BoxCollider2D>().isTrigger = true;
+        flowers.AddComponent<FlowerZone>();
 
         T avatar = go.AddComponent<T>();
-        avatar.stickXAngleTolerance = 30f;
-        avatar.stickYAngleTolerance = 30f;
-        avatar.normalGroundVelocity = 6f;
-        avatar.normalGroundAcceleration = 60f;
-        avatar.normalGroundDeceleration = 60f;
-        avatar.normalAirVelocity = 5f;
-        avatar.normalAirAcceleration = 40f;
-        avatar.normalAirDeceleration = 40f;
-        avatar.mudGroundVelocity = 3f;
-        avatar.mudGroundAcceleration = 30f;
-        avatar.mudGroundDeceleration = 30f;
-        avatar.iceGroundVelocity = 6f;
-        avatar.iceGroundAcceleration = 10f;
-        avatar.iceGroundDeceleration = 5f;
+        avatar.stickXAngleTolerance = avatar.stickYAngleTolerance = 30f;
+        avatar.normalGroundVelocity = avatar.normalAirVelocity = 5f;
+        avatar.normalGroundAcceleration = avatar.normalGroundDeceleration = 100f;
+        avatar.normalAirAcceleration = avatar.normalAirDeceleration = 100f;
         avatar.gravity = 40f;
         avatar.maxFallVelocity = 15f;
-        avatar.ladderVelocity = 4f;
-        avatar.mercyTime = 2f;
+        avatar.ladderVelocity = 5f;
+        avatar.mercyTime = 1f;
         avatar.blinkPeriod = 0.1f;
         avatar.attackRange = 1f;
-        avatar.attackHeight = 0.5f;
-        avatar.attackWidth = 0.5f;
-        avatar.attackTime = 0.2f;
-        avatar.attackRecoveryTime = 0.1f;
+        avatar.attackWidth = 1f;
+        avatar.attackTime = 0.1f;
+        avatar.attackRecoveryTime = 0.2f;
+        avatar.stunTime = 0.5f;
+        avatar.deathDuration = 0.5f;
+        avatar.mudGroundVelocity = 3f;
+        avatar.mudGroundAcceleration = avatar.mudGroundDeceleration = 30f;
+        avatar.iceGroundVelocity = 5f;
+        avatar.iceGroundAcceleration = 10f;
+        avatar.iceGroundDeceleration = 5f;
         avatar.powerUpRollTime = 1f;
-        avatar.stunTime = 1f;
-        avatar.deathDuration = 1f;
-        avatar.nbFlowerForPowerCoop = 10;
+        avatar.nbFlowerForPowerCoop = avatar.nbFlowerForPowerTimeMatch = avatar.nbFlowerForPowerDeathMatch = 10;
         avatar.nbFlowerForPowerTuto = 3;
-        avatar.nbFlowerForPowerTimeMatch = 10;
-        avatar.nbFlowerForPowerDeathMatch = 10;
-        avatar.flowerLossCoop = 0.5f;
-        avatar.flowerLossTimeMatch = 0.5f;
-        avatar.flowerLossDeathMatch = 0.5f;
+        avatar.flowerLossCoop = avatar.flowerLossTimeMatch = avatar.flowerLossDeathMatch = 0.5f;
         return go;
+    }
+
+    // A 0.8 x 1.6 box, a character's size
+    static void Box(GameObject go, string layer, bool trigger)
+    {
+        BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+        box.size = new Vector2(0.8f, 1.6f);
+        box.isTrigger = trigger;
+        go.layer = LayerMask.NameToLayer(layer);
     }
 }

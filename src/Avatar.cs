@@ -1135,7 +1135,7 @@ public abstract class Avatar : Character, IAvatar, IPowerUpUser, IHurtable, ISte
                 {
                     self.player.LoseFlowersForSuperPower(self.flowerLossCoop);
                 }
-                else if (GameManager.instance.playMode == PlayMode.COOP)
+                else if (GameManager.instance.playMode == PlayMode.TIME_ATTACK)
                 {
                     self.player.LoseFlowersForSuperPower(self.flowerLossTimeMatch);
                 }

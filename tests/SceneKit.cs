@@ -136,34 +136,9 @@ static class SceneKit
     public static T Avatar<T>(GameObject parent, int character) where T : Avatar
     {
         Player player = GameManager.instance.CreatePlayer(0, character);
-        GameObject go = Character(parent, typeof(T).Name, 0f, 0f, "Player");
-        foreach (string s in new[] { "DeathSound", "AttackSound", "LadderSound", "FallSound", "PowerReadySound", "PowerUseSound" })
-            Sound(go, s);
-        // the power's zone, for those who have one (Kuku, Réglisse, Jack)
-        GameObject zone = Node("PowerDamageZone", go);
-        Box(zone, 3f, 3f, "Default", null, true);
-        PowerDamageZone damage = zone.AddComponent<PowerDamageZone>();
-        damage.owner = go;
-        damage.damageType = character == 1 ? AttackType.KUKU_POWER : character == 3 ? AttackType.TWINS_POWER : AttackType.JACK_POWER;
-        zone.SetActive(false);
-        Box(Node("PowerFlowerZone", go), 1f, 1f, "Default", null, true).gameObject.AddComponent<FlowerZone>();
-        T avatar = go.AddComponent<T>();
-        avatar.stickXAngleTolerance = avatar.stickYAngleTolerance = 30f;
-        avatar.normalGroundVelocity = avatar.normalAirVelocity = 5f;
-        avatar.normalGroundAcceleration = avatar.normalGroundDeceleration = 100f;
-        avatar.normalAirAcceleration = avatar.normalAirDeceleration = 100f;
-        avatar.gravity = 40f;
-        avatar.maxFallVelocity = 15f;
-        avatar.ladderVelocity = 5f;
-        avatar.mercyTime = 1f;
-        avatar.blinkPeriod = 0.1f;
-        avatar.attackRange = 1f;
-        avatar.attackWidth = 1f;
-        avatar.attackTime = 0.1f;
-        avatar.attackRecoveryTime = 0.2f;
-        avatar.stunTime = 0.5f;
-        avatar.deathDuration = 0.5f;
-        go.SetActive(true);
+        GameObject go = Object.Instantiate(MainScene.AvatarPrefab<T>(character), parent.transform);
+        go.name = typeof(T).Name;
+        T avatar = go.GetComponent<T>();
         player.avatarGameObject = go;
         player.avatarComponent = avatar;
         avatar.player = player;

@@ -9,20 +9,10 @@ using static SceneKit;
 // them (HUD, pools, arenas with their spawns, floor and flowers). A level's floor top is at 0.5, spawns at x -4, 0, 4, 8.
 static class VersusKit
 {
+    // The main scene built and started (after Engine.Reset), waiting in "PressStart"
     public static GameManager Launch()
     {
-        Engine.Reset();
         GameManager manager = MainScene.Build();
-        // the avatars as the game's power-ups and shooters meet them: the physics box on "Character", meeting only
-        // the terrain, and the hit box "Body" tagged "Player"
-        int layer = LayerMask.NameToLayer("Character");
-        foreach (GameObject prefab in manager.avatarPrefabs)
-        {
-            prefab.layer = layer;
-            prefab.transform.Find("Body").tag = "Player";
-        }
-        Physics2D.IgnoreLayerCollision(layer, layer);
-        Physics2D.IgnoreLayerCollision(layer, LayerMask.NameToLayer("Default"));
         SceneManager.sceneLoaded += (scene, mode) => Fill(scene.name);
         Engine.Frames(100);
         manager.playDuration = 30f;
@@ -39,6 +29,7 @@ static class VersusKit
         manager.GoToLevel(mode == PlayMode.COOP ? GameManager.firstSwampLevel : 0);
         for (int i = 0; i < 300 && (BaseLevel.current == null || !BaseLevel.current.playing); i++)
             Engine.Frame();
+        Engine.Frames(2); // the avatars end their appearing
         return BaseLevel.current;
     }
 
@@ -47,15 +38,16 @@ static class VersusKit
         if (scene == "Game")
             Game();
         else if (scene == "Level_Swamp_1")
-            Arena<Level>();
+            Arena<Level>(scene);
         else if (scene.StartsWith("Level_TimeAttack_"))
-            Arena<TimeAttackLevel>().countDownTime = 0.1f;
+            Arena<TimeAttackLevel>(scene).countDownTime = 0.1f;
         else if (scene.StartsWith("Level_DeathMatch_"))
-            Arena<DeathMatchLevel>().countDownTime = 0.1f;
+            Arena<DeathMatchLevel>(scene).countDownTime = 0.1f;
         else
             Scenes.Fill(scene);
     }
 
+    // "Game": the power managers, the pools, the HUD (co-op and versus player HUDs, count-down, timer shown by it)
     static void Game()
     {
         GameObject game = Node("Gameplay");
@@ -108,18 +100,22 @@ static class VersusKit
             hud.powerUpSprites[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
     }
 
-    // An arena "Root": a long floor, four registered spawns, flowers at x -2, 2 and 12
-    static T Arena<T>() where T : BaseLevel
+    // An arena "Root" with its music: a long floor, four registered spawns, flowers at x -2, 2 and 12, power-up spawns
+    // at -6 and 6 (unused until the level is given a maximum)
+    static T Arena<T>(string scene) where T : BaseLevel
     {
         GameObject root = Node("Root");
         root.SetActive(false);
         Floor(root, 0f, 0f, 30f);
         for (int i = 0; i < 4; i++)
-            Node("Spawn" + (i + 1), root, -4f + 4f * i, 0.96f).AddComponent<Register>();
+            Node("Spawn" + (i + 1), root, -4f + 4f * i, 1.31f).AddComponent<Register>();
         Flower(root, -2f);
         Flower(root, 2f);
         Flower(root, 12f);
+        Node("PowerUpSpawn", root, -6f, 1f).tag = "PowerUpSpawn";
+        Node("PowerUpSpawn", root, 6f, 1f).tag = "PowerUpSpawn";
         T level = root.AddComponent<T>();
+        level.loop = AudioClip.Create(scene, 44100, 1, 44100, false);
         root.SetActive(true);
         return level;
     }
@@ -186,6 +182,7 @@ static class VersusKit
             bomb.radius = 2f;
             bomb.explodeDuration = 0.1f;
         });
+        Pool(parent, "PowerUp", 2, go => PowerUpParts(go));
     }
 
     static void Pool(GameObject parent, string name, int nb, System.Action<GameObject> make)
@@ -211,13 +208,19 @@ static class VersusKit
     {
         GameObject go = Node("PowerUp", parent, x, 1f);
         go.SetActive(false);
+        PowerUp powerUp = PowerUpParts(go);
+        powerUp.forcedType = type;
+        go.SetActive(true);
+        return powerUp;
+    }
+
+    static PowerUp PowerUpParts(GameObject go)
+    {
         Box(go, 0.5f, 0.5f, "Default", null, true);
         go.AddComponent<Animator>();
         Sounds(go, "GetSound", "LaughSound");
         PowerUp powerUp = go.AddComponent<PowerUp>();
-        powerUp.forcedType = type;
         powerUp.disappearTime = powerUp.tauntTime = 0.1f;
-        go.SetActive(true);
         return powerUp;
     }
 
@@ -235,7 +238,7 @@ static class VersusKit
     public static Avatar Place(int id, float x)
     {
         Avatar avatar = Avatar(id);
-        avatar.position = new Vector2(x, 0.95f);
+        avatar.position = new Vector2(x, 1.31f);
         return avatar;
     }
 
@@ -244,12 +247,16 @@ static class VersusKit
     {
         KeyCode arrow = direction > 0f ? KeyCode.RightArrow : KeyCode.LeftArrow;
         string axis = "Joystick" + controller + "Axis1";
-        Input.SetKey(arrow, controller == 0);
-        Input.SetAxis(axis, controller == 0 ? 0f : direction);
+        if (controller == 0)
+            Input.SetKey(arrow, true);
+        else
+            Input.SetAxis(axis, direction);
         for (int i = 0; i < 200 && !done(); i++)
             Engine.Frame();
-        Input.SetKey(arrow, false);
-        Input.SetAxis(axis, 0f);
+        if (controller == 0)
+            Input.SetKey(arrow, false);
+        else
+            Input.SetAxis(axis, 0f);
         Engine.Frames(5);
     }
 }

@@ -1,4 +1,7 @@
+using TMPro;
 using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static SceneKit;
@@ -11,8 +14,10 @@ public class VersusTests
     static void Ladder(int controller, float direction)
     {
         KeyCode arrow = direction > 0f ? KeyCode.UpArrow : KeyCode.DownArrow;
-        Input.SetKey(arrow, controller == 0);
-        Input.SetAxis("Joystick1Axis2", controller == 0 ? 0f : -direction);
+        if (controller == 0)
+            Input.SetKey(arrow, true);
+        else
+            Input.SetAxis("Joystick1Axis2", -direction);
         Press(controller == 0 ? KeyCode.Space : KeyCode.Joystick1Button0);
         Engine.Frame();
         Input.SetKey(arrow, false);
@@ -32,6 +37,7 @@ public class VersusTests
     [Fact]
     public void C2_LadderBuiltAboveOrBelow_RefusedInTheAirOrUnderABlock()
     {
+        Engine.Reset();
         GameManager manager = Launch();
         Play(manager, PlayMode.COOP, 1, 2);
         Avatar(0).position = new Vector2(-4f, 3f);
@@ -67,6 +73,7 @@ public class VersusTests
     [Fact]
     public void C4_CoopFlowersStayClaimed_AFlowerEaterWiltsThem()
     {
+        Engine.Reset();
         GameManager manager = Launch();
         Play(manager, PlayMode.COOP, 1, 2);
         Avatar kuku = Place(0, -4f), cuicui = Place(1, 0f);
@@ -83,10 +90,12 @@ public class VersusTests
         Assert.False(Flower(-2f).isFlowered);
     }
 
-    // C4: in versus a flower is stolen from another player, but claiming one's own again gives nothing.
+    // C4: in versus a flower is stolen from another player, but claiming one's own again gives nothing; a death in
+    // time attack costs the time attack share of the gauge.
     [Fact]
     public void C4_VersusFlowersAreStolenNotReclaimed()
     {
+        Engine.Reset();
         GameManager manager = Launch();
         Play(manager, PlayMode.TIME_ATTACK, 1, 2);
         Avatar kuku = Place(0, -4f), cuicui = Place(1, 0f);
@@ -96,12 +105,19 @@ public class VersusTests
 
         Assert.Equal(1, Flower(2f).character);
         Assert.Equal((2, kuku.nbFlowerForPowerTimeMatch), (kuku.player.nbFlowerForSuperPower, kuku.player.nbRequiredFlowerForSuperPower));
+
+        kuku.flowerLossTimeMatch = 0.1f;
+        Trap(-10f);
+        Place(0, -10f);
+        Engine.Frames(5);
+        Assert.Equal(1, kuku.player.nbFlowerForSuperPower);
     }
 
     // C6: a power-up is picked up unless one is held, rolls on the HUD, then fires a missile that kills ahead.
     [Fact]
     public void C6_APowerUpPickedUpRollsOnTheHudThenFiresAMissile()
     {
+        Engine.Reset();
         GameManager manager = Launch();
         Play(manager, PlayMode.COOP, 1);
         Avatar kuku = Place(0, -4f);
@@ -131,6 +147,7 @@ public class VersusTests
     [Fact]
     public void C6_AMineLiesOnTheFloor_ABombExplodesAroundIt()
     {
+        Engine.Reset();
         GameManager manager = Launch();
         Play(manager, PlayMode.COOP, 1);
         Avatar kuku = Place(0, -4f);
@@ -153,10 +170,11 @@ public class VersusTests
         Assert.Null(Pool.GetPool("Bomb").GetOldest()); // exploded, back in its pool
     }
 
-    // C6: of a group of power-ups one is real: the others laugh when touched, and vanish once it is taken.
+    // C6: of a group of power-ups one is real: once it is taken the fakes vanish.
     [Fact]
     public void C6_OnceTheRealPowerUpOfAGroupIsTakenTheFakesVanish()
     {
+        Engine.Reset();
         GameManager manager = Launch();
         Play(manager, PlayMode.COOP, 1);
         GameObject root = BaseLevel.current.gameObject;
@@ -170,5 +188,217 @@ public class VersusTests
         Assert.Equal(PowerUpType.BOMB, Avatar(0).player.powerUp);
         foreach (PowerUp powerUp in group.powerUps)
             Assert.False(powerUp.gameObject.activeSelf);
+    }
+
+    // C8: after the count-down, a death match HUD shows the player's lives, flower gauge and power-up as they change
+    // (a death with lives left costs half the gauge, not the power-up).
+    [Fact]
+    public void C8_TheHudFollowsLivesGaugeAndPowerUpAfterTheCountDown()
+    {
+        Engine.Reset();
+        GameManager manager = Launch();
+        manager.initialNbLife = 2;
+        Play(manager, PlayMode.DEATH_MATCH, 1, 2);
+        Assert.True(Hud<Animator>("HudCountDown").GetCurrentAnimatorStateInfo(0).IsName("CountDown"));
+        TextMeshProUGUI lives = Hud<TextMeshProUGUI>("VersusHud/PlayerHud1/Opened/LifeNum");
+        Image gauge = Hud<Image>("VersusHud/PlayerHud1/Opened/PowerGauge");
+        Image slot = Hud<Image>("VersusHud/PlayerHud1/Opened/PowerUpScale/PowerUp");
+        Assert.Equal(("2", 0f, false), (lives.text, gauge.fillAmount, slot.enabled));
+
+        GameObject root = BaseLevel.current.gameObject;
+        Place(0, -2f);
+        PowerUp(root, -2f, PowerUpType.MISSILE);
+        Engine.Frames(5);
+        Assert.Equal(("2", 0.1f, true), (lives.text, gauge.fillAmount, slot.enabled));
+
+        Trap(-10f);
+        Place(0, -10f);
+        Engine.Frames(80);
+        Assert.Equal(("1", 0f, true), (lives.text, gauge.fillAmount, slot.enabled));
+        Press(KeyCode.C);
+        Engine.Frame();
+        Assert.False(slot.enabled);
+    }
+
+    // A trap on the floor at x, killing who walks into it
+    static void Trap(float x)
+    {
+        GameObject trap = Node("Trap", BaseLevel.current.gameObject, x, 1f);
+        Box(trap, 1f, 1f, "Default", null, true);
+        trap.AddComponent<Trap>();
+    }
+
+    static void Until(System.Func<bool> done)
+    {
+        for (int i = 0; i < 500 && !done(); i++)
+            Engine.Frame();
+        Assert.True(done());
+    }
+
+    // D3: when the time shown by the HUD runs out (each player's HUD counting its flowers), the players with the most flowers win together; then "VersusEnd".
+    [Fact]
+    public void D3_TimeAttackScoresFlowersWhenTheTimeRunsOut_TiesWinTogether()
+    {
+        Engine.Reset();
+        GameManager manager = Launch();
+        manager.playDuration = 2f;
+        Play(manager, PlayMode.TIME_ATTACK, 1, 2, 3);
+        HudCountDown.instance.ShowTimer(); // the count-down clip's last event
+        Place(0, -2f);
+        Place(1, 2f);
+        Place(2, 6f);
+        Engine.Frames(5);
+        Assert.Equal("<mspace=2.5em>00:02</mspace>", Hud<TextMeshProUGUI>("Timer/Text").text);
+        Assert.Equal("1", Hud<TextMeshProUGUI>("VersusHud/PlayerHud1/Opened/LifeNum").text); // its flowers
+
+        Until(() => SceneManager.GetActiveScene().name == "VersusEnd");
+        Assert.Equal((1, true), (manager.GetPlayer(0).score, manager.GetPlayer(0).isWinner));
+        Assert.Equal((1, true), (manager.GetPlayer(1).score, manager.GetPlayer(1).isWinner));
+        Assert.Equal((0, false), (manager.GetPlayer(2).score, manager.GetPlayer(2).isWinner));
+        Assert.True(Achieved("ACH_VERSUS"));
+    }
+
+    // D4: each player spends its own lives; one with none left stays dead; the last one standing wins.
+    [Fact]
+    public void D4_DeathMatchLastOneStandingWins()
+    {
+        Engine.Reset();
+        GameManager manager = Launch();
+        manager.initialNbLife = 1;
+        Play(manager, PlayMode.DEATH_MATCH, 1, 2);
+        Trap(-10f);
+        Place(0, -10f);
+        Engine.Frames(60);
+        Assert.Equal((0, 1), (manager.GetPlayer(0).nbLife, manager.GetPlayer(1).nbLife));
+        Assert.True(Avatar(0).gameObject.activeSelf);
+
+        Engine.Frames(100); // out of the mercy time
+        Place(0, -10f);
+        Engine.Frames(60);
+        Assert.True(manager.GetPlayer(0).isDead);
+        Assert.False(Avatar(0).gameObject.activeSelf);
+
+        Until(() => SceneManager.GetActiveScene().name == "VersusEnd");
+        Assert.Equal((false, true), (manager.GetPlayer(0).isWinner, manager.GetPlayer(1).isWinner));
+        Assert.True(Achieved("ACH_VERSUS"));
+    }
+
+    // D3, D4: a versus arena puts power-ups from their pool on its spawn points, never more than its maximum at once.
+    [Fact]
+    public void D3_D4_TheArenaSpawnsPowerUpsUpToItsMaximum()
+    {
+        Engine.Reset();
+        GameManager manager = Launch();
+        VersusLevel level = (VersusLevel)Play(manager, PlayMode.DEATH_MATCH, 1, 2);
+        level.maxPowerUp = 1;
+        level.powerUpSpawnMinTime = level.powerUpSpawnMaxTime = 0.2f;
+        Pool pool = Pool.GetPool("PowerUp");
+        Engine.Frames(50);
+        Assert.Equal(1, pool.nb - pool.GetNbAvailable());
+
+        Place(0, pool.GetOldest().transform.position.x);
+        Engine.Frames(50);
+        Assert.NotEqual(PowerUpType.NONE, manager.GetPlayer(0).powerUp);
+        Assert.Equal(1, pool.nb - pool.GetNbAvailable());
+        Assert.Contains(pool.GetOldest().transform.position.x, new[] { -6f, 6f });
+    }
+
+    // F3: losing the focus, or the Steam overlay, stops the game's time; the overlay also pauses the sound.
+    [Fact]
+    public void F3_FocusLossOrTheSteamOverlayPauseTheGame()
+    {
+        Engine.Reset();
+        GameManager manager = Launch();
+        Play(manager, PlayMode.COOP, 1);
+        Avatar kuku = Place(0, -4f);
+        Engine.Broadcast("OnApplicationFocus", false);
+        Walk(0, 1f, () => false);
+        Assert.Equal((0f, -4f), (Time.timeScale, kuku.position.x));
+
+        Engine.Broadcast("OnApplicationFocus", true);
+        Steamworks.SteamUtils.SetOverlayActive(true);
+        Walk(0, 1f, () => false);
+        Assert.Equal((0f, true), (Time.timeScale, AudioListener.pause));
+        Assert.True(kuku.position.x < -3.9f);
+
+        Steamworks.SteamUtils.SetOverlayActive(false);
+        Walk(0, 1f, () => kuku.position.x > -3f);
+        Assert.Equal((1f, false), (Time.timeScale, AudioListener.pause));
+    }
+
+    static void Open(Title t, string button, SubMenu menu)
+    {
+        Title.Select(t.Find(button));
+        Title.Press(KeyCode.Return);
+        Title.Until(() => menu.state == UIState.SHOWN);
+    }
+
+    // The title (MenuKit's), arenas filled as they load, the versus menu's Start: its character select shown. With
+    // music, the menus are given theirs and the main menu shown again to play its own.
+    static Title VersusCharaSelect(bool music = false)
+    {
+        Title t = Title.Boot();
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name == "Game" || scene.name.StartsWith("Level_"))
+                Fill(scene.name);
+        };
+        if (music)
+        {
+            t.main.musics.menuLoop = AudioClip.Create("Title", 44100, 1, 44100, false);
+            t.main.musics.charaSelectLoop = AudioClip.Create("CharaSelect", 44100, 1, 44100, false);
+            Open(t, "MainMenu/Parameters", t.parameters);
+            Title.Press(KeyCode.Backspace);
+            Title.Until(() => t.main.state == UIState.SHOWN);
+        }
+        Open(t, "MainMenu/Versus", t.versus);
+        Open(t, "VersusMenu/Start", t.chara);
+        return t;
+    }
+
+    // Each controller's START opens a slot, its SUBMIT validates the character offered; the first START then starts
+    static void JoinAndStart(params int[] controllers)
+    {
+        foreach (int c in controllers)
+            Title.Press(c == 0 ? KeyCode.Return : KeyCode.Joystick1Button7 + (c - 1) * 20);
+        foreach (int c in controllers)
+            Title.Press(c == 0 ? KeyCode.Return : KeyCode.Joystick1Button0 + (c - 1) * 20);
+        Title.Press(KeyCode.Return);
+        Title.Until(() => BaseLevel.current != null && BaseLevel.current.playing);
+    }
+
+    // D2: three players join the versus character select, each with its own character, and play a random arena.
+    [Fact]
+    public void D2_ThreePlayersJoinTheVersusCharacterSelectAndPlayARandomArena()
+    {
+        Engine.Reset();
+        VersusCharaSelect();
+        JoinAndStart(0, 1, 2);
+
+        GameManager manager = GameManager.instance;
+        Assert.Equal(manager.levels[manager.firstLevel].scene.name, SceneManager.GetActiveScene().name);
+        Assert.IsType<TimeAttackLevel>(BaseLevel.current);
+        for (int i = 0; i < 3; i++)
+            Assert.Equal((i, i + 1, true), (manager.GetPlayer(i).controller, manager.GetPlayer(i).character, Avatar(i).gameObject.activeSelf));
+    }
+
+    // F4: the character select's music crossfades from the title's; the arena's music then takes over.
+    [Fact]
+    public void F4_MusicCrossfadesFromTheTitleToTheCharacterSelectThenTheArenaTakesOver()
+    {
+        Engine.Reset();
+        Title t = VersusCharaSelect(true);
+        MusicManager music = MusicManager.instance;
+        AudioMixer mixer = music.snapshot1.audioMixer;
+        Assert.Equal((music.snapshot2, MenuSoundManager.instance.fadeTime), (mixer.currentSnapshot, mixer.transitionTime));
+        Assert.Equal((t.main.musics.menuLoop, true), (music.loopSource1.clip, music.loopSource1.isPlaying));
+        Assert.Equal((t.main.musics.charaSelectLoop, true), (music.loopSource2.clip, music.loopSource2.isPlaying));
+        Engine.Frames(60);
+        Assert.False(music.loopSource1.isPlaying);
+
+        JoinAndStart(0, 1);
+        Assert.Equal((music.snapshot1, 0f), (mixer.currentSnapshot, mixer.transitionTime));
+        Assert.Equal((BaseLevel.current.loop, true), (music.loopSource1.clip, music.loopSource1.isPlaying));
+        Assert.False(music.loopSource2.isPlaying);
     }
 }

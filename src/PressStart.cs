@@ -1,47 +1,16 @@
 using UnityEngine;
 
 // Root of the "PressStart" scene: START on any controller goes to the title, whose menus then follow that controller.
-public class PressStart : PeldariaBehaviour, IRoot
+public class PressStart : PressButtonRoot
 {
-    private bool _waiting;
-
-    public void PreKick()
+    protected override GameButton button
     {
-        Gradient2DRenderer.enable = false;
+        get { return GameButton.START; }
     }
 
-    public void Kick()
+    protected override void Leave(int controller)
     {
-        TimeManager.instance.locked = false;
-        _waiting = true;
-    }
-
-    public void Halt()
-    {
-        _waiting = false;
-    }
-
-    private void Update()
-    {
-        if (!_waiting)
-            return;
-
-        int controller = InputManager.instance.AnyButtonWentDown(GameButton.START);
-        if (controller < 0)
-            return;
-
-        _waiting = false;
         GameManager.instance.initialController = controller;
         GameManager.instance.GoToTitle();
-    }
-
-    GameObject IRoot.gameObject
-    {
-        get { return gameObject; }
-    }
-
-    Transform IRoot.transform
-    {
-        get { return transform; }
     }
 }

@@ -3,13 +3,12 @@ using TMPro;
 
 // Root of the "TimeDisplay" scene, after the ending's credits: the time spent in each world, the deaths,
 // the continues and the cheat; SUBMIT goes back to the title.
-public class TimeDisplay : PeldariaBehaviour, IRoot
+public class TimeDisplay : PressButtonRoot
 {
     private TextMeshProUGUI[] _times;
     private TextMeshProUGUI _deaths;
     private TextMeshProUGUI _continues;
     private GameObject _cheat;
-    private bool _waiting;
 
     protected override void Awake()
     {
@@ -50,40 +49,5 @@ public class TimeDisplay : PeldariaBehaviour, IRoot
 
         int seconds = (int)time;
         return (seconds / 60).ToString("00") + ":" + (seconds % 60).ToString("00");
-    }
-
-    public void PreKick()
-    {
-        Gradient2DRenderer.enable = false;
-    }
-
-    public void Kick()
-    {
-        TimeManager.instance.locked = false;
-        _waiting = true;
-    }
-
-    public void Halt()
-    {
-        _waiting = false;
-    }
-
-    private void Update()
-    {
-        if (_waiting && InputManager.instance.AnyButtonWentDown(GameButton.SUBMIT) >= 0)
-        {
-            _waiting = false;
-            GameManager.instance.GoToTitle();
-        }
-    }
-
-    GameObject IRoot.gameObject
-    {
-        get { return gameObject; }
-    }
-
-    Transform IRoot.transform
-    {
-        get { return transform; }
     }
 }

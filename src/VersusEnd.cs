@@ -2,10 +2,9 @@ using UnityEngine;
 
 // Root of the "VersusEnd" scene: each player's image with its score (time attack) and cup, the winners' victory;
 // SUBMIT goes back to the title.
-public class VersusEnd : PeldariaBehaviour, IRoot
+public class VersusEnd : PressButtonRoot
 {
     private PlayerImage[] _playerImages;
-    private bool _waiting;
 
     protected override void Awake()
     {
@@ -51,40 +50,5 @@ public class VersusEnd : PeldariaBehaviour, IRoot
                     image.HalfCup();
             }
         }
-    }
-
-    public void PreKick()
-    {
-        Gradient2DRenderer.enable = false;
-    }
-
-    public void Kick()
-    {
-        TimeManager.instance.locked = false;
-        _waiting = true;
-    }
-
-    public void Halt()
-    {
-        _waiting = false;
-    }
-
-    private void Update()
-    {
-        if (_waiting && InputManager.instance.AnyButtonWentDown(GameButton.SUBMIT) >= 0)
-        {
-            _waiting = false;
-            GameManager.instance.GoToTitle();
-        }
-    }
-
-    GameObject IRoot.gameObject
-    {
-        get { return gameObject; }
-    }
-
-    Transform IRoot.transform
-    {
-        get { return transform; }
     }
 }

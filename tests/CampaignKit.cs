@@ -205,7 +205,7 @@ static class CampaignKit
     }
 
     // The map: a dot for the tutorial, then a one-dot path per world 2 units apart; the four characters' tokens
-    static void Map()
+    public static Map Map()
     {
         GameObject root = Node("Root");
         root.SetActive(false);
@@ -229,6 +229,7 @@ static class CampaignKit
         map.characterVelocity = 10f;
         map.goDelay = map.goTime = 0.2f;
         root.SetActive(true);
+        return map;
     }
 
     static MapDot Dot(GameObject root, int position)

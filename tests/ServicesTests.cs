@@ -28,27 +28,7 @@ public class ServicesTests
         Launch();
         Assert.Equal(0, SaveManager.Save);
 
-        GameObject root = new GameObject("Root");
-        root.SetActive(false);
-        root.AddComponent<Animator>();
-        root.AddComponent<AudioSource>();
-        GameObject canvas = Child("Canvas", root);
-        canvas.AddComponent<Canvas>();
-        Child("Text", Child("Helper", canvas)).AddComponent<TextMeshProUGUI>();
-        Map map = root.AddComponent<Map>();
-        map.characterVelocity = 5f;
-        map.tutoPoint = Dot(root, 0);
-        map.swampPaht = new[] { Dot(root, 1) };
-        map.castlePaht = new[] { Dot(root, 2) };
-        map.pyramidPaht = new[] { Dot(root, 3) };
-        map.icePaht = new[] { Dot(root, 4) };
-        map.forestPaht = new[] { Dot(root, 5) };
-        map.towerPaht = new[] { Dot(root, 6) };
-        map.praline = Child("Praline", root).transform;
-        map.vanille = Child("Vanille", root).transform;
-        map.anis = Child("Anis", root).transform;
-        map.reglisse = Child("Reglisse", root).transform;
-        root.SetActive(true);
+        Map map = CampaignKit.Map();
         Engine.Frame();
 
         map.Kick();
@@ -86,15 +66,6 @@ public class ServicesTests
         Title.Press(KeyCode.Joystick1Button0);
         Title.Press(KeyCode.Joystick1Button7);
         Title.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Intro");
-    }
-
-    static MapDot Dot(GameObject parent, float x)
-    {
-        GameObject go = Child("Dot", parent);
-        go.transform.position = new Vector3(x, 0f, 0f);
-        go.AddComponent<Animator>();
-        go.AddComponent<AudioSource>();
-        return go.AddComponent<MapDot>();
     }
 
     static bool Achieved(string name)

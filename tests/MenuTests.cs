@@ -99,6 +99,18 @@ public class MenuTests
         Title.Until(() => t.main.state == UIState.SHOWN);
     }
 
+    // A5: the how-to-play page shows the glyphs of the controller last used.
+    [Fact]
+    public void HowToPlayFollowsTheLastControllerUsed()
+    {
+        Title t = Title.Boot();
+        Open(t, "MainMenu/HowToPlay", t.Find("HowToPlay").GetComponent<SubMenu>());
+        Title.Press(KeyCode.Joystick2Button3);
+        Assert.Equal(2, InputDisplay.controller);
+        Title.Press(KeyCode.X);
+        Assert.Equal(0, InputDisplay.controller);
+    }
+
     // B1: START opens a slot per controller, left/right skips characters taken, SUBMIT creates the player,
     // a third controller finds no slot in co-op, START starts the story's intro.
     [Fact]

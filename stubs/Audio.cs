@@ -7,21 +7,15 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        int _samples, _channels, _frequency;
+        int _samples, _frequency;
 
         AudioClip() { }
 
         // A clip of lengthSamples samples per channel at frequency Hz (the host makes its sounds with it).
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, _samples = lengthSamples, _channels = channels, _frequency = frequency };
+            return new AudioClip { name = name, _samples = lengthSamples, _frequency = frequency };
         }
-
-        public int samples { get { return _samples; } }
-
-        public int channels { get { return _channels; } }
-
-        public int frequency { get { return _frequency; } }
 
         // In seconds.
         public float length { get { return _frequency > 0 ? (float)_samples / _frequency : 0f; } }

@@ -45,12 +45,6 @@ namespace UnityEngine
             Engine.DestroyLater(o, t);
         }
 
-        public static void DestroyImmediate(Object o)
-        {
-            if (IsNull(o)) return;
-            Engine.DestroyNow(o);
-        }
-
         public static void DontDestroyOnLoad(Object o)
         {
             GameObject go = o as GameObject ?? (o as Component)?.gameObject;
@@ -78,11 +72,6 @@ namespace UnityEngine
             return (T)Engine.Clone(original, null, position, rotation);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Engine.Clone(original, parent, position, rotation);
-        }
-
         public static T FindObjectOfType<T>() where T : Object
         {
             foreach (T t in Engine.Live<T>()) return t;
@@ -101,8 +90,6 @@ namespace UnityEngine
         internal bool _activeSelf = true;
         internal bool _asset;
         internal int _scene;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, typeof(Transform)) { }
 
@@ -123,7 +110,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf { get { return _activeSelf; } }
-        public bool isStatic { get; set; }
 
         public bool activeInHierarchy
         {
@@ -137,8 +123,6 @@ namespace UnityEngine
         }
 
         public Scene scene { get { return new Scene(transform.root.gameObject._scene); } }
-
-        public GameObject gameObject { get { return this; } }
 
         public bool CompareTag(string t) { return tag == t; }
 
@@ -171,7 +155,7 @@ namespace UnityEngine
             Component c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type needed in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                foreach (Type needed in new[] { r.m_Type0, r.m_Type1 })
                 {
                     if (needed == typeof(RectTransform) && !(transform is RectTransform)) SwapToRectTransform();
                     else if (needed != null && !needed.IsAbstract && GetComponent(needed) == null) AddComponent(needed);
@@ -266,33 +250,12 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            GetComponentsInParent(includeInactive, list);
-            return list.ToArray();
-        }
-
         public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
             for (Transform t = transform; t != null; t = t.parent)
                 if (includeInactive || t.gameObject.activeInHierarchy)
                     results.AddRange(t.gameObject.GetComponents<T>());
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject go in Engine.Objects())
-                if (go.name == name && go.activeInHierarchy) return go;
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in Engine.Objects())
-                if (go.tag == tag && go.activeInHierarchy) return go;
-            return null;
         }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
@@ -318,24 +281,19 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return _gameObject; } }
         public Transform transform { get { return _gameObject.transform; } }
-        public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
 
         public bool CompareTag(string t) { return _gameObject.CompareTag(t); }
 
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
         public void GetComponents<T>(List<T> results) { _gameObject.GetComponents(results); }
         public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return _gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { _gameObject.GetComponentsInChildren(includeInactive, results); }
         public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return _gameObject.GetComponentsInParent<T>(includeInactive); }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform _parent;
         internal readonly List<Transform> _children = new List<Transform>();
@@ -363,10 +321,6 @@ namespace UnityEngine
 
         public Transform GetChild(int index) { return _children[index]; }
 
-        public IEnumerator GetEnumerator() { return _children.ToArray().GetEnumerator(); }
-
-        public void SetParent(Transform p) { SetParent(p, true); }
-
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == _parent) return;
@@ -388,8 +342,6 @@ namespace UnityEngine
             bool after = gameObject.activeInHierarchy;
             if (before != after) Engine.Activation(gameObject, after);
         }
-
-        public int GetSiblingIndex() { return _parent == null ? 0 : _parent._children.IndexOf(this); }
 
         public void SetSiblingIndex(int index)
         {
@@ -443,13 +395,6 @@ namespace UnityEngine
             set { _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); } }
-
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             return position + rotation * Vector3.Scale(p, lossyScale);
@@ -461,14 +406,6 @@ namespace UnityEngine
             Vector3 local = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
-
-        public void Translate(Vector3 translation) { position += translation; }
-
-        public void Translate(float x, float y, float z) { position += new Vector3(x, y, z); }
-
-        public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
-
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
     }
 
     // Anchors are not modelled: anchoredPosition is the local position, the rect is sizeDelta around the pivot.
@@ -534,37 +471,10 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            var co = new Coroutine(this, routine);
+            var co = new Coroutine(routine);
             _coroutines.Add(co);
             co.Advance();
             return co;
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in _coroutines)
-                if (co.Runs(routine)) co.done = true;
-        }
-
-        public void StopCoroutine(Coroutine co)
-        {
-            if (co != null) co.done = true;
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine co in _coroutines) co.done = true;
-        }
-
-        public void Invoke(string methodName, float time)
-        {
-            StartCoroutine(InvokeLater(methodName, time));
-        }
-
-        IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Engine.Call(this, methodName, new object[0]);
         }
     }
 
@@ -572,67 +482,32 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitUntil : YieldInstruction
-    {
-        internal readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-    }
-
     // A running coroutine: a stack of enumerators stepped once per frame after Update.
     public sealed class Coroutine : YieldInstruction
     {
-        readonly MonoBehaviour _owner;
         readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         object _wait;
-        float _until;
         internal bool done;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+        internal Coroutine(IEnumerator routine)
         {
-            _owner = owner;
             _stack.Push(routine);
         }
-
-        internal bool Runs(IEnumerator routine) { return _stack.Contains(routine); }
 
         bool Waiting()
         {
             switch (_wait)
             {
-                case WaitForSeconds w: return Time.time < _until;
-                case WaitForSecondsRealtime w: return Time.unscaledTime < _until;
-                case WaitUntil w: return !w.predicate();
                 case AsyncOperation op: return !op.isDone;
                 case Coroutine co: return !co.done;
                 default: return false;
             }
         }
 
-        // Steps the coroutine; the fixed pass only resumes those waiting for the fixed update.
-        internal void Advance(bool fixedPass = false)
+        // Steps the coroutine, unless what it waits for is not over.
+        internal void Advance()
         {
             if (done) return;
-            if (fixedPass != (_wait is WaitForFixedUpdate)) return;
             if (Waiting()) return;
             _wait = null;
             while (_stack.Count > 0)
@@ -650,8 +525,6 @@ namespace UnityEngine
                     continue;
                 }
                 _wait = current;
-                if (current is WaitForSeconds ws) _until = Time.time + ws.seconds;
-                else if (current is WaitForSecondsRealtime wr) _until = Time.unscaledTime + wr.seconds;
                 return;
             }
             done = true;
@@ -661,9 +534,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0, m_Type1;
         public RequireComponent(Type t) { m_Type0 = t; }
         public RequireComponent(Type t0, Type t1) { m_Type0 = t0; m_Type1 = t1; }
-        public RequireComponent(Type t0, Type t1, Type t2) { m_Type0 = t0; m_Type1 = t1; m_Type2 = t2; }
     }
 }

@@ -96,9 +96,6 @@ namespace UnityEngine
                 Time.fixedTime += Time.fixedDeltaTime;
                 Time._inFixed = true;
                 Each("FixedUpdate");
-                foreach (MonoBehaviour mb in Behaviours())
-                    foreach (Coroutine co in mb._coroutines.ToArray())
-                        if (mb.isActiveAndEnabled) co.Advance(true);
                 Physics2D.Simulate(Time.fixedDeltaTime);
                 Time._inFixed = false;
             }

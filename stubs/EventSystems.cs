@@ -32,10 +32,6 @@ namespace UnityEngine.EventSystems
 
         public void Use() { used = true; }
 
-        public void Reset() { used = false; }
-
-        public BaseInputModule currentInputModule { get { return _eventSystem.currentInputModule; } }
-
         public GameObject selectedObject
         {
             get { return _eventSystem.currentSelectedGameObject; }
@@ -145,10 +141,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get { return _selected; } }
 
-        public BaseInputModule currentInputModule { get; private set; }
-
-        public bool alreadySelecting { get { return _selecting; } }
-
         protected virtual void Start()
         {
             if (_selected == null && firstSelectedGameObject != null) SetSelectedGameObject(firstSelectedGameObject);
@@ -183,7 +175,6 @@ namespace UnityEngine.EventSystems
             foreach (BaseInputModule module in GetComponents<BaseInputModule>())
             {
                 if (!module.isActiveAndEnabled) continue;
-                currentInputModule = module;
                 module.Process();
                 return;
             }

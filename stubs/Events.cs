@@ -15,10 +15,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) { _listeners.Add(call); }
 
-        public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
-
-        public void RemoveAllListeners() { _listeners.Clear(); }
-
         public void Invoke()
         {
             foreach (UnityAction call in _listeners.ToArray()) call();
@@ -31,10 +27,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
 
-        public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
-
-        public void RemoveAllListeners() { _listeners.Clear(); }
-
         public void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> call in _listeners.ToArray()) call(arg0);
@@ -44,12 +36,9 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.Serialization
 {
-    // Names the former name of a serialized field; the stand-in loads no serialized data, so it is only a marker.
+    // Unused by the game, which only names the namespace in a using directive; this type makes the namespace exist.
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-
-        public string oldName { get; }
     }
 }

@@ -42,7 +42,6 @@ namespace UnityEngine
         }
 
         public static float Dot(Vector2 a, Vector2 b) { return a.x * b.x + a.y * b.y; }
-        public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
 
         // Unsigned angle in degrees between two directions; 0 when either is (nearly) zero.
         public static float Angle(Vector2 from, Vector2 to)
@@ -62,9 +61,7 @@ namespace UnityEngine
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-        public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
         public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-        public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
         public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 
         // Equal when the difference is negligible, as Unity compares vectors.
@@ -90,7 +87,6 @@ namespace UnityEngine
         public float z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) { this.x = x; this.y = y; this.z = 0f; }
 
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
@@ -98,8 +94,6 @@ namespace UnityEngine
         public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
         public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
-        public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
 
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
@@ -124,28 +118,12 @@ namespace UnityEngine
         }
 
         public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
-        public static Vector3 Cross(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        }
-        public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-        public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-        public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
         public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-
-        public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 1e-10f; }
-        public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 
         public bool Equals(Vector3 other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z); }
         public override bool Equals(object other) { return other is Vector3 v && Equals(v); }
@@ -164,24 +142,6 @@ namespace UnityEngine
         public float w;
 
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-
-        public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
-
-        public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w); }
-        public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w); }
-        public static Vector4 operator *(Vector4 a, float d) { return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d); }
-
-        public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
-        public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
-        public static implicit operator Vector4(Vector2 v) { return new Vector4(v.x, v.y, 0f, 0f); }
-        public static implicit operator Vector2(Vector4 v) { return new Vector2(v.x, v.y); }
-
-        public static bool operator ==(Vector4 a, Vector4 b)
-        {
-            Vector4 d = a - b;
-            return d.x * d.x + d.y * d.y + d.z * d.z + d.w * d.w < 1e-10f;
-        }
-        public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
 
         public bool Equals(Vector4 other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w); }
         public override bool Equals(object other) { return other is Vector4 v && Equals(v); }
@@ -203,50 +163,6 @@ namespace UnityEngine
 
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
-        // Rotation of z degrees around z, then x around x, then y around y (Unity's order).
-        public static Quaternion Euler(float x, float y, float z)
-        {
-            return Axis(0f, 1f, 0f, y) * Axis(1f, 0f, 0f, x) * Axis(0f, 0f, 1f, z);
-        }
-        public static Quaternion Euler(Vector3 euler) { return Euler(euler.x, euler.y, euler.z); }
-
-        static Quaternion Axis(float ax, float ay, float az, float degrees)
-        {
-            double h = degrees * Mathf.Deg2Rad * 0.5;
-            float s = (float)Math.Sin(h);
-            return new Quaternion(ax * s, ay * s, az * s, (float)Math.Cos(h));
-        }
-
-        // Angles in degrees, each in [0, 360), that Euler turns back into this rotation.
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                float m02 = 2f * (x * z + w * y), m22 = 1f - 2f * (x * x + y * y);
-                float m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z);
-                float m12 = 2f * (y * z - w * x), m00 = 1f - 2f * (y * y + z * z), m20 = 2f * (x * z - w * y);
-                float ax = (float)Math.Asin(Mathf.Clamp(-m12, -1f, 1f));
-                float ay, az;
-                if (Math.Abs(m12) < 0.99999f)
-                {
-                    ay = (float)Math.Atan2(m02, m22);
-                    az = (float)Math.Atan2(m10, m11);
-                }
-                else
-                {
-                    ay = (float)Math.Atan2(-m20, m00);
-                    az = 0f;
-                }
-                return new Vector3(Degrees(ax), Degrees(ay), Degrees(az));
-            }
-        }
-
-        static float Degrees(float radians)
-        {
-            float d = radians * Mathf.Rad2Deg % 360f;
-            return d < 0f ? d + 360f : d + 0f;
-        }
-
         public static Quaternion Inverse(Quaternion q)
         {
             float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
@@ -254,8 +170,6 @@ namespace UnityEngine
                 return identity;
             return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
-
-        public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
@@ -278,10 +192,6 @@ namespace UnityEngine
                 v.z + q.w * tz + (q.x * ty - q.y * tx));
         }
 
-        // Same rotation (q and -q are the same rotation).
-        public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 0.999999f || Dot(a, b) < -0.999999f; }
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
         public bool Equals(Quaternion other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w); }
         public override bool Equals(object other) { return other is Quaternion q && Equals(q); }
         public override int GetHashCode() { return HashCode.Combine(x, y, z, w); }
@@ -299,22 +209,8 @@ namespace UnityEngine
         public float a;
 
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; this.a = 1f; }
 
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-        public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
-        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-        public static Color Lerp(Color a, Color b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        }
-
-        public static bool operator ==(Color a, Color b) { return (Vector4)a == (Vector4)b; }
-        public static bool operator !=(Color a, Color b) { return !(a == b); }
-        public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
-        public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
 
         public bool Equals(Color other) { return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a); }
         public override bool Equals(object other) { return other is Color c && Equals(c); }
@@ -330,20 +226,15 @@ namespace UnityEngine
         float _x, _y, _width, _height;
 
         public Rect(float x, float y, float width, float height) { _x = x; _y = y; _width = width; _height = height; }
-        public Rect(Vector2 position, Vector2 size) { _x = position.x; _y = position.y; _width = size.x; _height = size.y; }
 
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
         {
             return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
         }
 
-        public float x { get { return _x; } set { _x = value; } }
-        public float y { get { return _y; } set { _y = value; } }
         public float width { get { return _width; } set { _width = value; } }
         public float height { get { return _height; } set { _height = value; } }
-        public Vector2 position { get { return new Vector2(_x, _y); } set { _x = value.x; _y = value.y; } }
         public Vector2 size { get { return new Vector2(_width, _height); } set { _width = value.x; _height = value.y; } }
-        public Vector2 center { get { return new Vector2(_x + _width / 2f, _y + _height / 2f); } }
 
         // Setting a side keeps the opposite side in place.
         public float xMin { get { return Math.Min(_x, _x + _width); } set { float max = xMax; _x = value; _width = max - value; } }
@@ -351,21 +242,13 @@ namespace UnityEngine
         public float xMax { get { return Math.Max(_x, _x + _width); } set { _width = value - _x; } }
         public float yMax { get { return Math.Max(_y, _y + _height); } set { _height = value - _y; } }
 
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
         // True when the two areas share more than an edge.
         public bool Overlaps(Rect other)
         {
             return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
         }
 
-        public static bool operator ==(Rect a, Rect b) { return a._x == b._x && a._y == b._y && a._width == b._width && a._height == b._height; }
-        public static bool operator !=(Rect a, Rect b) { return !(a == b); }
-
-        public bool Equals(Rect other) { return this == other; }
+        public bool Equals(Rect other) { return _x == other._x && _y == other._y && _width == other._width && _height == other._height; }
         public override bool Equals(object other) { return other is Rect r && Equals(r); }
         public override int GetHashCode() { return HashCode.Combine(_x, _y, _width, _height); }
         public override string ToString()
@@ -383,24 +266,8 @@ namespace UnityEngine
 
         public Vector3 center { get { return _center; } set { _center = value; } }
         public Vector3 extents { get { return _extents; } set { _extents = value; } }
-        public Vector3 size { get { return _extents * 2f; } set { _extents = value * 0.5f; } }
         public Vector3 min { get { return _center - _extents; } }
         public Vector3 max { get { return _center + _extents; } }
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        public bool Intersects(Bounds other)
-        {
-            Vector3 lo = min, hi = max, olo = other.min, ohi = other.max;
-            return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
-        }
-
-        public static bool operator ==(Bounds a, Bounds b) { return a._center == b._center && a._extents == b._extents; }
-        public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
 
         public bool Equals(Bounds other) { return _center.Equals(other._center) && _extents.Equals(other._extents); }
         public override bool Equals(object other) { return other is Bounds b && Equals(b); }
@@ -410,42 +277,22 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float PI = (float)Math.PI;
         public const float Deg2Rad = (float)(Math.PI / 180.0);
         public const float Rad2Deg = (float)(180.0 / Math.PI);
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
-        public static readonly float Epsilon = float.Epsilon;
 
         public static float Abs(float f) { return Math.Abs(f); }
-        public static int Abs(int value) { return Math.Abs(value); }
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
-        public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
-        public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
         public static float Floor(float f) { return (float)Math.Floor(f); }
-        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static float Ceil(float f) { return (float)Math.Ceiling(f); }
-        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
         // Halves go to the even neighbour, as Unity rounds.
         public static float Round(float f) { return (float)Math.Round(f); }
-        public static int RoundToInt(float f) { return (int)Math.Round(f); }
 
         public static float Min(float a, float b) { return a < b ? a : b; }
-        public static int Min(int a, int b) { return a < b ? a : b; }
         public static float Max(float a, float b) { return a > b ? a : b; }
-        public static int Max(int a, int b) { return a > b ? a : b; }
 
         public static float Clamp(float value, float min, float max)
-        {
-            if (value < min)
-                return min;
-            if (value > max)
-                return max;
-            return value;
-        }
-        public static int Clamp(int value, int min, int max)
         {
             if (value < min)
                 return min;
@@ -472,12 +319,10 @@ namespace UnityEngine
         }
     }
 
-    // Seedable, so that runs repeat: the sequence restarts from seed 0 at load, or from InitState(seed).
+    // Seeded, so that runs repeat: the sequence starts from seed 0 at load.
     public static class Random
     {
         static System.Random _random = new System.Random(0);
-
-        public static void InitState(int seed) { _random = new System.Random(seed); }
 
         // In [0, 1].
         public static float value { get { return (float)(_random.Next(0, 16777217) / 16777216.0); } }

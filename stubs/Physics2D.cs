@@ -1,7 +1,7 @@
 // Stand-in for Unity's 2D physics (Physics2D, Collider2D, BoxCollider2D, CircleCollider2D, Rigidbody2D,
 // RaycastHit2D, LayerMask), written from the game's calls.
 //
-// Layers: a fixed table (LayerMask.NameToLayer / LayerToName / GetMask):
+// Layers: a fixed table (LayerMask.NameToLayer / GetMask):
 //   0 Default, 1 TransparentFX, 2 Ignore Raycast, 4 Water, 5 UI,
 //   8 Body, 9 Character, 10 Floor, 11 Wall, 12 Ladder, 13 Stepable, 14 Ground, 15 Terrain;
 //   any other name gets the next free index from 16 on its first use (stable for the run), -1 once all 32 are taken.
@@ -47,13 +47,6 @@ namespace UnityEngine
             _names[15] = "Terrain";
         }
 
-        int _mask;
-
-        public int value { get { return _mask; } set { _mask = value; } }
-
-        public static implicit operator int(LayerMask mask) { return mask._mask; }
-        public static implicit operator LayerMask(int value) { return new LayerMask { _mask = value }; }
-
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName))
@@ -71,13 +64,6 @@ namespace UnityEngine
             return free;
         }
 
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer > 31)
-                return "";
-            return _names[layer] ?? "";
-        }
-
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;
@@ -89,23 +75,12 @@ namespace UnityEngine
             }
             return mask;
         }
-
-        public override string ToString() { return _mask.ToString(); }
     }
 
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
         public float distance { get; internal set; }
-        // Where the ray, or the cast shape's centre, is at the hit.
-        public Vector2 centroid { get; internal set; }
-        // The nearest point of the hit collider to the centroid.
-        public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
-        public Rigidbody2D rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
-
-        public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     public abstract class Collider2D : Behaviour
@@ -270,7 +245,6 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        public const int AllLayers = -1;
         public const int DefaultRaycastLayers = -5;
         internal const float skin = 0.001f;
         const float triggerMargin = 0.01f;
@@ -324,11 +298,6 @@ namespace UnityEngine
                 _ignoredPairs.Remove(Key(collider1, collider2));
         }
 
-        public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2)
-        {
-            return _ignoredPairs.Contains(Key(collider1, collider2));
-        }
-
         // Host side: the project's layer collision matrix (all layers meet until told otherwise).
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
@@ -363,10 +332,7 @@ namespace UnityEngine
                     t = 0f;
                 else if (!Cast(origin, dir, distance, c, half + h, radius + r, out t))
                     continue;
-                Vector2 centroid = origin + dir * t;
-                Vector2 point = Closest(centroid, c, h, r);
-                Vector2 normal = (centroid - point).normalized;
-                _found.Add(new RaycastHit2D { collider = col, distance = t, centroid = centroid, point = point, normal = normal == Vector2.zero ? -dir : normal });
+                _found.Add(new RaycastHit2D { collider = col, distance = t });
             }
             int n = 0;
             foreach (RaycastHit2D hit in _found.OrderBy(h => h.distance))
@@ -457,14 +423,6 @@ namespace UnityEngine
             tmin = Math.Max(tmin, Math.Min(t1, t2));
             tmax = Math.Min(tmax, Math.Max(t1, t2));
             return true;
-        }
-
-        static Vector2 Closest(Vector2 p, Vector2 center, Vector2 half, float radius)
-        {
-            Vector2 q = new Vector2(Mathf.Clamp(p.x, center.x - half.x, center.x + half.x), Mathf.Clamp(p.y, center.y - half.y, center.y + half.y));
-            Vector2 d = p - q;
-            float m = d.magnitude;
-            return m > radius ? q + d * (radius / m) : q + d;
         }
 
         /*

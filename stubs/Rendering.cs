@@ -24,27 +24,13 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         RenderTexture() { }
-
-        public RenderTexture(int width, int height, int depth)
-        {
-            this.width = width;
-            this.height = height;
-            this.depth = depth;
-        }
-
-        public int depth { get; private set; }
-
-        // The target that the last Blit drew into (null: the screen).
-        public static RenderTexture active { get; set; }
     }
 
     public class Sprite : Object
     {
         Sprite() { }
 
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
 
         // The part rect of the texture (in pixels), pivot given in fractions of rect.
@@ -52,7 +38,7 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+            return new Sprite { rect = rect, pixelsPerUnit = pixelsPerUnit };
         }
     }
 
@@ -84,7 +70,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
-        static readonly Dictionary<string, Shader> _shaders = new Dictionary<string, Shader>();
 
         Shader() { }
 
@@ -97,16 +82,6 @@ namespace UnityEngine
                 return id;
             }
         }
-
-        // The shader of that name (one per name).
-        public static Shader Find(string name)
-        {
-            lock (_shaders)
-            {
-                if (!_shaders.TryGetValue(name, out Shader s)) _shaders[name] = s = new Shader { name = name };
-                return s;
-            }
-        }
     }
 
     public class Material : Object
@@ -115,33 +90,19 @@ namespace UnityEngine
 
         Material() { }
 
-        public Material(Shader shader)
-        {
-            this.shader = shader;
-            name = shader != null ? shader.name : "";
-        }
-
-        public Shader shader { get; set; }
-
         public void SetFloat(int nameID, float value) { _properties[nameID] = value; }
         public void SetInt(int nameID, int value) { _properties[nameID] = value; }
         public void SetColor(int nameID, Color value) { _properties[nameID] = value; }
         public void SetVectorArray(int nameID, Vector4[] values) { _properties[nameID] = (Vector4[])values.Clone(); }
-
-        public float GetFloat(int nameID) { return _properties.TryGetValue(nameID, out object v) && v is float f ? f : 0f; }
-        public int GetInt(int nameID) { return _properties.TryGetValue(nameID, out object v) && v is int i ? i : 0; }
-        public Color GetColor(int nameID) { return _properties.TryGetValue(nameID, out object v) && v is Color c ? c : default(Color); }
-        public Vector4[] GetVectorArray(int nameID) { return _properties.TryGetValue(nameID, out object v) ? (Vector4[])((Vector4[])v).Clone() : null; }
     }
 
     public static class Graphics
     {
-        // Draws source into dest (null: the screen), through the material if given; dest becomes the active target.
+        // Would draw source into dest (null: the screen), through the material if given; draws nothing.
         public static void Blit(Texture source, RenderTexture dest) { Blit(source, dest, null); }
 
         public static void Blit(Texture source, RenderTexture dest, Material mat)
         {
-            RenderTexture.active = dest;
         }
     }
 
@@ -163,21 +124,11 @@ namespace UnityEngine
             set { _aspect = value; }
         }
 
-        public void ResetAspect() { _aspect = null; }
-
         // Orthographic: (0, 0) at the bottom left of the view, (1, 1) at the top right; z is the distance in front of the camera.
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
             return new Vector3(local.x / (2f * orthographicSize * aspect) + 0.5f, local.y / (2f * orthographicSize) + 0.5f, local.z);
-        }
-
-        // Host side: renders one image, giving the camera's scripts their OnRenderImage(source, destination) pass.
-        public void Render()
-        {
-            if (!isActiveAndEnabled) return;
-            var source = new RenderTexture(pixelWidth, pixelHeight, 24) { name = name };
-            gameObject.Send("OnRenderImage", source, targetTexture);
         }
     }
 

@@ -13,7 +13,6 @@ namespace UnityEngine
         internal bool stale;
 
         public bool isDone { get; internal set; }
-        public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
     }
 
@@ -48,8 +47,6 @@ namespace UnityEngine.SceneManagement
             return roots.ToArray();
         }
 
-        public static bool operator ==(Scene a, Scene b) { return a._handle == b._handle; }
-        public static bool operator !=(Scene a, Scene b) { return a._handle != b._handle; }
         public override bool Equals(object o) { return o is Scene s && s._handle == _handle; }
         public override int GetHashCode() { return _handle; }
     }
@@ -74,16 +71,6 @@ namespace UnityEngine.SceneManagement
         // Raised when a load finishes; objects created in the handler go into the loaded scene.
         public static event System.Action<Scene, LoadSceneMode> sceneLoaded;
         public static event System.Action<Scene> sceneUnloaded;
-
-        public static int sceneCount
-        {
-            get
-            {
-                int n = 0;
-                foreach (var s in _scenes) if (s.Value.loaded && s.Key != dontDestroyHandle) n++;
-                return n;
-            }
-        }
 
         internal static Scene dontDestroyOnLoadScene { get { return new Scene(dontDestroyHandle); } }
 
@@ -167,21 +154,6 @@ namespace UnityEngine.SceneManagement
             return new Scene(0);
         }
 
-        public static Scene GetSceneByBuildIndex(int index)
-        {
-            foreach (var s in _scenes)
-                if (s.Value.buildIndex == index && s.Key != dontDestroyHandle) return new Scene(s.Key);
-            return new Scene(0);
-        }
-
-        public static Scene GetSceneAt(int index)
-        {
-            int n = 0;
-            foreach (var s in _scenes)
-                if (s.Key != dontDestroyHandle && n++ == index) return new Scene(s.Key);
-            return new Scene(0);
-        }
-
         public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode)
         {
             var op = new AsyncOperation { sceneName = name, mode = mode, frame = Time.frameCount };
@@ -198,7 +170,7 @@ namespace UnityEngine.SceneManagement
         {
             if (!scene.isLoaded) return null;
             Drop(scene.handle);
-            return new AsyncOperation { isDone = true, progress = 1f };
+            return new AsyncOperation { isDone = true };
         }
 
         // Called by the frame loop: finishes the loads that were asked on an earlier frame, in order.
@@ -208,7 +180,6 @@ namespace UnityEngine.SceneManagement
             {
                 AsyncOperation op = _pending[i];
                 if (op.frame >= Time.frameCount) return;
-                op.progress = 0.9f;
                 if (!op.allowSceneActivation)
                 {
                     if (!op.stale) return;
@@ -230,7 +201,6 @@ namespace UnityEngine.SceneManagement
                 {
                     _loading = 0;
                 }
-                op.progress = 1f;
                 op.isDone = true;
             }
         }

@@ -9,7 +9,6 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static void Log(object message) { Console.WriteLine(message); }
         public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
         public static void LogException(Exception e) { Console.Error.WriteLine("Exception: " + e); }
@@ -49,7 +48,6 @@ namespace UnityEngine
     {
         public int width;
         public int height;
-        public int refreshRate;
 
         public override string ToString() { return width + " x " + height; }
     }
@@ -58,16 +56,15 @@ namespace UnityEngine
     {
         static readonly Resolution[] _resolutions =
         {
-            new Resolution { width = 1280, height = 720, refreshRate = 60 },
-            new Resolution { width = 1600, height = 900, refreshRate = 60 },
-            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+            new Resolution { width = 1280, height = 720 },
+            new Resolution { width = 1600, height = 900 },
+            new Resolution { width = 1920, height = 1080 },
         };
 
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
         public static Resolution[] resolutions { get { return (Resolution[])_resolutions.Clone(); } }
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
 
         public static void SetResolution(int w, int h, bool full)
         {
@@ -84,15 +81,12 @@ namespace UnityEngine
 
     public enum CursorLockMode
     {
-        None,
-        Locked,
-        Confined
+        Confined = 2
     }
 
     public static class Cursor
     {
         public static CursorLockMode lockState { get; set; }
-        public static bool visible { get; set; } = true;
     }
 
     public class TextAsset : Object
@@ -140,7 +134,7 @@ namespace UnityEngine
 
         public static AsyncOperation UnloadUnusedAssets()
         {
-            return new AsyncOperation { isDone = true, progress = 1f };
+            return new AsyncOperation { isDone = true };
         }
     }
 
@@ -194,8 +188,6 @@ namespace UnityEngine
             Save();
         }
 
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
-
         public static void DeleteKey(string key)
         {
             if (values.Remove(key)) Save();
@@ -223,14 +215,12 @@ namespace UnityEngine
             return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture);
         }
 
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
         public static float GetFloat(string key, float defaultValue)
         {
             string v = Get(key, 'f');
             return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture);
         }
 
-        public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue)
         {
             return Get(key, 's') ?? defaultValue;
@@ -267,7 +257,6 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
         static HashSet<KeyCode> _now = new HashSet<KeyCode>();
-        static HashSet<KeyCode> _before = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
         static Dictionary<string, float> _axesNow = new Dictionary<string, float>();
 
@@ -283,22 +272,17 @@ namespace UnityEngine
         {
             _held.Clear();
             _now.Clear();
-            _before.Clear();
             _axes.Clear();
             _axesNow.Clear();
         }
 
         internal static void NewFrame()
         {
-            _before = _now;
             _now = new HashSet<KeyCode>(_held);
             _axesNow = new Dictionary<string, float>(_axes);
         }
 
         public static bool GetKey(KeyCode key) { return _now.Contains(key); }
-        public static bool GetKeyDown(KeyCode key) { return _now.Contains(key) && !_before.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return !_now.Contains(key) && _before.Contains(key); }
-        public static bool anyKey { get { return _now.Count > 0; } }
 
         public static float GetAxisRaw(string axisName)
         {
@@ -315,14 +299,12 @@ namespace UnityEngine
     public sealed class SpaceAttribute : Attribute
     {
         public SpaceAttribute() { }
-        public SpaceAttribute(float height) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class RangeAttribute : Attribute
     {
-        public readonly float min, max;
-        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+        public RangeAttribute(float min, float max) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

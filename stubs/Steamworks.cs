@@ -12,7 +12,6 @@ namespace Steamworks
     public enum EResult
     {
         k_EResultOK = 1,
-        k_EResultFail = 2,
     }
 
     public struct AppId_t
@@ -53,7 +52,7 @@ namespace Steamworks
         void Dispatch(object param);
     }
 
-    // Calls func with each callback of type T that RunCallbacks delivers, until unregistered or SteamAPI.Shutdown.
+    // Calls func with each callback of type T that RunCallbacks delivers, until SteamAPI.Shutdown.
     public sealed class Callback<T> : ICallback where T : struct
     {
         public delegate void DispatchDelegate(T param);
@@ -68,8 +67,6 @@ namespace Steamworks
             SteamAPI.Register(callback);
             return callback;
         }
-
-        public void Unregister() { SteamAPI.Unregister(this); }
 
         Type ICallback.type { get { return typeof(T); } }
 
@@ -128,8 +125,6 @@ namespace Steamworks
         }
 
         internal static void Register(ICallback callback) { _callbacks.Add(callback); }
-
-        internal static void Unregister(ICallback callback) { _callbacks.Remove(callback); }
 
         internal static void Queue(object param) { _queue.Enqueue(param); }
 

@@ -53,29 +53,9 @@ namespace UnityEngine.UI
     // to the nearest interactable Selectable in that direction.
     public class Selectable : MonoBehaviour, IMoveHandler
     {
-        bool _interactable = true;
-
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
 
-        public bool interactable
-        {
-            get { return _interactable; }
-            set
-            {
-                _interactable = value;
-                EventSystem system = EventSystem.current;
-                if (!value && system != null && system.currentSelectedGameObject == gameObject) system.SetSelectedGameObject(null);
-            }
-        }
-
-        public virtual bool IsInteractable() { return _interactable && isActiveAndEnabled; }
-
-        public virtual void Select()
-        {
-            EventSystem system = EventSystem.current;
-            if (system == null || system.alreadySelecting) return;
-            system.SetSelectedGameObject(gameObject);
-        }
+        public virtual bool IsInteractable() { return isActiveAndEnabled; }
 
         public Selectable FindSelectableOnLeft() { return Find(navigation.selectOnLeft, Navigation.Mode.Horizontal, Vector3.left); }
 

@@ -134,6 +134,20 @@ public class CampaignTests
         Assert.True(Root().transform.Find("Canvas/Cheat").gameObject.activeSelf);
     }
 
+    // A6: the credits asked from the title's extras go back to the title, not to the time summary.
+    [Fact]
+    public void CreditsFromTheExtrasReturnToTheTitle()
+    {
+        Engine.Reset();
+        Launch();
+        Title.Press(KeyCode.Return);
+        Reach("Title");
+        Object.FindObjectOfType<MainMenu>().OnCreditSubmitted();
+        Reach("Credits");
+        Hold(KeyCode.Return, 1.1f);
+        Reach("Title");
+    }
+
     // B9: any player's death spends a life of the master's shared stock; with none left the player stays dead
     // and, all dead, the game is over: retry counts a continue and restarts the world's first level; or title.
     [Fact]

@@ -7,6 +7,9 @@ public static class Scenes
     {
         switch (scene)
         {
+            case "Game":
+                Game();
+                break;
             case "PressStart":
                 Root<PressStart>();
                 break;
@@ -14,6 +17,21 @@ public static class Scenes
                 Title.Build();
                 break;
         }
+    }
+
+    // "Game", the shared gameplay scene: the powers' managers and the HUD, whose player HUDs go under
+    // "HudCanvas/CoopHud" and "HudCanvas/VersusHud" (returned: the HUD's canvas)
+    public static GameObject Game()
+    {
+        var gameplay = new GameObject("Gameplay");
+        gameplay.AddComponent<CuicuiPower>();
+        gameplay.AddComponent<SuperPowerAnimationManager>().duration = 0.1f;
+        var hud = new GameObject("Hud");
+        GameObject canvas = MainScene.Child("HudCanvas", hud);
+        MainScene.Child("CoopHud", canvas);
+        MainScene.Child("VersusHud", canvas);
+        hud.AddComponent<HudManager>();
+        return canvas;
     }
 
     // A scene's root: the object registered as "Root" with the scene's IRoot.

@@ -77,14 +77,7 @@ static class CampaignKit
     // The shared gameplay scene: the HUD, the powers' managers, the pause menu
     static void Game()
     {
-        GameObject gameplay = Node("Gameplay");
-        gameplay.AddComponent<CuicuiPower>();
-        gameplay.AddComponent<SuperPowerAnimationManager>().duration = 0.1f;
-        GameObject hud = Node("Hud");
-        GameObject canvas = Node("HudCanvas", hud);
-        Node("CoopHud", canvas);
-        Node("VersusHud", canvas);
-        hud.AddComponent<HudManager>();
+        Scenes.Game();
 
         GameObject go = Node("InGameMenu");
         go.SetActive(false);

@@ -82,14 +82,7 @@ static class SceneKit
         gm.levelWinTime = 0.02f;
 
         Load("Game");
-        GameObject game = Node("Gameplay");
-        game.AddComponent<CuicuiPower>();
-        game.AddComponent<SuperPowerAnimationManager>().duration = 0.1f;
-        GameObject hud = Node("Hud");
-        GameObject canvas = Node("HudCanvas", hud);
-        Node("CoopHud", canvas);
-        Node("VersusHud", canvas);
-        hud.AddComponent<HudManager>();
+        Scenes.Game();
 
         Load(levelScene);
         SteamManager.Update();

@@ -50,20 +50,15 @@ static class VersusKit
     // "Game": the power managers, the pools, the HUD (co-op and versus player HUDs, count-down, timer shown by it)
     static void Game()
     {
-        GameObject game = Node("Gameplay");
-        game.AddComponent<CuicuiPower>();
-        game.AddComponent<SuperPowerAnimationManager>().duration = 0.1f;
+        GameObject canvas = Scenes.Game();
         Pools(Node("Pools"));
 
-        GameObject hud = Node("Hud");
-        GameObject canvas = Node("HudCanvas", hud);
-        GameObject coop = Node("CoopHud", canvas);
-        GameObject versus = Node("VersusHud", canvas);
+        GameObject coop = canvas.transform.Find("CoopHud").gameObject;
+        GameObject versus = canvas.transform.Find("VersusHud").gameObject;
         for (int i = 0; i < GameManager.maxNbPlayer; i++)
             PlayerHud(versus, i);
         PlayerHud(coop, 0);
         PlayerHud(coop, 1);
-        hud.AddComponent<HudManager>();
 
         GameObject countDown = Rect("HudCountDown", canvas);
         countDown.AddComponent<Animator>();

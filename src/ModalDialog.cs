@@ -24,6 +24,12 @@ public class ModalDialog : PeldariaBehaviour, ICancelHandler
         instance = this;
     }
 
+    // An open question takes the input of every menu.
+    public bool opened
+    {
+        get { return canvas.activeSelf; }
+    }
+
     protected override void Awake()
     {
         base.Awake();

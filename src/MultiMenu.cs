@@ -33,7 +33,7 @@ public class MultiMenu : PeldariaBehaviour, IRoot, IUIRoot, ICancelHandler
 
     public virtual bool locked
     {
-        get { return _halted || _switching || (_current != null && (_current.state != UIState.SHOWN || _current.locked)); }
+        get { return _halted || _switching || ModalDialog.instance.opened || (_current != null && (_current.state != UIState.SHOWN || _current.locked)); }
     }
 
     // IRoot:

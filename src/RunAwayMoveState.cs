@@ -1,13 +1,15 @@
 using UnityEngine;
 
 // Keeps away from the closest player: takes the ladders leading off its floor, drops down pits unless the player
-// is below, and turns its back on it whenever it may turn
+// is below, and turns its back on it when it lands and whenever it may turn
 public class RunAwayMoveState : BaseMoveState
 {
     protected IMoveLadderTrait self;
 
     // Turns away from the closest player at its next step on the ground
     public bool canTurn;
+
+    bool _wasOnGround;
 
     public RunAwayMoveState(IMoveLadderTrait s) : base(s)
     {
@@ -27,6 +29,7 @@ public class RunAwayMoveState : BaseMoveState
 
         if (!character.isOnGround)
         {
+            _wasOnGround = false;
             character.SetHorizontalMove(0.0f);
             return this;
         }
@@ -46,9 +49,10 @@ public class RunAwayMoveState : BaseMoveState
         if (ladder != null)
             return ladder;
 
-        if (canTurn)
+        if (!_wasOnGround || canTurn)
         {
             character.direction = !character.GetDirectionToward(player);
+            _wasOnGround = true;
             canTurn = false;
         }
 

@@ -57,8 +57,7 @@ namespace UnityEngine
         // Destroys every object, forgets the scenes and restarts the clock; PlayerPrefs are read again from their file.
         public static void Reset()
         {
-            foreach (GameObject go in _objects.ToArray())
-                if (go.transform == null || go.transform.parent == null) DestroyNow(go);
+            DestroyAll();
             _objects.Clear();
             _toDestroy.Clear();
             Time.Reset();
@@ -69,6 +68,13 @@ namespace UnityEngine
             PlayerPrefs.Reload();
             Application.Reset();
             SceneManager.Reset();
+        }
+
+        // Every object disabled and destroyed, as when the application quits.
+        internal static void DestroyAll()
+        {
+            foreach (GameObject go in _objects.ToArray())
+                if (go.transform == null || go.transform.parent == null) DestroyNow(go);
         }
 
         public static void Frames(int count)

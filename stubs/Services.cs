@@ -29,12 +29,14 @@ namespace UnityEngine
         public static bool isQuitting { get; private set; }
         public static SystemLanguage systemLanguage { get; set; }
 
-        // The host ends its loop when the game asked to quit; OnApplicationQuit is sent as Unity does.
+        // The host ends its loop when the game asked to quit; OnApplicationQuit is sent, then every object is
+        // destroyed, as Unity does.
         public static void Quit()
         {
             if (isQuitting) return;
             isQuitting = true;
             Engine.Broadcast("OnApplicationQuit");
+            Engine.DestroyAll();
         }
 
         internal static void Reset()

@@ -180,7 +180,6 @@ namespace Steamworks
             "ACH_PEACE", "ACH_SPRALINE", "ACH_SVANILLE", "ACH_VANILLESPELL", "ACH_VERSUS", "ACH_WHITERABBIT",
         };
         static readonly HashSet<string> _achieved = new HashSet<string>();
-        static readonly HashSet<string> _stored = new HashSet<string>();
 
         internal static bool statsReceived { get; set; }
 
@@ -211,15 +210,13 @@ namespace Steamworks
         // Sends the changes to the server (which keeps them for the run).
         public static bool StoreStats()
         {
-            if (!Ready(null)) return false;
-            _stored.Clear();
-            _stored.UnionWith(_achieved);
-            return true;
+            return Ready(null);
         }
 
+        // Steam takes a reset from an initialised client, before the stats arrived too.
         public static bool ResetAllStats(bool bAchievementsToo)
         {
-            if (!Ready(null)) return false;
+            if (!SteamAPI.Check("SteamUserStats.ResetAllStats")) return false;
             if (bAchievementsToo) Clear();
             return true;
         }
@@ -227,7 +224,6 @@ namespace Steamworks
         internal static void Clear()
         {
             _achieved.Clear();
-            _stored.Clear();
         }
 
         static bool Ready(string name)

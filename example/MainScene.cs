@@ -49,8 +49,11 @@ public static class MainScene
         dialog.AddComponent<ModalDialog>();
         GameObject dialogCanvas = Child("Canvas", dialog);
         Child("Text", dialogCanvas).AddComponent<TextMeshProUGUI>();
-        Child("Yes", dialogCanvas).AddComponent<Button>();
-        Child("No", dialogCanvas).AddComponent<Button>();
+        Button yes = Child("Yes", dialogCanvas).AddComponent<Button>();
+        Button no = Child("No", dialogCanvas).AddComponent<Button>();
+        // Side by side: left and right go from one to the other
+        yes.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnRight = no };
+        no.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = yes };
 
         GameObject menuSounds = Root("MenuSoundManager", roots);
         menuSounds.AddComponent<MenuSoundManager>();
@@ -76,6 +79,10 @@ public static class MainScene
         Physics2D.IgnoreLayerCollision(characters, LayerMask.NameToLayer("Default"));
         Physics2D.IgnoreLayerCollision(characters, LayerMask.NameToLayer("Stepable"));
 
+        // The project's script execution order: GameManager wakes first, so that its command-line options
+        // (+clear_prefs) come before the other managers read the settings
+        roots.Remove(game);
+        roots.Insert(0, game);
         foreach (GameObject root in roots) root.SetActive(true);
         return manager;
     }

@@ -42,7 +42,7 @@ public static class Program
                 Input.SetKey(key, false);
                 Run(15);
             }
-            else
+            else if (!word.StartsWith("+")) // the game's own options, read from the command line
                 Console.WriteLine("unknown key: " + word);
         }
         if (!Application.isQuitting) Application.Quit();

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 // The scenes the example visits, holding just the objects that the game's code looks up in them.
 public static class Scenes
@@ -16,7 +17,36 @@ public static class Scenes
             case "Title":
                 Title.Build();
                 break;
+            case "Credits":
+                Credits();
+                break;
         }
+    }
+
+    // "Credits": one slide, then the scrolling names, the logo and the thanks; skipped by holding SUBMIT
+    public static Credits Credits()
+    {
+        var go = new GameObject("Root");
+        go.SetActive(false);
+        go.AddComponent<Register>();
+        Credits credits = go.AddComponent<Credits>();
+        GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
+        canvas.transform.SetParent(go.transform, false);
+        MainScene.Child("SkipButton", canvas).AddComponent<Image>().gameObject.SetActive(false);
+        Canvas slide = MainScene.Child("Slide", canvas).AddComponent<Canvas>();
+        slide.gameObject.AddComponent<CanvasGroup>();
+        credits.slides = new[] { slide };
+        credits.others = new GameObject("Others", typeof(RectTransform)).GetComponent<RectTransform>();
+        credits.others.SetParent(canvas.transform, false);
+        credits.logo = MainScene.Child("Logo", canvas).AddComponent<Image>();
+        credits.thankyou = MainScene.Child("ThankYou", canvas).AddComponent<Canvas>();
+        credits.thankyou.gameObject.AddComponent<CanvasGroup>();
+        credits.slideTime = 1f;
+        credits.fadeTime = 0.25f;
+        credits.logoTime = credits.thankyouTime = 0.5f;
+        credits.scrollSpeed = 200f;
+        go.SetActive(true);
+        return credits;
     }
 
     // "Game", the shared gameplay scene: the powers' managers and the HUD, whose player HUDs go under

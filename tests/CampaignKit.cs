@@ -32,7 +32,7 @@ static class CampaignKit
         else if (scene == "Ending")
             Cinematic<EndingCinematic>(1f);
         else if (scene == "Credits")
-            Credits();
+            Scenes.Credits().slideTime = 30f; // long enough to be skipped
         else if (scene == "TimeDisplay")
             TimeDisplay();
         else if (scene == "GameOver")
@@ -150,24 +150,6 @@ static class CampaignKit
         GameObject skip = Node("SkipButton", canvas);
         skip.AddComponent<Image>();
         skip.SetActive(false);
-    }
-
-    // One long slide, then the scrolling names, the logo and the thanks
-    static void Credits()
-    {
-        Credits credits = Root<Credits>(out GameObject canvas);
-        SkipButton(canvas);
-        Canvas slide = Node("Slide", canvas).AddComponent<Canvas>();
-        slide.gameObject.AddComponent<CanvasGroup>();
-        credits.slides = new[] { slide };
-        credits.others = new GameObject("Others", typeof(RectTransform)).GetComponent<RectTransform>();
-        credits.others.SetParent(canvas.transform, false);
-        credits.logo = Node("Logo", canvas).AddComponent<Image>();
-        credits.thankyou = Node("ThankYou", canvas).AddComponent<Canvas>();
-        credits.thankyou.gameObject.AddComponent<CanvasGroup>();
-        credits.slideTime = 30f;
-        credits.fadeTime = credits.logoTime = credits.thankyouTime = credits.scrollSpeed = 1f;
-        Wake(credits);
     }
 
     static void TimeDisplay()

@@ -140,7 +140,7 @@ public class CampaignTests
     {
         Engine.Reset();
         Launch();
-        Title.Press(KeyCode.Return);
+        TitleKit.Press(KeyCode.Return);
         Reach("Title");
         Object.FindObjectOfType<MainMenu>().OnCreditSubmitted();
         Reach("Credits");

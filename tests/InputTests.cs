@@ -1,8 +1,6 @@
 using System;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
@@ -23,81 +21,15 @@ public class InputTests : IDisposable
         input._Init();
     }
 
-    static GameObject UI(string path, GameObject parent)
+    // The title's controls: Parameters, the controls entry, then START on a controller enters ControlMenu
+    static ControlMenu Controls(KeyCode start)
     {
-        foreach (string name in path.Split('/'))
-        {
-            Transform t = parent.transform.Find(name);
-            if (t == null)
-            {
-                GameObject go = new GameObject(name, typeof(RectTransform));
-                go.transform.SetParent(parent.transform, false);
-                t = go.transform;
-            }
-            parent = t.gameObject;
-        }
-        return parent;
-    }
-
-    // The main scene's EventSystem, menu sounds and dialog
-    static GameObject MainScene()
-    {
-        GameObject root = new GameObject("Main");
-        root.SetActive(false);
-        GameObject events = UI("EventSystem", root);
-        events.AddComponent<EventSystem>();
-        events.AddComponent<InputModule>();
-        GameObject sounds = UI("MenuSounds", root);
-        foreach (string s in new[] { "Validate", "Move", "Back" })
-            SceneKit.Sound(sounds, s);
-        sounds.AddComponent<MenuSoundManager>();
-        GameObject dialog = UI("ModalDialog", root);
-        UI("Canvas/Text", dialog).AddComponent<TextMeshProUGUI>();
-        UI("Canvas/Yes", dialog).AddComponent<Button>();
-        UI("Canvas/No", dialog).AddComponent<Button>();
-        dialog.AddComponent<ModalDialog>();
-        // The buttons' wiring, that lets the cancel go by.
-        UI("Canvas/No", dialog).AddComponent<EventTrigger>();
-        return root;
-    }
-
-    // The title's controls: START on a controller in ControlSelectMenu enters ControlMenu; its Left row assigns LEFT
-    static ControlMenu Controls(KeyCode start, out GameObject left)
-    {
-        GameObject root = MainScene();
-        GameObject fader = UI("Fader", root);
-        fader.AddComponent<CanvasGroup>();
-        fader.AddComponent<Fader>();
-        GameObject menus = UI("Menus", root);
-        MultiMenu multi = menus.AddComponent<MultiMenu>();
-        GameObject header = UI("Header", menus);
-        header.AddComponent<TextMeshProUGUI>();
-        header.AddComponent<Animator>();
-        header.AddComponent<MenuHeader>();
-        UI("Helper", menus).AddComponent<MenuHelper>().gameObject.SetActive(false);
-
-        GameObject select = UI("ControlSelect", menus);
-        select.SetActive(false);
-        UI("Text", select).AddComponent<TextMeshProUGUI>();
-        ControlSelectMenu selectMenu = select.AddComponent<ControlSelectMenu>();
-
-        GameObject control = UI("Control", menus);
-        control.SetActive(false);
-        foreach (string row in new[] { "Up", "Down", "Left", "Right", "Ladder", "Power" })
-            UI($"ScrollViewFrame/ScrollView/Viewport/Content/{row}/{row}Button", control).AddComponent<MenuScrollViewButton>();
-        ControlMenu menu = control.AddComponent<ControlMenu>();
-        selectMenu.showTime = selectMenu.hideTime = menu.showTime = menu.hideTime = 0.1f;
-        left = control.transform.Find("ScrollViewFrame/ScrollView/Viewport/Content/Left/LeftButton").gameObject;
-        left.AddComponent<Button>().onClick.AddListener(menu.AssignLeft);
-
-        root.SetActive(true);
-        Fader.instance.HideInstant();
-        multi.EnterRootMenu(selectMenu, false);
-        Engine.Frames(10);
-        SceneKit.Press(start);
-        Engine.Frames(20);
-        Assert.Equal(UIState.SHOWN, menu.state);
-        return menu;
+        Title t = TitleKit.Boot();
+        TitleKit.Open(t, "MainMenu/Parameters", t.parameters);
+        TitleKit.Open(t, "Parameters/ControlButton", t.controlSelect);
+        TitleKit.Press(start);
+        TitleKit.Until(() => t.control.state == UIState.SHOWN);
+        return (ControlMenu)t.control;
     }
 
     static bool asking { get { return ModalDialog.instance.transform.Find("Canvas").gameObject.activeSelf; } }
@@ -105,8 +37,8 @@ public class InputTests : IDisposable
     [Fact]
     public void RebindingAKeyInTheControlMenuMovesWithItAndIsKeptAcrossRestarts()
     {
-        Controls(KeyCode.Return, out GameObject left);
-        EventSystem.current.SetSelectedGameObject(left);
+        ControlMenu menu = Controls(KeyCode.Return);
+        EventSystem.current.SetSelectedGameObject(menu.GetChild("ScrollViewFrame/ScrollView/Viewport/Content/Left/LeftButton"));
         SceneKit.Press(KeyCode.Return);
         Engine.Frame();
         Assert.True(asking);
@@ -127,7 +59,7 @@ public class InputTests : IDisposable
     [Fact]
     public void AKeyOfAnotherGameplayButtonIsSwappedNotShared()
     {
-        ControlMenu menu = Controls(KeyCode.Return, out _);
+        ControlMenu menu = Controls(KeyCode.Return);
         menu.AssignAttack();
         Engine.Frame();
         SceneKit.Press(KeyCode.Space);
@@ -139,7 +71,7 @@ public class InputTests : IDisposable
     [Fact]
     public void AnUnansweredRebindingTimesOutAndLeavesTheBinding()
     {
-        ControlMenu menu = Controls(KeyCode.Joystick1Button7, out _);
+        ControlMenu menu = Controls(KeyCode.Joystick1Button7);
         menu.AssignLadder();
         Engine.Frames(510);
         Assert.False(asking);
@@ -153,10 +85,8 @@ public class InputTests : IDisposable
     [Fact]
     public void AHeldDirectionMovesOnceThenRepeatsAfterADelay()
     {
-        ControlMenu menu = Controls(KeyCode.Return, out _);
+        ControlMenu menu = Controls(KeyCode.Return);
         MenuScrollViewButton[] rows = menu.GetComponentsInChildren<MenuScrollViewButton>();
-        for (int i = 0; i < 3; i++)
-            rows[i].below = rows[i + 1].gameObject;
         // While the menu flips (locked), it takes no input.
         menu.locked = true;
         SceneKit.Press(KeyCode.DownArrow);
@@ -231,7 +161,7 @@ public class InputTests : IDisposable
     [Fact]
     public void OnlyTheMenusControllerCancelsAndTheCancelGoesUpToTheDialog()
     {
-        MainScene().SetActive(true);
+        MainScene.Build();
         Engine.Frame();
         bool no = false;
         ModalDialog.instance.Confirm("?", null, () => no = true, 0f);

@@ -14,40 +14,42 @@ public class MenuTests
         get { return EventSystem.current.currentSelectedGameObject; }
     }
 
-    static void Open(Title t, string button, SubMenu menu)
-    {
-        Title.Select(t.Find(button));
-        Title.Press(KeyCode.Return);
-        Title.Until(() => menu.state == UIState.SHOWN);
-    }
-
     static bool DialogOpen
     {
         get { return ModalDialog.instance.GetChild("Canvas").activeSelf; }
     }
 
-    // A3: a sub menu opens once the main menu is hidden, with its name in the header; back returns to the button left.
+    // A3: the arrows move through the title's buttons; a sub menu opens once the main menu is hidden, with its name
+    // in the header; back returns to the button left.
     [Fact]
     public void TitleMenuEntersSubMenusAndGoesBack()
     {
-        Title t = Title.Boot();
+        Title t = TitleKit.Boot();
         Assert.Equal(t.main.first, Selected);
 
-        Open(t, "MainMenu/Parameters", t.parameters);
+        TitleKit.Press(KeyCode.DownArrow);
+        TitleKit.Press(KeyCode.DownArrow);
+        Assert.Equal(t.Find("MainMenu/Parameters"), Selected);
+        Assert.True(t.main.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Options"));
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Until(() => t.parameters.state == UIState.SHOWN);
         Assert.False(t.main.gameObject.activeSelf);
         Assert.Equal(1, t.root.stackCount);
         Assert.Equal("Parameters", t.header.GetComponent<TextMeshProUGUI>().text);
 
-        Title.Press(KeyCode.Backspace);
-        Title.Until(() => t.main.state == UIState.SHOWN);
+        TitleKit.Press(KeyCode.Backspace);
+        TitleKit.Until(() => t.main.state == UIState.SHOWN);
         Assert.False(t.parameters.gameObject.activeSelf);
         Assert.Equal(0, t.root.stackCount);
         Assert.Equal(t.Find("MainMenu/Parameters"), Selected);
 
-        Open(t, "MainMenu/Story", t.chara);
+        TitleKit.Press(KeyCode.UpArrow);
+        TitleKit.Press(KeyCode.UpArrow);
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Until(() => t.chara.state == UIState.SHOWN);
         Assert.Equal(PlayMode.COOP, GameManager.instance.playMode);
-        Title.Press(KeyCode.Backspace);
-        Title.Until(() => t.main.state == UIState.SHOWN);
+        TitleKit.Press(KeyCode.Backspace);
+        TitleKit.Until(() => t.main.state == UIState.SHOWN);
         Assert.False(t.chara.gameObject.activeSelf);
     }
 
@@ -55,59 +57,59 @@ public class MenuTests
     [Fact]
     public void QuitAsksForConfirmation()
     {
-        Title t = Title.Boot();
+        Title t = TitleKit.Boot();
         GameObject quit = t.Find("MainMenu/Quit");
-        Title.Select(quit);
-        Title.Press(KeyCode.Return);
+        TitleKit.Select(quit);
+        TitleKit.Press(KeyCode.Return);
         Assert.True(DialogOpen);
         Assert.Equal("No", Selected.name);
 
-        Title.Press(KeyCode.Return);
+        TitleKit.Press(KeyCode.Return);
         Assert.False(DialogOpen);
         Assert.Equal(quit, Selected);
         Engine.Frames(50);
         Assert.False(Application.isQuitting);
 
-        Title.Press(KeyCode.Return);
-        Title.Select(ModalDialog.instance.GetChild("Canvas/Yes"));
-        Title.Press(KeyCode.Return);
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Select(ModalDialog.instance.GetChild("Canvas/Yes"));
+        TitleKit.Press(KeyCode.Return);
         Assert.True(t.root.locked);
-        Title.Until(() => Application.isQuitting, 30);
+        TitleKit.Until(() => Application.isQuitting, 30);
     }
 
     // A6: the gallery turns its pages with left and right and stops at the last; cancel leaves the extras.
     [Fact]
     public void GalleryTurnsPagesUpToTheLast()
     {
-        Title t = Title.Boot();
-        Open(t, "MainMenu/Extra", t.extra);
+        Title t = TitleKit.Boot();
+        TitleKit.Open(t, "MainMenu/Extra", t.extra);
         GameObject gallery = t.Find("Extra/Gallery");
         Assert.Equal(gallery, Selected);
         Assert.True(t.Find("Extra/Gallery/Pages/Page1").activeSelf);
 
         for (int i = 0; i < 3; i++)
-            Title.Press(KeyCode.RightArrow);
+            TitleKit.Press(KeyCode.RightArrow);
         Assert.True(t.Find("Extra/Gallery/Pages/Page3").activeSelf);
         Assert.False(t.Find("Extra/Gallery/Pages/Page2").activeSelf);
         Assert.True(gallery.GetComponent<Animator>().GetBool("LockedRight"));
 
-        Title.Press(KeyCode.LeftArrow);
-        Title.Press(KeyCode.LeftArrow);
+        TitleKit.Press(KeyCode.LeftArrow);
+        TitleKit.Press(KeyCode.LeftArrow);
         Assert.True(t.Find("Extra/Gallery/Pages/Page1").activeSelf);
 
-        Title.Press(KeyCode.Backspace);
-        Title.Until(() => t.main.state == UIState.SHOWN);
+        TitleKit.Press(KeyCode.Backspace);
+        TitleKit.Until(() => t.main.state == UIState.SHOWN);
     }
 
     // A5: the how-to-play page shows the glyphs of the controller last used.
     [Fact]
     public void HowToPlayFollowsTheLastControllerUsed()
     {
-        Title t = Title.Boot();
-        Open(t, "MainMenu/HowToPlay", t.Find("HowToPlay").GetComponent<SubMenu>());
-        Title.Press(KeyCode.Joystick2Button3);
+        Title t = TitleKit.Boot();
+        TitleKit.Open(t, "MainMenu/HowToPlay", t.Find("HowToPlay").GetComponent<SubMenu>());
+        TitleKit.Press(KeyCode.Joystick2Button3);
         Assert.Equal(2, InputDisplay.controller);
-        Title.Press(KeyCode.X);
+        TitleKit.Press(KeyCode.X);
         Assert.Equal(0, InputDisplay.controller);
     }
 
@@ -116,33 +118,33 @@ public class MenuTests
     [Fact]
     public void TwoPlayersJoinAndStartTheStory()
     {
-        Title t = Title.Boot();
-        Open(t, "MainMenu/Story", t.chara);
+        Title t = TitleKit.Boot();
+        TitleKit.Open(t, "MainMenu/Story", t.chara);
         PlayerSelect one = t.chara.GetChildComponent<PlayerSelect>("PlayerSelect1");
         PlayerSelect two = t.chara.GetChildComponent<PlayerSelect>("PlayerSelect2");
 
-        Title.Press(KeyCode.Return);
-        Title.Press(KeyCode.Joystick1Button7);
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Press(KeyCode.Joystick1Button7);
         Assert.Equal((0, 1), (one.controller, one.character));
         Assert.Equal((1, 2), (two.controller, two.character));
 
-        Title.Press(KeyCode.Return);
+        TitleKit.Press(KeyCode.Return);
         Assert.True(one.validated);
         Input.SetAxis("Joystick1Axis6", -1f);
         Engine.Frame();
         Input.SetAxis("Joystick1Axis6", 0f);
         Engine.Frame();
         Assert.Equal(4, two.character);
-        Title.Press(KeyCode.Joystick1Button0);
+        TitleKit.Press(KeyCode.Joystick1Button0);
         Assert.True(two.validated);
 
-        Title.Press(KeyCode.Joystick2Button7);
+        TitleKit.Press(KeyCode.Joystick2Button7);
         Assert.False(t.chara.GetChild("PlayerSelect3").activeSelf);
         Assert.Equal(2, GameManager.instance.GetNbPlayer());
         Assert.Equal(4, GameManager.instance.GetPlayer(GameManager.instance.GetPlayerUsingController(1)).character);
 
-        Title.Press(KeyCode.Return);
-        Title.Until(() => SceneManager.GetSceneByName("Intro").isLoaded);
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Until(() => SceneManager.GetSceneByName("Intro").isLoaded);
         Assert.Equal(0, GameManager.instance.firstLevel);
         Assert.Equal(2, GameManager.instance.GetNbPlayer());
     }
@@ -151,20 +153,20 @@ public class MenuTests
     [Fact]
     public void VersusSettingsGoToGameManagerAndPrefs()
     {
-        Title t = Title.Boot();
-        Open(t, "MainMenu/Versus", t.versus);
+        Title t = TitleKit.Boot();
+        TitleKit.Open(t, "MainMenu/Versus", t.versus);
 
-        Title.Select(t.Find("VersusMenu/PlayModeSelector"));
-        Title.Press(KeyCode.RightArrow);
-        Title.Select(t.Find("VersusMenu/ParameterSelector"));
-        Title.Press(KeyCode.RightArrow);
-        Title.Press(KeyCode.RightArrow);
+        TitleKit.Select(t.Find("VersusMenu/PlayModeSelector"));
+        TitleKit.Press(KeyCode.RightArrow);
+        TitleKit.Select(t.Find("VersusMenu/ParameterSelector"));
+        TitleKit.Press(KeyCode.RightArrow);
+        TitleKit.Press(KeyCode.RightArrow);
         Assert.Equal("5", t.Find("VersusMenu/ParameterSelector/Value").GetComponent<TextMeshProUGUI>().text);
-        Title.Select(t.Find("VersusMenu/EnemySelector"));
-        Title.Press(KeyCode.RightArrow);
+        TitleKit.Select(t.Find("VersusMenu/EnemySelector"));
+        TitleKit.Press(KeyCode.RightArrow);
 
-        Title.Select(t.Find("VersusMenu/Start"));
-        Title.Press(KeyCode.Return);
+        TitleKit.Select(t.Find("VersusMenu/Start"));
+        TitleKit.Press(KeyCode.Return);
         Assert.Equal(PlayMode.DEATH_MATCH, GameManager.instance.playMode);
         Assert.Equal(4, GameManager.instance.initialNbLife);
         Assert.False(GameManager.instance.enemySpawnEnabled);
@@ -172,7 +174,7 @@ public class MenuTests
         Assert.Equal(1, PlayerPrefs.GetInt("VersusPlayMode"));
         Assert.Equal(2, PlayerPrefs.GetInt("VersusNbLife"));
         Assert.Equal(1, PlayerPrefs.GetInt("VersusEnemySpawn"));
-        Title.Until(() => t.chara.state == UIState.SHOWN);
+        TitleKit.Until(() => t.chara.state == UIState.SHOWN);
         Assert.True(t.chara.GetChild("PlayerSelect4").activeSelf);
     }
 
@@ -180,14 +182,14 @@ public class MenuTests
     [Fact]
     public void AudioSliderSetsTheMixerKeptAfterRestart()
     {
-        Title t = Title.Boot();
-        Open(t, "MainMenu/Parameters", t.parameters);
-        Open(t, "Parameters/AudioButton", t.audio);
+        Title t = TitleKit.Boot();
+        TitleKit.Open(t, "MainMenu/Parameters", t.parameters);
+        TitleKit.Open(t, "Parameters/AudioButton", t.audio);
         MenuSlider master = t.audio.GetChildComponent<MenuSlider>("Master");
         Assert.Equal(0.5f, master.value, 3);
 
-        Title.Select(master.gameObject);
-        Title.Press(KeyCode.LeftArrow);
+        TitleKit.Select(master.gameObject);
+        TitleKit.Press(KeyCode.LeftArrow);
         AudioMixer mixer = ((AudioMenu)t.audio).mainMixer;
         mixer.GetFloat("MasterVolume", out float volume);
         Assert.Equal(-12f, volume, 3);
@@ -204,25 +206,25 @@ public class MenuTests
     [Fact]
     public void DisplaySettingsRevertUnlessConfirmed()
     {
-        Title t = Title.Boot();
-        Open(t, "MainMenu/Parameters", t.parameters);
-        Open(t, "Parameters/DisplayButton", t.display);
+        Title t = TitleKit.Boot();
+        TitleKit.Open(t, "MainMenu/Parameters", t.parameters);
+        TitleKit.Open(t, "Parameters/DisplayButton", t.display);
         Selector resolution = t.display.GetChildComponent<Selector>("ResolutionSelector");
         int width = Screen.width;
         int index = resolution.index;
 
         for (int answer = 0; answer < 2; answer++)
         {
-            Title.Select(resolution.gameObject);
-            Title.Press(KeyCode.RightArrow);
-            Title.Select(t.Find("Display/Apply"));
-            Title.Press(KeyCode.Return);
+            TitleKit.Select(resolution.gameObject);
+            TitleKit.Press(KeyCode.RightArrow);
+            TitleKit.Select(t.Find("Display/Apply"));
+            TitleKit.Press(KeyCode.Return);
             Assert.NotEqual(width, Screen.width);
             Assert.True(DialogOpen);
             if (answer == 0)
-                Title.Press(KeyCode.Return);
+                TitleKit.Press(KeyCode.Return);
             else
-                Title.Until(() => !DialogOpen);
+                TitleKit.Until(() => !DialogOpen);
             Assert.Equal(width, Screen.width);
             Assert.Equal(index, resolution.index);
         }
@@ -268,20 +270,20 @@ public class MenuTests
         go.SetActive(true);
         Engine.Frame();
 
-        Title.Press(KeyCode.Escape);
+        TitleKit.Press(KeyCode.Escape);
         Assert.True(TimeManager.instance.paused);
         Assert.Equal(0f, Time.timeScale);
         Assert.True(pause.activeSelf);
-        Title.Press(KeyCode.Backspace);
+        TitleKit.Press(KeyCode.Backspace);
         Engine.Frame();
         Assert.False(canvas.activeSelf);
         Assert.False(TimeManager.instance.paused);
 
-        Title.Press(KeyCode.Escape);
+        TitleKit.Press(KeyCode.Escape);
         toTitle.onClick.Invoke();
         Assert.True(DialogOpen);
         ModalDialog.instance.GetChildComponent<Button>("Canvas/Yes").onClick.Invoke();
-        Title.Until(() => t != null && t.main.state == UIState.SHOWN);
+        TitleKit.Until(() => t != null && t.main.state == UIState.SHOWN);
         Assert.Equal(0, GameManager.instance.GetNbPlayer());
         Assert.Equal(0, GameManager.instance.initialController);
     }
@@ -290,8 +292,8 @@ public class MenuTests
     [Fact]
     public void SubMenuShowsAfterTheMainMenuHidAndIgnoresInputMeanwhile()
     {
-        Title t = Title.Boot();
-        Title.Select(t.Find("MainMenu/Parameters"));
+        Title t = TitleKit.Boot();
+        TitleKit.Select(t.Find("MainMenu/Parameters"));
         Input.SetKey(KeyCode.Return, true);
         Engine.Frame();
         Input.SetKey(KeyCode.Return, false);
@@ -310,20 +312,20 @@ public class MenuTests
     [Fact]
     public void CancelWithdrawsThePlayerThenClosesTheSlot()
     {
-        Title t = Title.Boot();
-        Open(t, "MainMenu/Story", t.chara);
+        Title t = TitleKit.Boot();
+        TitleKit.Open(t, "MainMenu/Story", t.chara);
         PlayerSelect one = t.chara.GetChildComponent<PlayerSelect>("PlayerSelect1");
-        Title.Press(KeyCode.Return);
-        Title.Press(KeyCode.Return);
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Press(KeyCode.Return);
         Assert.Equal(1, GameManager.instance.GetNbPlayer());
 
-        Title.Press(KeyCode.Backspace);
+        TitleKit.Press(KeyCode.Backspace);
         Assert.Equal((true, false, 0), (one.opened, one.validated, GameManager.instance.GetNbPlayer()));
-        Title.Press(KeyCode.Backspace);
+        TitleKit.Press(KeyCode.Backspace);
         Assert.Equal((false, -1, 0), (one.opened, one.controller, one.character));
         Assert.Equal(UIState.SHOWN, t.chara.state);
-        Title.Press(KeyCode.Backspace);
-        Title.Until(() => t.main.state == UIState.SHOWN);
+        TitleKit.Press(KeyCode.Backspace);
+        TitleKit.Until(() => t.main.state == UIState.SHOWN);
     }
 
     // The dialog counts real time: while the game is paused, an unanswered question still times out as no.

@@ -58,14 +58,14 @@ public class ServicesTests
     // From the title (a fresh install): Story, then a gamepad joins, validates and starts.
     static void StartStory(int save)
     {
-        Title t = Title.Boot();
+        Title t = TitleKit.Boot();
         SaveManager.Save = save;
-        Title.Press(KeyCode.Return);
-        Title.Until(() => t.chara.state == UIState.SHOWN);
-        Title.Press(KeyCode.Joystick1Button7);
-        Title.Press(KeyCode.Joystick1Button0);
-        Title.Press(KeyCode.Joystick1Button7);
-        Title.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Intro");
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Until(() => t.chara.state == UIState.SHOWN);
+        TitleKit.Press(KeyCode.Joystick1Button7);
+        TitleKit.Press(KeyCode.Joystick1Button0);
+        TitleKit.Press(KeyCode.Joystick1Button7);
+        TitleKit.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Intro");
     }
 
     static bool Achieved(string name)

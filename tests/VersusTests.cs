@@ -328,16 +328,16 @@ public class VersusTests
 
     static void Open(Title t, string button, SubMenu menu)
     {
-        Title.Select(t.Find(button));
-        Title.Press(KeyCode.Return);
-        Title.Until(() => menu.state == UIState.SHOWN);
+        TitleKit.Select(t.Find(button));
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Until(() => menu.state == UIState.SHOWN);
     }
 
     // The title (MenuKit's), arenas filled as they load, the versus menu's Start: its character select shown. With
     // music, the menus are given theirs and the main menu shown again to play its own.
     static Title VersusCharaSelect(bool music = false)
     {
-        Title t = Title.Boot();
+        Title t = TitleKit.Boot();
         SceneManager.sceneLoaded += (scene, mode) =>
         {
             if (scene.name == "Game" || scene.name.StartsWith("Level_"))
@@ -348,8 +348,8 @@ public class VersusTests
             t.main.musics.menuLoop = AudioClip.Create("Title", 44100, 1, 44100, false);
             t.main.musics.charaSelectLoop = AudioClip.Create("CharaSelect", 44100, 1, 44100, false);
             Open(t, "MainMenu/Parameters", t.parameters);
-            Title.Press(KeyCode.Backspace);
-            Title.Until(() => t.main.state == UIState.SHOWN);
+            TitleKit.Press(KeyCode.Backspace);
+            TitleKit.Until(() => t.main.state == UIState.SHOWN);
         }
         Open(t, "MainMenu/Versus", t.versus);
         Open(t, "VersusMenu/Start", t.chara);
@@ -360,11 +360,11 @@ public class VersusTests
     static void JoinAndStart(params int[] controllers)
     {
         foreach (int c in controllers)
-            Title.Press(c == 0 ? KeyCode.Return : KeyCode.Joystick1Button7 + (c - 1) * 20);
+            TitleKit.Press(c == 0 ? KeyCode.Return : KeyCode.Joystick1Button7 + (c - 1) * 20);
         foreach (int c in controllers)
-            Title.Press(c == 0 ? KeyCode.Return : KeyCode.Joystick1Button0 + (c - 1) * 20);
-        Title.Press(KeyCode.Return);
-        Title.Until(() => BaseLevel.current != null && BaseLevel.current.playing);
+            TitleKit.Press(c == 0 ? KeyCode.Return : KeyCode.Joystick1Button0 + (c - 1) * 20);
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Until(() => BaseLevel.current != null && BaseLevel.current.playing);
     }
 
     // D2: three players join the versus character select, each with its own character, and play a random arena.

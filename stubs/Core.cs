@@ -285,7 +285,6 @@ namespace UnityEngine
         public bool CompareTag(string t) { return _gameObject.CompareTag(t); }
 
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-        public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
         public void GetComponents<T>(List<T> results) { _gameObject.GetComponents(results); }
         public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }

@@ -172,7 +172,7 @@ namespace UnityEngine.EventSystems
         protected virtual void Update()
         {
             if (current != this) return;
-            foreach (BaseInputModule module in GetComponents<BaseInputModule>())
+            foreach (BaseInputModule module in gameObject.GetComponents<BaseInputModule>())
             {
                 if (!module.isActiveAndEnabled) continue;
                 module.Process();
@@ -189,10 +189,10 @@ namespace UnityEngine.EventSystems
         public abstract void Process();
     }
 
-    public enum EventTriggerType { Select, Deselect, Submit, Cancel, Move }
+    public enum EventTriggerType { Select, Deselect }
 
     // Calls the UnityEvents given for each kind of event that reaches its GameObject (the scene's wiring of a menu's callbacks).
-    public class EventTrigger : MonoBehaviour, ISelectHandler, IDeselectHandler, ISubmitHandler, ICancelHandler, IMoveHandler
+    public class EventTrigger : MonoBehaviour, ISelectHandler, IDeselectHandler
     {
         public class TriggerEvent : UnityEvent<BaseEventData> { }
 
@@ -213,11 +213,5 @@ namespace UnityEngine.EventSystems
         public virtual void OnSelect(BaseEventData eventData) { Execute(EventTriggerType.Select, eventData); }
 
         public virtual void OnDeselect(BaseEventData eventData) { Execute(EventTriggerType.Deselect, eventData); }
-
-        public virtual void OnSubmit(BaseEventData eventData) { Execute(EventTriggerType.Submit, eventData); }
-
-        public virtual void OnCancel(BaseEventData eventData) { Execute(EventTriggerType.Cancel, eventData); }
-
-        public virtual void OnMove(AxisEventData eventData) { Execute(EventTriggerType.Move, eventData); }
     }
 }

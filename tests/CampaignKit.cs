@@ -13,9 +13,7 @@ static class CampaignKit
     // character given (controller 0 is the keyboard, then the gamepads).
     public static GameManager Launch(params int[] characters)
     {
-        GameManager manager = MainScene.Build();
-        SceneManager.sceneLoaded += (scene, mode) => Fill(scene.name);
-        Engine.Frames(100);
+        GameManager manager = SceneKit.Launch(Fill);
         manager.playMode = PlayMode.COOP;
         manager.initialNbLife = manager.nbLifeCoop;
         for (int i = 0; i < characters.Length; i++)
@@ -23,7 +21,7 @@ static class CampaignKit
         return manager;
     }
 
-    static void Fill(string scene)
+    public static void Fill(string scene)
     {
         if (scene == "Game")
             Game();
@@ -125,7 +123,7 @@ static class CampaignKit
     }
 
     // A root registered as "Root" with the scene's IRoot, left inactive until filled
-    static T Root<T>(out GameObject canvas) where T : Component
+    public static T Root<T>(out GameObject canvas) where T : Component
     {
         GameObject go = Node("Root");
         go.SetActive(false);
@@ -135,7 +133,7 @@ static class CampaignKit
         return go.AddComponent<T>();
     }
 
-    static void Wake(Component root) => root.gameObject.SetActive(true);
+    public static void Wake(Component root) => root.gameObject.SetActive(true);
 
     static void Cinematic<T>(float duration) where T : Cinematic
     {
@@ -198,7 +196,7 @@ static class CampaignKit
     }
 
     // The map: a dot for the tutorial, then a one-dot path per world 2 units apart; the four characters' tokens
-    public static Map Map()
+    static Map Map()
     {
         GameObject root = Node("Root");
         root.SetActive(false);

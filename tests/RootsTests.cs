@@ -2,87 +2,29 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static CampaignKit;
 
 [Collection("Engine")]
 public class RootsTests
 {
-    // The game launched and waiting in "PressStart"; the scenes visited hold what fill puts in them.
-    static GameManager Launch()
-    {
-        Engine.Reset();
-        GameManager manager = MainScene.Build();
-        SceneManager.sceneLoaded += (scene, mode) => Fill(scene.name);
-        Engine.Frames(100);
-        return manager;
-    }
-
+    // The campaign's scenes, and "VersusEnd": an image per player, with its score
     static void Fill(string scene)
     {
-        switch (scene)
+        if (scene != "VersusEnd")
         {
-            case "PressStart":
-                Scenes.Root<PressStart>();
-                break;
-            case "Title":
-                Title.Build();
-                break;
-            case "Game":
-                GameObject hud = new GameObject("Hud");
-                GameObject canvas = MainScene.Child("HudCanvas", hud);
-                MainScene.Child("CoopHud", canvas);
-                MainScene.Child("VersusHud", canvas);
-                hud.AddComponent<HudManager>();
-                break;
-            case "Level_Castle_1":
-                // A level played as long as its flower is not claimed
-                GameObject root = new GameObject("Root");
-                root.SetActive(false);
-                GameObject flower = MainScene.Child("Flower", root);
-                flower.tag = "Flower";
-                flower.AddComponent<Animator>();
-                flower.AddComponent<FlowerBlock>();
-                root.AddComponent<Level>();
-                root.SetActive(true);
-                break;
-            case "TimeDisplay":
-                Wake(Root<TimeDisplay>(new[] { "Swamp", "Castle", "Pyramid", "Ice", "Forest", "Boss", "Deaths", "Continues", "Cheat" }));
-                break;
-            case "VersusEnd":
-                GameObject images = Root<VersusEnd>(new string[0]);
-                for (int i = 1; i <= 4; i++)
-                {
-                    GameObject image = MainScene.Child("PlayerImage" + i, images);
-                    image.AddComponent<Animator>();
-                    MainScene.Child("Text", MainScene.Child("Score", image)).AddComponent<TextMeshProUGUI>();
-                    image.AddComponent<PlayerImage>().playerIndex = i - 1;
-                    image.transform.Find("Score").gameObject.SetActive(false);
-                }
-                Wake(images);
-                break;
+            CampaignKit.Fill(scene);
+            return;
         }
-    }
-
-    // A root registered as "Root", with texts under "Canvas"; gives the canvas, to fill before the root wakes.
-    static GameObject Root<T>(string[] texts) where T : Component
-    {
-        GameObject go = new GameObject("Root");
-        go.SetActive(false);
-        go.AddComponent<Register>();
-        go.AddComponent<T>();
-        GameObject canvas = MainScene.Child("Canvas", go);
-        foreach (string text in texts)
-            MainScene.Child(text, canvas).AddComponent<TextMeshProUGUI>();
-        return canvas;
-    }
-
-    static void Wake(GameObject canvas)
-    {
-        canvas.transform.parent.gameObject.SetActive(true);
-    }
-
-    static T Find<T>(string path) where T : Component
-    {
-        return Register.FindInActive("Root").transform.Find(path).GetComponent<T>();
+        VersusEnd end = Root<VersusEnd>(out GameObject canvas);
+        for (int i = 1; i <= 4; i++)
+        {
+            GameObject image = MainScene.Child("PlayerImage" + i, canvas);
+            image.AddComponent<Animator>();
+            MainScene.Child("Text", MainScene.Child("Score", image)).AddComponent<TextMeshProUGUI>();
+            image.AddComponent<PlayerImage>().playerIndex = i - 1;
+            image.transform.Find("Score").gameObject.SetActive(false);
+        }
+        Wake(end);
     }
 
     static void Press(KeyCode key)
@@ -97,7 +39,8 @@ public class RootsTests
     [Fact]
     public void StartOnAGamepadReachesTitleWithThatController()
     {
-        GameManager manager = Launch();
+        Engine.Reset();
+        GameManager manager = SceneKit.Launch(Fill);
         Press(KeyCode.Joystick2Button0);
         Assert.Equal("PressStart", SceneManager.GetActiveScene().name);
 
@@ -112,7 +55,8 @@ public class RootsTests
     [Fact]
     public void TimeDisplayShowsTheTimesGameManagerCounted()
     {
-        GameManager manager = Launch();
+        Engine.Reset();
+        GameManager manager = SceneKit.Launch(Fill);
         manager.playMode = PlayMode.COOP;
         manager.firstLevel = GameManager.firstCastleLevel;
         manager.GoToFirstLevel();
@@ -138,7 +82,8 @@ public class RootsTests
     [Fact]
     public void VersusEndShowsScoresAndTheWinner()
     {
-        GameManager manager = Launch();
+        Engine.Reset();
+        GameManager manager = SceneKit.Launch(Fill);
         manager.playMode = PlayMode.TIME_ATTACK;
         int[] scores = { 4, 7, 2 };
         for (int i = 0; i < scores.Length; i++)

@@ -59,6 +59,16 @@ static class SceneKit
         return sound;
     }
 
+    // The example's main scene built and started (after Engine.Reset), waiting in "PressStart"; fill puts into each
+    // scene loaded the objects it holds
+    public static GameManager Launch(System.Action<string> fill)
+    {
+        GameManager manager = MainScene.Build();
+        SceneManager.sceneLoaded += (scene, mode) => fill(scene.name);
+        Engine.Frames(100);
+        return manager;
+    }
+
     // Loads a scene of the build list additively and makes it active: what is created next goes into it
     public static void Load(string name)
     {

@@ -6,38 +6,22 @@ using Xunit;
 [Collection("Engine")]
 public class ServicesTests
 {
-    // The game launched (main scene woken, first frame run), as after a start or a restart.
-    static GameManager Launch()
-    {
-        GameManager manager = MainScene.Build();
-        Engine.Frame();
-        return manager;
-    }
-
-    static GameObject Child(string name, GameObject parent)
-    {
-        return MainScene.Child(name, parent);
-    }
-
     // F1: the map raises the save past the tutorial; it is written and read back at the next launch.
     [Fact]
     public void SaveRaisedByTheMapIsReadBackAfterARestart()
     {
         Engine.Reset();
         PlayerPrefs.DeleteKey("Save");
-        Launch();
+        GameManager manager = CampaignKit.Launch(1);
         Assert.Equal(0, SaveManager.Save);
 
-        Map map = CampaignKit.Map();
-        Engine.Frame();
-
-        map.Kick();
-        Engine.Frames(2);
+        manager.GoToLevel(GameManager.firstMapLevel);
+        CampaignKit.Reach("Map");
         Assert.Equal(1, SaveManager.Save);
 
         Engine.Reset();
         Assert.Equal(1, PlayerPrefs.GetInt("Save"));
-        Launch();
+        SceneKit.Launch(Scenes.Fill);
         Assert.True(SaveManager.IsInitialized);
         Assert.Equal(1, SaveManager.Save);
     }
@@ -121,7 +105,7 @@ public class ServicesTests
         Engine.Reset();
         PlayerPrefs.DeleteKey("Lang");
         Application.systemLanguage = SystemLanguage.English;
-        Launch();
+        SceneKit.Launch(Scenes.Fill);
         TextMeshProUGUI yes = Text("BUTTON_YES");
         TextMeshProUGUI unknown = Text("NO_SUCH_TAG");
         Engine.Frame();
@@ -141,13 +125,13 @@ public class ServicesTests
         Engine.Reset();
         PlayerPrefs.DeleteKey("Lang");
         Application.systemLanguage = SystemLanguage.English;
-        Launch();
+        SceneKit.Launch(Scenes.Fill);
         TranslationManager.instance.usedTranslation = IndexOf("French");
         Application.Quit();
 
         Engine.Reset();
         Application.systemLanguage = SystemLanguage.English;
-        Launch();
+        SceneKit.Launch(Scenes.Fill);
         Assert.Equal(IndexOf("French"), TranslationManager.instance.usedTranslation);
         Assert.Equal("Non", Text("BUTTON_NO").text);
         PlayerPrefs.DeleteKey("Lang");
@@ -162,7 +146,7 @@ public class ServicesTests
         QualitySettings.vSyncCount = 1;
         foreach (string key in new[] { "ScreenWidth", "ScreenHeight", "FullScreen", "VSync" })
             PlayerPrefs.DeleteKey(key);
-        Launch();
+        SceneKit.Launch(Scenes.Fill);
         Assert.True(ResolutionManager.enabled);
         int small = System.Array.IndexOf(ResolutionManager.resolutionStrings, "1280 x 720");
         Assert.Equal(ResolutionManager.resolutionStrings.Length, new System.Collections.Generic.HashSet<string>(ResolutionManager.resolutionStrings).Count);
@@ -171,7 +155,7 @@ public class ServicesTests
         Engine.Reset();
         Screen.SetResolution(1920, 1080, true);
         QualitySettings.vSyncCount = 1;
-        Launch();
+        SceneKit.Launch(Scenes.Fill);
         Assert.Equal(small, ResolutionManager.currentResolutionIndex);
         Assert.Equal(1280, Screen.width);
         Assert.False(Screen.fullScreen);

@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static SceneKit;
 
@@ -12,9 +11,7 @@ static class VersusKit
     // The main scene built and started (after Engine.Reset), waiting in "PressStart"
     public static GameManager Launch()
     {
-        GameManager manager = MainScene.Build();
-        SceneManager.sceneLoaded += (scene, mode) => Fill(scene.name);
-        Engine.Frames(100);
+        GameManager manager = SceneKit.Launch(Fill);
         manager.playDuration = 30f;
         return manager;
     }

@@ -154,8 +154,8 @@ public class GameplayJobsTests
     {
         GameObject go = Character(root, typeof(T).Name, 0f, 0f);
         Node("PowerDamageZone", go);
-        Sound(go, "VulnerableSound");
-        Sound(go, "DeathSound");
+        MainScene.AddSound(go, "VulnerableSound");
+        MainScene.AddSound(go, "DeathSound");
         T boss = go.AddComponent<T>();
         boss.gravity = 40f;
         boss.maxFallVelocity = 15f;

@@ -50,14 +50,8 @@ static class SceneKit
         return go;
     }
 
-    public static Sound Sound(GameObject parent, string name)
-    {
-        GameObject go = Node(name, parent);
-        Sound sound = go.AddComponent<Sound>();
-        sound.sources = new AudioSource[] { go.AddComponent<AudioSource>() };
-        sound.clips = new AudioClip[1];
-        return sound;
-    }
+    // For InputTests until it is rewritten; the others call MainScene.AddSound
+    public static Sound Sound(GameObject parent, string name) => MainScene.AddSound(parent, name);
 
     // The example's main scene built and started (after Engine.Reset), waiting in "PressStart"; fill puts into each
     // scene loaded the objects it holds

@@ -192,7 +192,7 @@ static class VersusKit
     static void Sounds(GameObject go, params string[] names)
     {
         foreach (string name in names)
-            Sound(go, name);
+            MainScene.AddSound(go, name);
     }
 
     // A power-up lying at x on the floor

@@ -40,7 +40,7 @@ static class CampaignKit
         else if (scene.StartsWith("Level_Tuto"))
             Tuto();
         else if (scene.StartsWith("Level_"))
-            Level<Level>();
+            Level<Level>(-3f);
         else
             Scenes.Fill(scene);
     }
@@ -98,21 +98,10 @@ static class CampaignKit
         go.SetActive(true);
     }
 
-    // A level: a floor, the four spawns and one flower (SceneKit's)
-    static T Level<T>() where T : BaseLevel
-    {
-        T level = SceneKit.Level<T>("Root");
-        GameObject root = level.gameObject;
-        Floor(root, 0f, 0f, 20f);
-        for (int i = 1; i <= 4; i++)
-            Node("Spawn" + i, root, 2f * i - 5f, 1.31f).AddComponent<Register>();
-        return level;
-    }
-
     // A tutorial level has a second flower and the sprite showing the LADDER key
     static void Tuto()
     {
-        GameObject root = Level<TutoLevel>().gameObject;
+        GameObject root = Level<TutoLevel>(-3f).gameObject;
         GameObject flower = Node("Flower", root, -20f, 20f);
         Box(flower, 1f, 1f, "Stepable", "Flower");
         flower.AddComponent<Animator>();

@@ -173,19 +173,12 @@ public class GameplayCoreTests
     public void C1_AvatarStandsWalksClimbsALadderAndTakesADoor()
     {
         Engine.Reset();
-        Game();
-        Level level = Level<Level>();
-        GameObject root = level.gameObject;
-        Floor(root, 0f, -0.5f, 12f);
+        Kuku kuku = Stage<Kuku>(1, out GameObject root, -1.5f);
         Floor(root, 3f, 3.5f, 6f);
         Ladder(root, 2.5f, 0f, 4f);
         GameObject door = Node("Door", root, 5.5f, 5f);
         Box(door, 1f, 2f, "Ladder", "Door", true);
         door.AddComponent<Door>().destination = Node("Destination", root, -4.5f, 2.61f);
-        Floor(root, -4.5f, -0.5f, 1f);
-        Kuku kuku = Avatar<Kuku>(root, 1);
-        Play(level);
-        Spawn(kuku, -1.5f, 0.81f);
         Engine.Frames(10);
 
         Assert.True(kuku.isOnGround);

@@ -6,25 +6,19 @@ using static SceneKit;
 public class GameplayJobsTests
 {
     // Two floors joined by a ladder at x 1.5: the lower one (top 0) walled at x -4.5 and 4.5, the upper one
-    // (top 4) from x 0 to 6
-    static GameObject Floors()
+    // (top 4) from x 0 to 6, where the players of the characters start (x 4.5)
+    static GameObject Floors(params int[] characters)
     {
-        Game();
-        Level level = Level<Level>();
-        GameObject root = level.gameObject;
-        Floor(root, 0f, -0.5f, 12f);
-        Block(root, -4.5f, 0.5f);
-        Block(root, -4.5f, 1.5f);
-        Block(root, 4.5f, 0.5f);
-        Block(root, 4.5f, 1.5f);
-        Floor(root, 3f, 3.5f, 6f);
-        Ladder(root, 1.5f, 0f, 4f);
-        return root;
-    }
-
-    static void Start(GameObject root)
-    {
-        Play(root.GetComponent<Level>());
+        return Stage(() =>
+        {
+            GameObject root = Level<Level>(4.5f, 4.81f).gameObject;
+            Block(root, -4.5f, 0.5f);
+            Block(root, -4.5f, 1.5f);
+            Block(root, 4.5f, 0.5f);
+            Block(root, 4.5f, 1.5f);
+            Floor(root, 3f, 3.5f, 6f);
+            Ladder(root, 1.5f, 0f, 4f);
+        }, characters);
     }
 
     [Fact]
@@ -39,7 +33,6 @@ public class GameplayJobsTests
             Enemy<DieOnHitTrait, FollowMoveTrait>(root, 2.5f, 0.81f).GetComponent<Character>(),
             Enemy<BonusTrait>(root, 2.5f, 0.81f).GetComponent<Character>(),
         };
-        Start(root);
         foreach (Character enemy in enemies)
             enemy.gameObject.SetActive(true);
 
@@ -57,12 +50,10 @@ public class GameplayJobsTests
     public void C7_AFollowerClimbsUpAndDownAfterThePlayer_ARunnerClimbsAwayFromIt()
     {
         Engine.Reset();
-        GameObject root = Floors();
+        GameObject root = Floors(1);
         Block(root, 5.5f, 4.5f);
-        Kuku kuku = Avatar<Kuku>(root, 1);
+        Avatar kuku = Avatar(0);
         Character follower = Enemy<DieOnHitTrait, FollowMoveTrait>(root, -2f, 0.81f).GetComponent<Character>();
-        Start(root);
-        Spawn(kuku, 4.5f, 4.81f);
         follower.gameObject.SetActive(true);
 
         Engine.Frames(150);
@@ -86,18 +77,15 @@ public class GameplayJobsTests
     public void B6_DestroyingTheBonusEnemiesWinsTheBonusLevel()
     {
         Engine.Reset();
-        Game();
-        Music();
-        BonusLevel level = Level<BonusLevel>();
-        level.time = 30f;
-        GameObject root = level.gameObject;
-        Floor(root, 0f, -0.5f, 20f);
-        Kuku kuku = Avatar<Kuku>(root, 1);
-        GameObject bonus = Enemy<BonusTrait>(root, 0.9f, 0.81f, 0f);
-        bonus.tag = "Bonus";
-        bonus.SetActive(true);
-        Play(level);
-        Spawn(kuku, 0f, 0.81f);
+        GameObject bonus = null;
+        Stage(() =>
+        {
+            BonusLevel level = Level<BonusLevel>();
+            level.time = 30f;
+            bonus = Enemy<BonusTrait>(level.gameObject, 0.9f, 0.81f, 0f);
+            bonus.tag = "Bonus";
+            bonus.SetActive(true);
+        }, 1);
         Engine.Frames(3);
 
         Press(KeyCode.X);
@@ -112,38 +100,29 @@ public class GameplayJobsTests
     {
         Engine.Reset();
         BossLevel.Reset();
-        Game();
-        Music();
-        GameObject root = Node("BossLevel");
-        root.SetActive(false);
-        root.AddComponent<AudioSource>();
-        GameObject flower = Node("Flower", root, 20f, 20f);
-        Box(flower, 1f, 1f, "Stepable", "Flower");
-        flower.AddComponent<Animator>();
-        FlowerBlock flowerBlock = flower.AddComponent<FlowerBlock>();
-        Floor(root, 0f, -0.5f, 20f);
-        BossLevel level = root.AddComponent<BossLevel>();
-        level.parameters = ScriptableObject.CreateInstance<BossParameters>();
-        level.parameters.nbLife = 1;
-        level.parameters.vulnerableTime = 10f;
-        level.spawnAnis = level.spawnReglisse = Node("Spawn", root, 0.9f, 0.81f).transform;
-        level.spawnPrefab = "Poupoune";
-        level.anis = Boss<BossCannelle>(root);
-        level.reglisse = Boss<BossReglisse>(root);
-        root.SetActive(true);
-        Cuicui cuicui = Avatar<Cuicui>(root, 2);
-        Play(level);
-        Spawn(cuicui, 0f, 0.81f);
+        Stage(() => Level<BossLevel>(set: boss =>
+        {
+            GameObject root = boss.gameObject;
+            root.AddComponent<AudioSource>();
+            boss.parameters = ScriptableObject.CreateInstance<BossParameters>();
+            boss.parameters.nbLife = 1;
+            boss.parameters.vulnerableTime = 10f;
+            boss.spawnAnis = boss.spawnReglisse = Node("Spawn", root, 0.9f, 0.81f).transform;
+            boss.spawnPrefab = "Poupoune";
+            boss.anis = Boss<BossCannelle>(root);
+            boss.reglisse = Boss<BossReglisse>(root);
+        }), 2);
+        BossLevel level = (BossLevel)BaseLevel.current;
         Engine.Frames(3);
 
         Press(KeyCode.X);
         Engine.Frames(20);
         Assert.False(level.reglisse.isDead);
 
-        flowerBlock.Claim(2);
+        level.flowers[0].Claim(2);
         Engine.Frames(2);
         Press(KeyCode.X);
-        Engine.Frames(150);
+        Engine.Frames(200);
 
         Assert.True(level.reglisse.isDead);
         Assert.False(level.reglisse.gameObject.activeSelf);
@@ -242,8 +221,10 @@ public class GameplayJobsTests
         Press(KeyCode.UpArrow, 10);
         Assert.True(jack.position.y > 1.5f);
 
+        // then GameManager puts him back at his spawn
         Engine.Frames(30);
         Assert.False(jack.isUsingSuperPower);
-        Assert.False(jack.gameObject.activeSelf);
+        Assert.True(jack.gameObject.activeSelf);
+        Assert.Equal(0.81f, jack.position.y, 1);
     }
 }

@@ -71,49 +71,57 @@ static class SceneKit
         SceneManager.SetActiveScene(SceneManager.GetSceneByName(name));
     }
 
-    // The main and game scenes' objects that gameplay reaches through X.instance, then a level scene made active
-    public static void Game(string levelScene = "Level_Test")
+    // A level "Root": a long floor (top 0), the four spawns 2 apart from x (y above the floor), one flower far away
+    // so that it plays until told otherwise; set gives the level its fields before it wakes
+    public static T Level<T>(float x = 0f, float y = 0.81f, System.Action<T> set = null) where T : BaseLevel
     {
-        SceneManager.SetBuildScenes("Main", "Game", levelScene);
-        InputManager.instance._Init();
-
-        GameObject main = Node("Managers");
-        main.AddComponent<TimeManager>();
-        GameManager gm = main.AddComponent<GameManager>();
-        gm.enabled = false; // its menus and scene switches are other tests' business
-        gm.playMode = PlayMode.COOP;
-        gm.levelAppearTime = 0.02f;
-        gm.levelWinTime = 0.02f;
-
-        Load("Game");
-        Scenes.Game();
-
-        Load(levelScene);
-        SteamManager.Update();
-        TimeManager.instance.locked = false;
-        Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer("Character"), LayerMask.NameToLayer("Character"));
-    }
-
-    // A level root with one flower far away, so that it plays until told otherwise
-    public static T Level<T>(string name = "Level") where T : BaseLevel
-    {
-        GameObject root = Node(name);
+        GameObject root = Node("Root");
         root.SetActive(false);
+        Floor(root, 0f, -0.5f, 20f);
+        for (int i = 0; i < 4; i++)
+            Node("Spawn" + (i + 1), root, x + 2f * i, y).AddComponent<Register>();
         GameObject flower = Node("Flower", root, 20f, 20f);
         Box(flower, 1f, 1f, "Stepable", "Flower");
         flower.AddComponent<Animator>();
         flower.AddComponent<FlowerBlock>();
         T level = root.AddComponent<T>();
+        set?.Invoke(level);
         root.SetActive(true);
         return level;
     }
 
-    public static void Play(BaseLevel level)
+    // Players on controllers 0.. with these characters, then the level of the mode until it plays (GameManager
+    // spawns their avatars at its "Spawn1".."Spawn4")
+    public static BaseLevel Play(GameManager manager, PlayMode mode, params int[] characters)
     {
-        level.PreKick();
-        level.Kick();
-        for (int i = 0; i < 200 && !level.playing; ++i)
+        manager.playMode = mode;
+        manager.superPowerAllowed = true; // the versus menu's default
+        for (int i = 0; i < characters.Length; i++)
+            manager.CreatePlayer(i, characters[i]);
+        manager.GoToLevel(mode == PlayMode.COOP ? GameManager.firstSwampLevel : 0);
+        for (int i = 0; i < 300 && (BaseLevel.current == null || !BaseLevel.current.playing); i++)
             Engine.Frame();
+        Engine.Frames(2); // the avatars end their appearing
+        return BaseLevel.current;
+    }
+
+    public static Avatar Avatar(int id)
+    {
+        return GameManager.instance.GetPlayer(id).avatarComponent;
+    }
+
+    // The game launched ("Game" as the versus kit fills it) and played in co-op by the players of the characters:
+    // the first swamp level, that make builds when it loads; gives its root
+    public static GameObject Stage(System.Action make, params int[] characters)
+    {
+        GameManager manager = Launch(scene =>
+        {
+            if (scene == "Level_Swamp_1")
+                make();
+            else
+                VersusKit.Fill(scene);
+        });
+        return Play(manager, PlayMode.COOP, characters).gameObject;
     }
 
     // A walking body: physics box on the root, hit box "Body", "Pivot/Sprite"; left inactive for its fields
@@ -129,30 +137,12 @@ static class SceneKit
         return go;
     }
 
-    // A player of the character (1 Praline/Kuku, 2 Vanille/Cuicui, 3 Réglisse, 4 Anis/Jack) and its avatar, unspawned
-    public static T Avatar<T>(GameObject parent, int character) where T : Avatar
-    {
-        Player player = GameManager.instance.CreatePlayer(0, character);
-        GameObject go = Object.Instantiate(MainScene.AvatarPrefab<T>(character), parent.transform);
-        go.name = typeof(T).Name;
-        T avatar = go.GetComponent<T>();
-        player.avatarGameObject = go;
-        player.avatarComponent = avatar;
-        avatar.player = player;
-        return avatar;
-    }
-
-    // A playing level with a long floor (top at 0) and the avatar of the character standing at x
+    // A playing level and the avatar of the character (1 Praline/Kuku, 2 Vanille/Cuicui, 3 Réglisse, 4 Anis/Jack)
+    // standing at x on its floor
     public static T Stage<T>(int character, out GameObject root, float x = 0f) where T : Avatar
     {
-        Game();
-        Level level = Level<Level>();
-        root = level.gameObject;
-        Floor(root, 0f, -0.5f, 20f);
-        T avatar = Avatar<T>(root, character);
-        Play(level);
-        Spawn(avatar, x, 0.81f);
-        return avatar;
+        root = Stage(() => Level<Level>(x), character);
+        return (T)Avatar(0);
     }
 
     public static Character Activate(GameObject enemy)
@@ -160,13 +150,6 @@ static class SceneKit
         enemy.SetActive(true);
         Engine.Frames(2);
         return enemy.GetComponent<Character>();
-    }
-
-    // What GameManager does for a player the level asked for (SpawnAllPlayers, then its next Update)
-    public static void Spawn(Avatar avatar, float x, float y)
-    {
-        avatar.transform.position = new Vector3(x, y, 0f);
-        avatar.gameObject.SetActive(true);
     }
 
     // A walking enemy: Character and the move trait M, to be given its other traits
@@ -197,27 +180,6 @@ static class SceneKit
         go.AddComponent<EnemyTrait>().deathTime = 0.1f;
         go.AddComponent<H>();
         return go;
-    }
-
-    // The music and count-down that the bonus and boss levels end with
-    public static void Music()
-    {
-        GameObject go = Node("Music");
-        go.SetActive(false);
-        MusicManager music = go.AddComponent<MusicManager>();
-        music.introSource1 = go.AddComponent<AudioSource>();
-        music.introSource2 = go.AddComponent<AudioSource>();
-        music.loopSource1 = go.AddComponent<AudioSource>();
-        music.loopSource2 = go.AddComponent<AudioSource>();
-        music.snapshot0 = new UnityEngine.Audio.AudioMixerSnapshot(new UnityEngine.Audio.AudioMixer(), "Snapshot");
-        go.SetActive(true);
-        GameObject menuSounds = Node("MenuSounds");
-        menuSounds.SetActive(false);
-        menuSounds.AddComponent<MenuSoundManager>(); // only its fade time is read
-        GameObject countDown = new GameObject("HudCountDown", typeof(RectTransform));
-        countDown.AddComponent<Animator>();
-        countDown.AddComponent<AudioSource>();
-        countDown.AddComponent<HudCountDown>();
     }
 
     public static bool Achieved(string name)

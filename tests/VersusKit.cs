@@ -16,20 +16,6 @@ static class VersusKit
         return manager;
     }
 
-    // Players on controllers 0.. with these characters, then the level of the mode until it plays
-    public static BaseLevel Play(GameManager manager, PlayMode mode, params int[] characters)
-    {
-        manager.playMode = mode;
-        manager.superPowerAllowed = true; // the versus menu's default
-        for (int i = 0; i < characters.Length; i++)
-            manager.CreatePlayer(i, characters[i]);
-        manager.GoToLevel(mode == PlayMode.COOP ? GameManager.firstSwampLevel : 0);
-        for (int i = 0; i < 300 && (BaseLevel.current == null || !BaseLevel.current.playing); i++)
-            Engine.Frame();
-        Engine.Frames(2); // the avatars end their appearing
-        return BaseLevel.current;
-    }
-
     public static void Fill(string scene)
     {
         if (scene == "Game")
@@ -219,11 +205,6 @@ static class VersusKit
     public static T Hud<T>(string path) where T : Component
     {
         return HudManager.instance.transform.Find("HudCanvas/" + path).GetComponent<T>();
-    }
-
-    public static Avatar Avatar(int id)
-    {
-        return GameManager.instance.GetPlayer(id).avatarComponent;
     }
 
     // The avatar of the player id standing at x (versus spawns are shuffled)

@@ -124,6 +124,14 @@ static class SceneKit
         return Play(manager, PlayMode.COOP, characters).gameObject;
     }
 
+    // A playing level and the avatar of the character (1 Praline/Kuku, 2 Vanille/Cuicui, 3 Réglisse, 4 Anis/Jack)
+    // standing at x on its floor
+    public static T Stage<T>(int character, out GameObject root, float x = 0f) where T : Avatar
+    {
+        root = Stage(() => Level<Level>(x), character);
+        return (T)Avatar(0);
+    }
+
     // A walking body: physics box on the root, hit box "Body", "Pivot/Sprite"; left inactive for its fields
     public static GameObject Character(GameObject parent, string name, float x, float y, string bodyTag = null)
     {
@@ -135,14 +143,6 @@ static class SceneKit
         Node("Sprite", Node("Pivot", go)).AddComponent<SpriteRenderer>();
         Box(Node("Body", go), 0.8f, 1.6f, "Body", bodyTag, true);
         return go;
-    }
-
-    // A playing level and the avatar of the character (1 Praline/Kuku, 2 Vanille/Cuicui, 3 Réglisse, 4 Anis/Jack)
-    // standing at x on its floor
-    public static T Stage<T>(int character, out GameObject root, float x = 0f) where T : Avatar
-    {
-        root = Stage(() => Level<Level>(x), character);
-        return (T)Avatar(0);
     }
 
     public static Character Activate(GameObject enemy)

@@ -13,9 +13,7 @@ static class CampaignKit
     // character given (controller 0 is the keyboard, then the gamepads).
     public static GameManager Launch(params int[] characters)
     {
-        GameManager manager = MainScene.Build();
-        SceneManager.sceneLoaded += (scene, mode) => Fill(scene.name);
-        Engine.Frames(100);
+        GameManager manager = SceneKit.Launch(Fill);
         manager.playMode = PlayMode.COOP;
         manager.initialNbLife = manager.nbLifeCoop;
         for (int i = 0; i < characters.Length; i++)
@@ -23,7 +21,7 @@ static class CampaignKit
         return manager;
     }
 
-    static void Fill(string scene)
+    public static void Fill(string scene)
     {
         if (scene == "Game")
             Game();
@@ -42,7 +40,7 @@ static class CampaignKit
         else if (scene.StartsWith("Level_Tuto"))
             Tuto();
         else if (scene.StartsWith("Level_"))
-            Level<Level>();
+            Level<Level>(-3f);
         else
             Scenes.Fill(scene);
     }
@@ -100,21 +98,10 @@ static class CampaignKit
         go.SetActive(true);
     }
 
-    // A level: a floor, the four spawns and one flower (SceneKit's)
-    static T Level<T>() where T : BaseLevel
-    {
-        T level = SceneKit.Level<T>("Root");
-        GameObject root = level.gameObject;
-        Floor(root, 0f, 0f, 20f);
-        for (int i = 1; i <= 4; i++)
-            Node("Spawn" + i, root, 2f * i - 5f, 1.31f).AddComponent<Register>();
-        return level;
-    }
-
     // A tutorial level has a second flower and the sprite showing the LADDER key
     static void Tuto()
     {
-        GameObject root = Level<TutoLevel>().gameObject;
+        GameObject root = Level<TutoLevel>(-3f).gameObject;
         GameObject flower = Node("Flower", root, -20f, 20f);
         Box(flower, 1f, 1f, "Stepable", "Flower");
         flower.AddComponent<Animator>();
@@ -125,7 +112,7 @@ static class CampaignKit
     }
 
     // A root registered as "Root" with the scene's IRoot, left inactive until filled
-    static T Root<T>(out GameObject canvas) where T : Component
+    public static T Root<T>(out GameObject canvas) where T : Component
     {
         GameObject go = Node("Root");
         go.SetActive(false);
@@ -135,7 +122,7 @@ static class CampaignKit
         return go.AddComponent<T>();
     }
 
-    static void Wake(Component root) => root.gameObject.SetActive(true);
+    public static void Wake(Component root) => root.gameObject.SetActive(true);
 
     static void Cinematic<T>(float duration) where T : Cinematic
     {
@@ -180,7 +167,7 @@ static class CampaignKit
     }
 
     // The map: a dot for the tutorial, then a one-dot path per world 2 units apart; the four characters' tokens
-    public static Map Map()
+    static Map Map()
     {
         GameObject root = Node("Root");
         root.SetActive(false);

@@ -49,10 +49,25 @@ public static class Scenes
         return credits;
     }
 
-    // "Game", the shared gameplay scene: the powers' managers and the HUD, whose player HUDs go under
-    // "HudCanvas/CoopHud" and "HudCanvas/VersusHud" (returned: the HUD's canvas)
+    // "Game", the shared gameplay scene: the powers' managers, the pause menu and the HUD, whose player HUDs go
+    // under "HudCanvas/CoopHud" and "HudCanvas/VersusHud" (returned: the HUD's canvas)
     public static GameObject Game()
     {
+        var pause = new GameObject("InGameMenu");
+        pause.SetActive(false);
+        pause.AddComponent<Animator>();
+        GameObject menuCanvas = MainScene.Child("MenuCanvas", pause);
+        MainScene.Child("Neko", menuCanvas).AddComponent<AudioSource>();
+        Title.Node("Header", menuCanvas).AddComponent<MenuHeader>();
+        Title.Helper(menuCanvas);
+        GameObject pauseMenu = Title.Node("PauseMenu", menuCanvas, true);
+        pauseMenu.SetActive(false);
+        InGameMenu menu = pause.AddComponent<InGameMenu>();
+        menu.cheatAnimationTime = 0.5f;
+        pauseMenu.AddComponent<SubMenu>().first = Title.Button(pauseMenu, "ReturnToGame", menu.OnReturnToGameClicked).gameObject;
+        Title.Button(pauseMenu, "ReturnToTitle", menu.OnReturnToTitleClicked);
+        pause.SetActive(true);
+
         var gameplay = new GameObject("Gameplay");
         gameplay.AddComponent<CuicuiPower>();
         gameplay.AddComponent<SuperPowerAnimationManager>().duration = 0.1f;

@@ -61,6 +61,19 @@ public class Title
         trigger.triggers.Add(deselect);
     }
 
+    // A menus' "Helper": the controls to use, shown with their key or button
+    public static MenuHelper Helper(GameObject parent)
+    {
+        GameObject helper = Node("Helper", parent, true);
+        foreach (string entry in new[] { "Validate", "Back", "StartGame", "WaitingPlayer", "Zoom" })
+        {
+            ControlDisplay display = Node(entry, helper, true).AddComponent<ControlDisplay>();
+            display.text = Node("Text", display.gameObject).AddComponent<Text>();
+            display.image = Node("Image", display.gameObject).AddComponent<Image>();
+        }
+        return helper.AddComponent<MenuHelper>();
+    }
+
     T Menu<T>(GameObject parent, string name) where T : SubMenu
     {
         GameObject go = Node(name, parent, true);
@@ -94,14 +107,7 @@ public class Title
 
         t.header = Node("Header", go).AddComponent<MenuHeader>();
 
-        GameObject helper = Node("Helper", go, true);
-        foreach (string entry in new[] { "Validate", "Back", "StartGame", "WaitingPlayer", "Zoom" })
-        {
-            ControlDisplay display = Node(entry, helper, true).AddComponent<ControlDisplay>();
-            display.text = Node("Text", display.gameObject).AddComponent<Text>();
-            display.image = Node("Image", display.gameObject).AddComponent<Image>();
-        }
-        t.helper = helper.AddComponent<MenuHelper>();
+        t.helper = Helper(go);
 
         t.main = t.Menu<MainMenu>(go, "MainMenu");
         MainMenu main = t.main;

@@ -23,9 +23,7 @@ static class CampaignKit
 
     public static void Fill(string scene)
     {
-        if (scene == "Game")
-            Game();
-        else if (scene == "Intro")
+        if (scene == "Intro")
             Cinematic<IntroCinematic>(5f);
         else if (scene == "Ending")
             Cinematic<EndingCinematic>(1f);
@@ -70,32 +68,6 @@ static class CampaignKit
     {
         foreach (IFlower flower in BaseLevel.current.flowers)
             flower.Claim(character);
-    }
-
-    // The shared gameplay scene: the HUD, the powers' managers, the pause menu
-    static void Game()
-    {
-        Scenes.Game();
-
-        GameObject go = Node("InGameMenu");
-        go.SetActive(false);
-        go.AddComponent<Animator>();
-        GameObject menuCanvas = Node("MenuCanvas", go);
-        Node("Neko", menuCanvas).AddComponent<AudioSource>();
-        GameObject helper = new GameObject("Helper", typeof(RectTransform));
-        helper.transform.SetParent(menuCanvas.transform, false);
-        foreach (string entry in new[] { "Validate", "Back", "StartGame", "WaitingPlayer", "Zoom" })
-            Node(entry, helper).AddComponent<ControlDisplay>();
-        helper.AddComponent<MenuHelper>();
-        GameObject pause = Node("PauseMenu", menuCanvas);
-        pause.SetActive(false);
-        SubMenu pauseMenu = pause.AddComponent<SubMenu>();
-        InGameMenu menu = go.AddComponent<InGameMenu>();
-        menu.cheatAnimationTime = 0.5f;
-        Button resume = Node("ReturnToGame", pause).AddComponent<Button>();
-        resume.onClick.AddListener(menu.OnReturnToGameClicked);
-        pauseMenu.first = resume.gameObject;
-        go.SetActive(true);
     }
 
     // A tutorial level has a second flower and the sprite showing the LADDER key

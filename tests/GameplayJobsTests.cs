@@ -73,6 +73,19 @@ public class GameplayJobsTests
         Assert.Equal(4.81f, runner.transform.position.y, 1);
     }
 
+    // A run-away enemy that lands (here as it appears, facing the player) turns its back on the closest player.
+    [Fact]
+    public void C7_ARunnerTurnsItsBackOnThePlayerWhenItLands()
+    {
+        Engine.Reset();
+        Stage<Kuku>(1, out GameObject root);
+        Character runner = Activate(Enemy<BonusTrait>(root, 3f, 0.81f, direction: false));
+
+        Engine.Frames(50);
+        Assert.True(runner.direction);
+        Assert.True(runner.position.x > 4f);
+    }
+
     [Fact]
     public void B6_DestroyingTheBonusEnemiesWinsTheBonusLevel()
     {
@@ -208,7 +221,7 @@ public class GameplayJobsTests
     }
 
     [Fact]
-    public void C5_JackFliesKillingWhatHeTouches_ThenWaitsToRespawn()
+    public void C5_JackFliesKillingWhatHeTouches_ThenRespawns()
     {
         Engine.Reset();
         Jack jack = Stage<Jack>(4, out GameObject root);

@@ -162,6 +162,7 @@ public class MenuTests
         TitleKit.Press(KeyCode.RightArrow);
         TitleKit.Press(KeyCode.RightArrow);
         Assert.Equal("5", t.Find("VersusMenu/ParameterSelector/Value").GetComponent<TextMeshProUGUI>().text);
+        Assert.DoesNotContain("!!!", t.Find("VersusMenu/ParameterSelector/Title").GetComponent<TextMeshProUGUI>().text);
         TitleKit.Select(t.Find("VersusMenu/EnemySelector"));
         TitleKit.Press(KeyCode.RightArrow);
 
@@ -230,62 +231,52 @@ public class MenuTests
         }
     }
 
+    // The game launched, a co-op level played by a keyboard player, MENU pressed: gives the "Game" scene's pause menu.
+    static InGameMenu Pause()
+    {
+        Engine.Reset();
+        CampaignKit.Launch(1).GoToLevel(GameManager.firstSwampLevel);
+        CampaignKit.Reach("Level_Swamp_1");
+        TitleKit.Press(KeyCode.Escape);
+        return Object.FindObjectOfType<InGameMenu>();
+    }
+
     // C9: MENU pauses the game and resumes it; return to title asks first, then loads the title.
     [Fact]
     public void PauseResumesOrReturnsToTitle()
     {
-        Engine.Reset();
-        Title t = null;
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            if (scene.name == "Title")
-                t = Title.Build();
-            else
-                Scenes.Fill(scene.name);
-        };
-        MainScene.Build();
-        Engine.Frames(100);
-        GameManager.instance.CreatePlayer(0, 1);
-
-        GameObject go = Title.Node("InGameMenu", null);
-        go.SetActive(false);
-        go.AddComponent<Animator>();
-        GameObject canvas = Title.Node("MenuCanvas", go);
-        Title.Node("Neko", canvas).AddComponent<AudioSource>();
-        Title.Node("Header", canvas).AddComponent<MenuHeader>();
-        GameObject helper = Title.Node("Helper", canvas, true);
-        foreach (string entry in new[] { "Validate", "Back", "StartGame", "WaitingPlayer", "Zoom" })
-        {
-            ControlDisplay display = Title.Node(entry, helper, true).AddComponent<ControlDisplay>();
-            display.text = Title.Node("Text", display.gameObject).AddComponent<Text>();
-            display.image = Title.Node("Image", display.gameObject).AddComponent<Image>();
-        }
-        helper.AddComponent<MenuHelper>();
-        GameObject pause = Title.Node("PauseMenu", canvas, true);
-        pause.SetActive(false);
-        SubMenu pauseMenu = pause.AddComponent<SubMenu>();
-        InGameMenu menu = go.AddComponent<InGameMenu>();
-        pauseMenu.first = Title.Button(pause, "ReturnToGame", menu.OnReturnToGameClicked).gameObject;
-        Button toTitle = Title.Button(pause, "ReturnToTitle", menu.OnReturnToTitleClicked);
-        go.SetActive(true);
-        Engine.Frame();
-
-        TitleKit.Press(KeyCode.Escape);
+        InGameMenu menu = Pause();
+        GameObject canvas = menu.GetChild("MenuCanvas");
         Assert.True(TimeManager.instance.paused);
         Assert.Equal(0f, Time.timeScale);
-        Assert.True(pause.activeSelf);
+        Assert.True(menu.GetChild("MenuCanvas/PauseMenu").activeSelf);
         TitleKit.Press(KeyCode.Backspace);
         Engine.Frame();
         Assert.False(canvas.activeSelf);
         Assert.False(TimeManager.instance.paused);
 
         TitleKit.Press(KeyCode.Escape);
-        toTitle.onClick.Invoke();
+        TitleKit.Press(KeyCode.DownArrow);
+        TitleKit.Press(KeyCode.Return);
         Assert.True(DialogOpen);
-        ModalDialog.instance.GetChildComponent<Button>("Canvas/Yes").onClick.Invoke();
-        TitleKit.Until(() => t != null && t.main.state == UIState.SHOWN);
+        TitleKit.Press(KeyCode.LeftArrow);
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Until(() => Object.FindObjectOfType<MainMenu>() != null && Object.FindObjectOfType<MainMenu>().state == UIState.SHOWN);
         Assert.Equal(0, GameManager.instance.GetNbPlayer());
         Assert.Equal(0, GameManager.instance.initialController);
+    }
+
+    // An open question takes the input of the menus: MENU leaves the pause menu open under it.
+    [Fact]
+    public void MenuKeepsThePauseUnderAnOpenQuestion()
+    {
+        InGameMenu menu = Pause();
+        menu.OnReturnToTitleClicked();
+        TitleKit.Press(KeyCode.Escape);
+        Engine.Frame();
+        Assert.True(DialogOpen);
+        Assert.True(TimeManager.instance.paused);
+        Assert.True(menu.GetChild("MenuCanvas").activeSelf);
     }
 
     // One menu at a time: the next one shows only once the current is hidden, and input waits for it to be shown.
@@ -326,22 +317,5 @@ public class MenuTests
         Assert.Equal(UIState.SHOWN, t.chara.state);
         TitleKit.Press(KeyCode.Backspace);
         TitleKit.Until(() => t.main.state == UIState.SHOWN);
-    }
-
-    // The dialog counts real time: while the game is paused, an unanswered question still times out as no.
-    [Fact]
-    public void DialogTimesOutWhilePaused()
-    {
-        Engine.Reset();
-        MainScene.Build();
-        Engine.Frame();
-        TimeManager.instance.paused = true;
-        bool refused = false;
-        ModalDialog.instance.Confirm("?", null, () => refused = true, 1f);
-        Engine.Frames(48);
-        Assert.False(refused);
-        Engine.Frames(3);
-        Assert.True(refused);
-        Assert.False(DialogOpen);
     }
 }

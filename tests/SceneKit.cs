@@ -50,9 +50,6 @@ static class SceneKit
         return go;
     }
 
-    // For InputTests until it is rewritten; the others call MainScene.AddSound
-    public static Sound Sound(GameObject parent, string name) => MainScene.AddSound(parent, name);
-
     // The example's main scene built and started (after Engine.Reset), waiting in "PressStart"; fill puts into each
     // scene loaded the objects it holds
     public static GameManager Launch(System.Action<string> fill)

@@ -79,6 +79,23 @@ public class ServicesTests
         Assert.True(Achieved("ACH_PEACE"));
     }
 
+    // F2: +clear_ach resets the user's achievements at launch, before the stats have arrived.
+    [Fact]
+    public void ClearingAtLaunchResetsTheAchievementsTheUserHeld()
+    {
+        Engine.Reset();
+        SteamAPI.Init(); // a run before this one left ACH_PEACE to the user
+        SteamUserStats.RequestCurrentStats();
+        SteamAPI.RunCallbacks();
+        SteamUserStats.SetAchievement("ACH_PEACE");
+        SteamAPI.Shutdown();
+
+        MainScene.Build();
+        SteamManager.ClearAchievements(); // what GameManager.Awake does with +clear_ach
+        Engine.Frame();
+        Assert.False(Achieved("ACH_PEACE"));
+    }
+
     static TextMeshProUGUI Text(string tag)
     {
         GameObject go = new GameObject(tag);
@@ -137,21 +154,26 @@ public class ServicesTests
         PlayerPrefs.DeleteKey("Lang");
     }
 
-    // E2: the display settings applied are kept across a restart, whatever the screen starts with.
+    // E2: the display settings applied are written when the game is quit (Quit, yes) and set again at the next
+    // launch, whatever the screen starts with.
     [Fact]
     public void DisplaySettingsAreKeptAcrossARestart()
     {
-        Engine.Reset();
         Screen.SetResolution(1920, 1080, true);
         QualitySettings.vSyncCount = 1;
-        foreach (string key in new[] { "ScreenWidth", "ScreenHeight", "FullScreen", "VSync" })
-            PlayerPrefs.DeleteKey(key);
-        SceneKit.Launch(Scenes.Fill);
+        Title t = TitleKit.Boot();
         Assert.True(ResolutionManager.enabled);
         int small = System.Array.IndexOf(ResolutionManager.resolutionStrings, "1280 x 720");
         Assert.Equal(ResolutionManager.resolutionStrings.Length, new System.Collections.Generic.HashSet<string>(ResolutionManager.resolutionStrings).Count);
 
         ResolutionManager.Apply(small, false, false);
+        TitleKit.Select(t.Find("MainMenu/Quit"));
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Press(KeyCode.LeftArrow);
+        TitleKit.Press(KeyCode.Return);
+        TitleKit.Until(() => Application.isQuitting);
+        Assert.Equal(1280, PlayerPrefs.GetInt("ScreenWidth"));
+
         Engine.Reset();
         Screen.SetResolution(1920, 1080, true);
         QualitySettings.vSyncCount = 1;

@@ -52,11 +52,6 @@ public class ServicesTests
         TitleKit.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Intro");
     }
 
-    static bool Achieved(string name)
-    {
-        return SteamUserStats.GetAchievement(name, out bool achieved) && achieved;
-    }
-
     // F2: an unlock reaches Steam only once the stats asked at launch have arrived; clearing resets them.
     [Fact]
     public void UnlockReachesSteamOnceStatsArrived_ClearResets()
@@ -65,18 +60,18 @@ public class ServicesTests
         MainScene.Build();
         Achievement.Unlock("ACH_PEACE");
         Engine.Frame();
-        Assert.False(Achieved("ACH_PEACE"));
+        Assert.False(SceneKit.Achieved("ACH_PEACE"));
 
         Achievement.Unlock("ACH_PEACE");
         Achievement.Unlock("ACH_PEACE");
         Engine.Frame();
-        Assert.True(Achieved("ACH_PEACE"));
-        Assert.False(Achieved("ACH_DEFI"));
+        Assert.True(SceneKit.Achieved("ACH_PEACE"));
+        Assert.False(SceneKit.Achieved("ACH_DEFI"));
 
         Achievement.Clear();
-        Assert.False(Achieved("ACH_PEACE"));
+        Assert.False(SceneKit.Achieved("ACH_PEACE"));
         Achievement.Unlock("ACH_PEACE");
-        Assert.True(Achieved("ACH_PEACE"));
+        Assert.True(SceneKit.Achieved("ACH_PEACE"));
     }
 
     // F2: +clear_ach resets the user's achievements at launch, before the stats have arrived.
@@ -93,7 +88,7 @@ public class ServicesTests
         MainScene.Build();
         SteamManager.ClearAchievements(); // what GameManager.Awake does with +clear_ach
         Engine.Frame();
-        Assert.False(Achieved("ACH_PEACE"));
+        Assert.False(SceneKit.Achieved("ACH_PEACE"));
     }
 
     static TextMeshProUGUI Text(string tag)

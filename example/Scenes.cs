@@ -30,14 +30,12 @@ public static class Scenes
         go.SetActive(false);
         go.AddComponent<Register>();
         Credits credits = go.AddComponent<Credits>();
-        GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
-        canvas.transform.SetParent(go.transform, false);
+        GameObject canvas = Title.Node("Canvas", go, true);
         MainScene.Child("SkipButton", canvas).AddComponent<Image>().gameObject.SetActive(false);
         Canvas slide = MainScene.Child("Slide", canvas).AddComponent<Canvas>();
         slide.gameObject.AddComponent<CanvasGroup>();
         credits.slides = new[] { slide };
-        credits.others = new GameObject("Others", typeof(RectTransform)).GetComponent<RectTransform>();
-        credits.others.SetParent(canvas.transform, false);
+        credits.others = Title.Node("Others", canvas, true).GetComponent<RectTransform>();
         credits.logo = MainScene.Child("Logo", canvas).AddComponent<Image>();
         credits.thankyou = MainScene.Child("ThankYou", canvas).AddComponent<Canvas>();
         credits.thankyou.gameObject.AddComponent<CanvasGroup>();

@@ -32,7 +32,7 @@ public class InputTests : IDisposable
         return (ControlMenu)t.control;
     }
 
-    static bool asking { get { return ModalDialog.instance.transform.Find("Canvas").gameObject.activeSelf; } }
+    static bool asking { get { return ModalDialog.instance.opened; } }
 
     [Fact]
     public void RebindingAKeyInTheControlMenuMovesWithItAndIsKeptAcrossRestarts()

@@ -16,7 +16,7 @@ public class MenuTests
 
     static bool DialogOpen
     {
-        get { return ModalDialog.instance.GetChild("Canvas").activeSelf; }
+        get { return ModalDialog.instance.opened; }
     }
 
     // A3: the arrows move through the title's buttons; a sub menu opens once the main menu is hidden, with its name

@@ -967,7 +967,7 @@ public abstract class Avatar : Character, IAvatar, IPowerUpUser, IHurtable, ISte
                     {
                         self.ReleaseLadder();
                         self.GrabbLadder(self.ladderBehind);
-                        return StepImpl(verticalVelocity - Mathf.Abs(targetPos.y - oldPos.y), false);
+                        return StepImpl(verticalVelocity - Mathf.Abs(targetPos.y - oldPos.y) / Time.fixedDeltaTime, false);
                     }
                     else if (self.isTouchingGround)
                     {
@@ -982,7 +982,7 @@ public abstract class Avatar : Character, IAvatar, IPowerUpUser, IHurtable, ISte
                         {
                             self.ReleaseLadder();
                             self.GrabbLadder(self.ladderBelow);
-                            return StepImpl(verticalVelocity - Mathf.Abs(targetPos.y - oldPos.y), false);
+                            return StepImpl(verticalVelocity - Mathf.Abs(targetPos.y - oldPos.y) / Time.fixedDeltaTime, false);
                         }
                         else
                         {
@@ -1059,6 +1059,7 @@ public abstract class Avatar : Character, IAvatar, IPowerUpUser, IHurtable, ISte
             if(_isOnLadder)
             {
                 self.ReleaseLadder();
+                _isOnLadder = false;
             }
         }
 

@@ -171,6 +171,7 @@ public abstract class Boss : Character, IMoveLadderTrait, IHurtable, ICuicuiPowe
         
         if (_vulnerable)
         {
+            _vulnerable = false;
             currentState = _deathState;
             return true;
         }

@@ -8,6 +8,7 @@ public class BossCannelle : Boss {
     StunState _stunState;
 
     protected override void OnStun() {
+        returnState = currentState;
         currentState = _stunState;
     }
 
@@ -98,7 +99,7 @@ public class BossCannelle : Boss {
 
         public override StateMachine.State Step() {
             if (CuicuiPower.instance.id < 0)
-                return self._powerState;
+                return self.returnState;
             return this;
         }
 

@@ -31,6 +31,8 @@ public class BossReglisse : Boss {
     bool _powerEnabled;
 
     protected override void OnStun() {
+        // Powered, it may have been on a ladder that the stun released
+        returnState = _powerEnabled ? _powerState : currentState;
         currentState = _stunState;
     }
 
@@ -111,7 +113,7 @@ public class BossReglisse : Boss {
 
         public override StateMachine.State Step() {
             if (CuicuiPower.instance.id < 0)
-                return self._powerState;
+                return self.returnState;
             return this;
         }
 

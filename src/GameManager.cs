@@ -1294,7 +1294,7 @@ public class GameManager : MonoBehaviour
                     yield return this;
                 }
 
-                GameObject preloadedRoot = Register.Find(self._preloadedScene.unityScene, "Root");
+                GameObject preloadedRoot = Register.Find(self._gameScene.unityScene, "Root");
                 if (preloadedRoot != null)
                 {
                     preloadedRoot.SetActive(false);

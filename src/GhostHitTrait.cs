@@ -120,12 +120,12 @@ public class GhostHitTrait : PeldariaBehaviour, IHurtable, ICuicuiPowerVictim
 
                 if (msSpawnRects[i].yMin < spawnPosition.y - playerMargin)
                 {
-                    msSpawnRects.Add(Rect.MinMaxRect(msSpawnRects[i].xMin, spawnPosition.y - playerMargin, msSpawnRects[i].xMax, msSpawnRects[i].yMax));
+                    msSpawnRects.Add(Rect.MinMaxRect(msSpawnRects[i].xMin, msSpawnRects[i].yMin, msSpawnRects[i].xMax, spawnPosition.y - playerMargin));
                 }
 
                 if (msSpawnRects[i].yMax > spawnPosition.y + playerMargin)
                 {
-                    msSpawnRects.Add(Rect.MinMaxRect(msSpawnRects[i].xMin, msSpawnRects[i].yMin, msSpawnRects[i].xMax, spawnPosition.y + playerMargin));
+                    msSpawnRects.Add(Rect.MinMaxRect(msSpawnRects[i].xMin, spawnPosition.y + playerMargin, msSpawnRects[i].xMax, msSpawnRects[i].yMax));
                 }
 
                 Rect rect = msSpawnRects[i];
@@ -267,7 +267,7 @@ public class GhostHitTrait : PeldariaBehaviour, IHurtable, ICuicuiPowerVictim
             }
             if (self.light != null)
             {
-                self.light.LerpDisappear((_endTime - Time.fixedTime) / self.disappearTime);
+                self.light.LerpDisappear((_endTime - Time.fixedTime) / self.appearTime);
             }
             return this;
         }
@@ -303,6 +303,10 @@ public class GhostHitTrait : PeldariaBehaviour, IHurtable, ICuicuiPowerVictim
             if (Time.fixedTime >= _endTime)
             {
                 self.MakeSpawnRects();
+                if (msSpawnRects.Count == 0)
+                {
+                    return this;
+                }
                 int nbRects = Random.Range(0, msSpawnRects.Count);
                 self.transform.position = new Vector2(Rand.Float(msSpawnRects[nbRects].xMin, msSpawnRects[nbRects].xMax), Rand.Float(msSpawnRects[nbRects].yMin, msSpawnRects[nbRects].yMax));
                 return self._appearState;

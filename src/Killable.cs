@@ -13,11 +13,14 @@ public static class Killable
 
     public static void Kill(GameObject go)
     {
+        // A victim may kill another in its OnKill: take them out of the shared list first
         go.GetComponents<IKillable>(_killables);
-        for (int i = 0; i < _killables.Count; ++i)
-        {
-            _killables[i].OnKill();
-        }
+        IKillable[] killables = _killables.ToArray();
         _killables.Clear();
+
+        for (int i = 0; i < killables.Length; ++i)
+        {
+            killables[i].OnKill();
+        }
     }
 }

@@ -295,7 +295,7 @@ public class MainMenu : SubMenu
 
                 self._buttons[_i].Disappear();
 
-                _endTime += self.showTime / self._buttons.Length;
+                _endTime += self.hideTime / self._buttons.Length;
                 _i--;
             }
 

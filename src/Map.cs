@@ -158,7 +158,7 @@ public class Map : Register, IRoot, ITranslatable, IListener
 		var p = new Transform[dots.Length];
 		for (int i = 0; i < dots.Length - 1; i++)
 		{
-			p[i] = dots[dots.Length - (i + 1)].transform;
+			p[i] = dots[dots.Length - (i + 2)].transform;
 		}
 		if (dots == swampPaht)
 		{

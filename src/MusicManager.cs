@@ -106,6 +106,7 @@ public class MusicManager : MonoBehaviour
         {
             snapshot0.TransitionTo(time);
             _transitionTime = time;
+            _currentState = 0;
         }
         else
         {

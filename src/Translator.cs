@@ -66,7 +66,7 @@ public static class Translator
 			if (line.StartsWith ("#", StringComparison.Ordinal)) {
 				// New tag !
 				if (currentTag != 0) {
-					strings.Add(currentTag, strBuilder);
+					strings[currentTag] = strBuilder;
 					currentTag = 0;
 					strBuilder = string.Empty;
 				}
@@ -83,7 +83,7 @@ public static class Translator
 		}
 		
 		if (currentTag != 0) {
-			strings.Add(currentTag, strBuilder);
+			strings[currentTag] = strBuilder;
 		}
 		
 		_font = Resources.Load<TMP_FontAsset> ("Fonts/" + translation.font);

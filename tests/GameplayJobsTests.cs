@@ -86,6 +86,44 @@ public class GameplayJobsTests
         Assert.True(runner.position.x > 4f);
     }
 
+    // A ghost that was hit reappears in its area, out of the players' reach: below or above the player where its
+    // area runs past him, and only once he has left when he covers it all
+    [Fact]
+    public void C7_AGhostHitReappearsInItsAreaAwayFromThePlayer()
+    {
+        Engine.Reset();
+        Kuku kuku = Stage<Kuku>(1, out GameObject root);
+        GhostHitTrait below = Ghost(root, -9f, 2f);
+        GhostHitTrait above = Ghost(root, 0f, 10f);
+        GhostHitTrait covered = Ghost(root, 0f, 2f);
+
+        Press(KeyCode.X);
+        Engine.Frames(20);
+        Assert.InRange(below.transform.position.y, -9f, -2.19f);
+        Assert.InRange(above.transform.position.y, 3.81f, 10f);
+        Assert.False(covered.GetComponent<Collider2D>().enabled);
+
+        kuku.position = new Vector2(8f, 0.81f);
+        Engine.Frames(10);
+        Assert.True(covered.GetComponent<Collider2D>().enabled);
+        Assert.InRange(covered.transform.position.y, 0f, 2f);
+    }
+
+    // A floating ghost in front of the player, that appears between x -1 and 1, from yMin to yMax
+    static GhostHitTrait Ghost(GameObject root, float yMin, float yMax)
+    {
+        GameObject go = Enemy<GhostHitTrait, CycleMoveTrait>(root, 0.9f, 0.81f, 0f);
+        go.GetComponent<CycleMoveTrait>().gravity = 0f;
+        Node("DamageZone", go);
+        GhostHitTrait ghost = go.GetComponent<GhostHitTrait>();
+        ghost.appearTime = ghost.disappearTime = 0.1f;
+        ghost.hiddenTime = 0.2f;
+        ghost.appearAreaCoopMin = new Vector2(-1f, yMin);
+        ghost.appearAreaCoopMax = new Vector2(1f, yMax);
+        Activate(go);
+        return ghost;
+    }
+
     [Fact]
     public void B6_DestroyingTheBonusEnemiesWinsTheBonusLevel()
     {
@@ -108,10 +146,9 @@ public class GameplayJobsTests
         Assert.True(Achieved("ACH_PARFAIT"));
     }
 
-    [Fact]
-    public void B7_TheBossMadeVulnerableByTheFlowersIsKilled()
+    // The boss level for the players of the characters (Anis comes with Praline, Réglisse with Vanille)
+    static BossLevel BossFight(float vulnerableTime, params int[] characters)
     {
-        Engine.Reset();
         BossLevel.Reset();
         Stage(() => Level<BossLevel>(set: boss =>
         {
@@ -119,14 +156,21 @@ public class GameplayJobsTests
             root.AddComponent<AudioSource>();
             boss.parameters = ScriptableObject.CreateInstance<BossParameters>();
             boss.parameters.nbLife = 1;
-            boss.parameters.vulnerableTime = 10f;
+            boss.parameters.vulnerableTime = vulnerableTime;
             boss.spawnAnis = boss.spawnReglisse = Node("Spawn", root, 0.9f, 0.81f).transform;
             boss.spawnPrefab = "Poupoune";
             boss.anis = Boss<BossCannelle>(root);
             boss.reglisse = Boss<BossReglisse>(root);
-        }), 2);
-        BossLevel level = (BossLevel)BaseLevel.current;
+        }), characters);
         Engine.Frames(3);
+        return (BossLevel)BaseLevel.current;
+    }
+
+    [Fact]
+    public void B7_TheBossMadeVulnerableByTheFlowersIsKilled()
+    {
+        Engine.Reset();
+        BossLevel level = BossFight(10f, 2);
 
         Press(KeyCode.X);
         Engine.Frames(20);
@@ -140,6 +184,40 @@ public class GameplayJobsTests
         Assert.True(level.reglisse.isDead);
         Assert.False(level.reglisse.gameObject.activeSelf);
         Assert.True(Achieved("ACH_DEFI"));
+    }
+
+    // Killed by the power, the boss is not killed again by a strike during its death
+    [Fact]
+    public void B7_TheBossKilledByThePowerIsNotKilledAgain()
+    {
+        Engine.Reset();
+        BossLevel level = BossFight(10f, 2);
+        level.reglisse.deathDuration = 1f;
+        level.flowers[0].Claim(2);
+        Engine.Frames(2);
+
+        UsePower(Avatar(0));
+        Assert.True(level.reglisse.isDead);
+        Assert.True(level.reglisse.gameObject.activeSelf);
+        Assert.Null(Attack.Hurt(AttackType.PLAYER, level.reglisse.transform.Find("Body").gameObject, Avatar(0).gameObject));
+    }
+
+    // Its time up, Anis falls out of play; stunned by the power meanwhile, it goes on disappearing once the power ends
+    [Fact]
+    public void B7_ABossStunnedAsItDisappearsGoesOnDisappearing()
+    {
+        Engine.Reset();
+        BossLevel level = BossFight(0.3f, 2, 1);
+        level.flowers[0].Claim(1);
+        Engine.Frames(2);
+        level.anis.position = new Vector2(5f, 20f);
+        Engine.Frames(20);
+        Assert.False(level.anis.isOnGround);
+
+        UsePower(Avatar(0));
+        for (int i = 0; i < 200 && level.anis.gameObject.activeSelf; i++)
+            Engine.Frame();
+        Assert.False(level.anis.gameObject.activeSelf);
     }
 
     static T Boss<T>(GameObject root) where T : Boss

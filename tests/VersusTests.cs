@@ -382,7 +382,8 @@ public class VersusTests
             Assert.Equal((i, i + 1, true), (manager.GetPlayer(i).controller, manager.GetPlayer(i).character, Avatar(i).gameObject.activeSelf));
     }
 
-    // F4: the character select's music crossfades from the title's; the arena's music then takes over.
+    // F4: the character select's music crossfades from the title's; the arena's music then takes over, fades out
+    // and comes back.
     [Fact]
     public void F4_MusicCrossfadesFromTheTitleToTheCharacterSelectThenTheArenaTakesOver()
     {
@@ -400,5 +401,12 @@ public class VersusTests
         Assert.Equal((music.snapshot1, 0f), (mixer.currentSnapshot, mixer.transitionTime));
         Assert.Equal((BaseLevel.current.loop, true), (music.loopSource1.clip, music.loopSource1.isPlaying));
         Assert.False(music.loopSource2.isPlaying);
+
+        // stopped by a fade, it plays again, the same track too
+        music.Stop(1f);
+        Engine.Frames(60);
+        Assert.False(music.loopSource1.isPlaying);
+        music.Play(null, BaseLevel.current.loop, 0f);
+        Assert.Equal((music.snapshot1, true), (mixer.currentSnapshot, music.loopSource1.isPlaying));
     }
 }

@@ -5,7 +5,7 @@ using Xunit;
 [Collection("Engine")]
 public class BootTests
 {
-    // A1: the main scene's objects woken, GameManager reaches "PressStart" behind the Fader.
+    // The main scene's objects woken, GameManager reaches "PressStart" behind the Fader.
     [Fact]
     public void LaunchReachesPressStartBehindTheFader()
     {

@@ -6,7 +6,7 @@ using static CampaignKit;
 [Collection("Engine")]
 public class CampaignTests
 {
-    // B2: holding SUBMIT for a second skips the intro (a shorter hold does not); its end starts the first level.
+    // Holding SUBMIT for a second skips the intro (a shorter hold does not); its end starts the first level.
     [Fact]
     public void IntroSkippedByHoldingSubmitOrEndedStartsTheFirstLevel()
     {
@@ -30,7 +30,7 @@ public class CampaignTests
         Reach("Level_Swamp_1");
     }
 
-    // B5: the players appear at the spawns; every flower claimed wins the level; the next one slides in from
+    // The players appear at the spawns; every flower claimed wins the level; the next one slides in from
     // the right; the world's timer counts.
     [Fact]
     public void LevelWonByItsFlowersSlidesToTheNextOne()
@@ -66,7 +66,7 @@ public class CampaignTests
         Assert.InRange(manager.swampTime, time + 1f, time + 3f);
     }
 
-    // B3: a tutorial level is won only once every flower is claimed, then the next one slides in; its sprite
+    // A tutorial level is won only once every flower is claimed, then the next one slides in; its sprite
     // shows the key bound to LADDER.
     [Fact]
     public void TutorialLevelWonWhenEveryFlowerIsClaimed()
@@ -86,7 +86,7 @@ public class CampaignTests
         Reach("Level_Tuto_2");
     }
 
-    // B4: the map reached after the tutorial saves the swamp as reached and walks there; in selection mode,
+    // The map reached after the tutorial saves the swamp as reached and walks there; in selection mode,
     // left/right move within what is unlocked and SUBMIT starts the world chosen.
     [Fact]
     public void MapSavesTheWorldReachedAndSelectsAWorld()
@@ -116,7 +116,7 @@ public class CampaignTests
         Assert.False(manager.allowLevelSelection);
     }
 
-    // B8: the ending's end rolls the credits, which holding SUBMIT skips to the time summary.
+    // The ending's end rolls the credits, which holding SUBMIT skips to the time summary.
     [Fact]
     public void EndingThenCreditsSkippedToTheTimeDisplay()
     {
@@ -134,7 +134,7 @@ public class CampaignTests
         Assert.True(Root().transform.Find("Canvas/Cheat").gameObject.activeSelf);
     }
 
-    // A6: the credits asked from the title's extras go back to the title, not to the time summary.
+    // The credits asked from the title's extras go back to the title, not to the time summary.
     [Fact]
     public void CreditsFromTheExtrasReturnToTheTitle()
     {
@@ -148,7 +148,7 @@ public class CampaignTests
         Reach("Title");
     }
 
-    // B9: any player's death spends a life of the master's shared stock; with none left the player stays dead
+    // Any player's death spends a life of the master's shared stock; with none left the player stays dead
     // and, all dead, the game is over: retry counts a continue and restarts the world's first level; or title.
     [Fact]
     public void SharedLivesSpentThenGameOverRetriesTheWorldOrReturnsToTitle()
@@ -192,7 +192,7 @@ public class CampaignTests
         Reach("Title");
     }
 
-    // C10: paused at the top of the pause menu, up down right left twice then CANCEL grants the lives; a wrong
+    // Paused at the top of the pause menu, up down right left twice then CANCEL grants the lives; a wrong
     // input on the way resets the sequence, and CANCEL then only closes the menu.
     [Fact]
     public void CheatCodeInThePauseMenuGrantsLives()

@@ -19,7 +19,7 @@ public class MenuTests
         get { return ModalDialog.instance.opened; }
     }
 
-    // A3: the arrows move through the title's buttons; a sub menu opens once the main menu is hidden, with its name
+    // The arrows move through the title's buttons; a sub menu opens once the main menu is hidden, with its name
     // in the header; back returns to the button left.
     [Fact]
     public void TitleMenuEntersSubMenusAndGoesBack()
@@ -53,7 +53,7 @@ public class MenuTests
         Assert.False(t.chara.gameObject.activeSelf);
     }
 
-    // A4: quitting asks first; no keeps the menu and its button, yes quits half a second later.
+    // Quitting asks first; no keeps the menu and its button, yes quits half a second later.
     [Fact]
     public void QuitAsksForConfirmation()
     {
@@ -77,7 +77,7 @@ public class MenuTests
         TitleKit.Until(() => Application.isQuitting, 30);
     }
 
-    // A6: the gallery turns its pages with left and right and stops at the last; cancel leaves the extras.
+    // The gallery turns its pages with left and right and stops at the last; cancel leaves the extras.
     [Fact]
     public void GalleryTurnsPagesUpToTheLast()
     {
@@ -101,7 +101,7 @@ public class MenuTests
         TitleKit.Until(() => t.main.state == UIState.SHOWN);
     }
 
-    // A5: the how-to-play page shows the glyphs of the controller last used.
+    // The how-to-play page shows the glyphs of the controller last used.
     [Fact]
     public void HowToPlayFollowsTheLastControllerUsed()
     {
@@ -113,7 +113,7 @@ public class MenuTests
         Assert.Equal(0, InputDisplay.controller);
     }
 
-    // B1: START opens a slot per controller, left/right skips characters taken, SUBMIT creates the player,
+    // START opens a slot per controller, left/right skips characters taken, SUBMIT creates the player,
     // a third controller finds no slot in co-op, START starts the story's intro.
     [Fact]
     public void TwoPlayersJoinAndStartTheStory()
@@ -149,7 +149,7 @@ public class MenuTests
         Assert.Equal(2, GameManager.instance.GetNbPlayer());
     }
 
-    // D1: the versus selectors set the match in GameManager and are kept in the PlayerPrefs.
+    // The versus selectors set the match in GameManager and are kept in the PlayerPrefs.
     [Fact]
     public void VersusSettingsGoToGameManagerAndPrefs()
     {
@@ -179,7 +179,7 @@ public class MenuTests
         Assert.True(t.chara.GetChild("PlayerSelect4").activeSelf);
     }
 
-    // E1: a slider step changes the mixer's volume, saved on quit and set again at the next launch.
+    // A slider step changes the mixer's volume, saved on quit and set again at the next launch.
     [Fact]
     public void AudioSliderSetsTheMixerKeptAfterRestart()
     {
@@ -203,7 +203,7 @@ public class MenuTests
         Assert.Equal(-12f, volume, 3);
     }
 
-    // E2: new display settings are applied, then put back when refused or when nobody answers in time.
+    // New display settings are applied, then put back when refused or when nobody answers in time.
     [Fact]
     public void DisplaySettingsRevertUnlessConfirmed()
     {
@@ -241,7 +241,7 @@ public class MenuTests
         return Object.FindObjectOfType<InGameMenu>();
     }
 
-    // C9: MENU pauses the game and resumes it; return to title asks first, then loads the title.
+    // MENU pauses the game and resumes it; return to title asks first, then loads the title.
     [Fact]
     public void PauseResumesOrReturnsToTitle()
     {

@@ -6,7 +6,7 @@ using Xunit;
 [Collection("Engine")]
 public class ServicesTests
 {
-    // F1: the map raises the save past the tutorial; it is written and read back at the next launch.
+    // The map raises the save past the tutorial; it is written and read back at the next launch.
     [Fact]
     public void SaveRaisedByTheMapIsReadBackAfterARestart()
     {
@@ -26,7 +26,7 @@ public class ServicesTests
         Assert.Equal(1, SaveManager.Save);
     }
 
-    // F1: a new save starts the story with the tutorial, a saved one (as the map leaves it) at the map with the world selection.
+    // A new save starts the story with the tutorial, a saved one (as the map leaves it) at the map with the world selection.
     [Fact]
     public void ANewSaveStartsTheTutorial_ASavedOneTheMap()
     {
@@ -52,7 +52,7 @@ public class ServicesTests
         TitleKit.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Intro");
     }
 
-    // F2: an unlock reaches Steam only once the stats asked at launch have arrived; clearing resets them.
+    // An unlock reaches Steam only once the stats asked at launch have arrived; clearing resets them.
     [Fact]
     public void UnlockReachesSteamOnceStatsArrived_ClearResets()
     {
@@ -74,7 +74,7 @@ public class ServicesTests
         Assert.True(SceneKit.Achieved("ACH_PEACE"));
     }
 
-    // F2: +clear_ach resets the user's achievements at launch, before the stats have arrived.
+    // +clear_ach resets the user's achievements at launch, before the stats have arrived.
     [Fact]
     public void ClearingAtLaunchResetsTheAchievementsTheUserHeld()
     {
@@ -110,7 +110,7 @@ public class ServicesTests
         return -1;
     }
 
-    // E4: switching the language translates the texts again; an unknown tag shows as such.
+    // Switching the language translates the texts again; an unknown tag shows as such.
     [Fact]
     public void SwitchingLanguageRetranslatesTexts()
     {
@@ -130,7 +130,7 @@ public class ServicesTests
         Assert.Same(Translator.font, yes.font);
     }
 
-    // E4: the language chosen is saved on quit and wins over the system's at the next launch.
+    // The language chosen is saved on quit and wins over the system's at the next launch.
     [Fact]
     public void SavedLanguageIsUsedAtTheNextLaunch()
     {
@@ -149,7 +149,7 @@ public class ServicesTests
         PlayerPrefs.DeleteKey("Lang");
     }
 
-    // E2: the display settings applied are written when the game is quit (Quit, yes) and set again at the next
+    // The display settings applied are written when the game is quit (Quit, yes) and set again at the next
     // launch, whatever the screen starts with.
     [Fact]
     public void DisplaySettingsAreKeptAcrossARestart()

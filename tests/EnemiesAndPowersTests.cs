@@ -3,7 +3,7 @@ using Xunit;
 using static SceneKit;
 
 [Collection("Engine")]
-public class GameplayJobsTests
+public class EnemiesAndPowersTests
 {
     // Two floors joined by a ladder at x 1.5: the lower one (top 0) walled at x -4.5 and 4.5, the upper one
     // (top 4) from x 0 to 6, where the players of the characters start (x 4.5)
@@ -22,7 +22,7 @@ public class GameplayJobsTests
     }
 
     [Fact]
-    public void C7_AnEnemyOfEachMoveFamilyWalksAndTurnsAtAWall()
+    public void AnEnemyOfEachMoveFamilyWalksAndTurnsAtAWall()
     {
         Engine.Reset();
         GameObject root = Floors();
@@ -47,7 +47,7 @@ public class GameplayJobsTests
     }
 
     [Fact]
-    public void C7_AFollowerClimbsUpAndDownAfterThePlayer_ARunnerClimbsAwayFromIt()
+    public void AFollowerClimbsUpAndDownAfterThePlayer_ARunnerClimbsAwayFromIt()
     {
         Engine.Reset();
         GameObject root = Floors(1);
@@ -75,7 +75,7 @@ public class GameplayJobsTests
 
     // A run-away enemy that lands (here as it appears, facing the player) turns its back on the closest player.
     [Fact]
-    public void C7_ARunnerTurnsItsBackOnThePlayerWhenItLands()
+    public void ARunnerTurnsItsBackOnThePlayerWhenItLands()
     {
         Engine.Reset();
         Stage<Kuku>(1, out GameObject root);
@@ -89,7 +89,7 @@ public class GameplayJobsTests
     // A ghost that was hit reappears in its area, out of the players' reach: below or above the player where its
     // area runs past him, and only once he has left when he covers it all
     [Fact]
-    public void C7_AGhostHitReappearsInItsAreaAwayFromThePlayer()
+    public void AGhostHitReappearsInItsAreaAwayFromThePlayer()
     {
         Engine.Reset();
         Kuku kuku = Stage<Kuku>(1, out GameObject root);
@@ -125,7 +125,7 @@ public class GameplayJobsTests
     }
 
     [Fact]
-    public void B6_DestroyingTheBonusEnemiesWinsTheBonusLevel()
+    public void DestroyingTheBonusEnemiesWinsTheBonusLevel()
     {
         Engine.Reset();
         GameObject bonus = null;
@@ -167,7 +167,7 @@ public class GameplayJobsTests
     }
 
     [Fact]
-    public void B7_TheBossMadeVulnerableByTheFlowersIsKilled()
+    public void TheBossMadeVulnerableByTheFlowersIsKilled()
     {
         Engine.Reset();
         BossLevel level = BossFight(10f, 2);
@@ -188,7 +188,7 @@ public class GameplayJobsTests
 
     // Killed by the power, the boss is not killed again by a strike during its death
     [Fact]
-    public void B7_TheBossKilledByThePowerIsNotKilledAgain()
+    public void TheBossKilledByThePowerIsNotKilledAgain()
     {
         Engine.Reset();
         BossLevel level = BossFight(10f, 2);
@@ -204,7 +204,7 @@ public class GameplayJobsTests
 
     // Its time up, Anis falls out of play; stunned by the power meanwhile, it goes on disappearing once the power ends
     [Fact]
-    public void B7_ABossStunnedAsItDisappearsGoesOnDisappearing()
+    public void ABossStunnedAsItDisappearsGoesOnDisappearing()
     {
         Engine.Reset();
         BossLevel level = BossFight(0.3f, 2, 1);
@@ -246,7 +246,7 @@ public class GameplayJobsTests
     }
 
     [Fact]
-    public void C5_KukuPowerKillsWhatItTouchesForItsDuration()
+    public void KukuPowerKillsWhatItTouchesForItsDuration()
     {
         Engine.Reset();
         Kuku kuku = Stage<Kuku>(1, out GameObject root);
@@ -262,7 +262,7 @@ public class GameplayJobsTests
     }
 
     [Fact]
-    public void C5_CuicuiPowerKillsOrStunsEveryEnemyUntilItEnds()
+    public void CuicuiPowerKillsOrStunsEveryEnemyUntilItEnds()
     {
         Engine.Reset();
         Cuicui cuicui = Stage<Cuicui>(2, out GameObject root);
@@ -283,7 +283,7 @@ public class GameplayJobsTests
     }
 
     [Fact]
-    public void C5_ReglissePowerKillsWhatItTouchesForItsDuration()
+    public void ReglissePowerKillsWhatItTouchesForItsDuration()
     {
         Engine.Reset();
         Reglisse reglisse = Stage<Reglisse>(3, out GameObject root);
@@ -299,7 +299,7 @@ public class GameplayJobsTests
     }
 
     [Fact]
-    public void C5_JackFliesKillingWhatHeTouches_ThenRespawns()
+    public void JackFliesKillingWhatHeTouches_ThenRespawns()
     {
         Engine.Reset();
         Jack jack = Stage<Jack>(4, out GameObject root);

@@ -13,12 +13,11 @@ public static class MainScene
     // Builds the main scene and wakes it; the first frame then starts the game.
     public static GameManager Build()
     {
-        SceneManager_SetBuild();
+        UnityEngine.SceneManagement.SceneManager.SetBuildScenes(buildScenes);
 
         var roots = new System.Collections.Generic.List<GameObject>();
 
-        GameObject cameraObject = Root("Main Camera", roots);
-        Camera camera = cameraObject.AddComponent<Camera>();
+        Camera camera = Root("Main Camera", roots).AddComponent<Camera>();
 
         Root("TimeManager", roots).AddComponent<TimeManager>();
         Root("TranslationManager", roots).AddComponent<TranslationManager>();
@@ -85,11 +84,6 @@ public static class MainScene
         roots.Insert(0, game);
         foreach (GameObject root in roots) root.SetActive(true);
         return manager;
-    }
-
-    static void SceneManager_SetBuild()
-    {
-        UnityEngine.SceneManagement.SceneManager.SetBuildScenes(buildScenes);
     }
 
     // Scene objects are made inactive, filled, then woken together as a loaded scene is.

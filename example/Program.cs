@@ -27,7 +27,7 @@ public static class Program
         MainScene.Build();
         Run(60);
 
-        IEnumerator<string> words = (args.Length > 0 ? (IEnumerable<string>)args : ReadWords()).GetEnumerator();
+        IEnumerator<string> words = (args.Length > 0 ? args : ReadWords()).GetEnumerator();
         while (!Application.isQuitting && words.MoveNext())
         {
             string word = words.Current;

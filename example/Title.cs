@@ -131,7 +131,7 @@ public class Title
         t.chara = t.Menu<CharaSelect>(go, "CharaSelect");
         t.chara.musics = main.musics;
         t.chara.gameObject.AddComponent<AudioSource>();
-        for (int i = 1; i <= 4; i++)
+        for (int i = 1; i <= GameManager.maxNbPlayer; i++)
         {
             GameObject slot = Node("PlayerSelect" + i, t.chara.gameObject, true);
             slot.AddComponent<Animator>();

@@ -60,7 +60,7 @@ static class CampaignKit
 
     public static void Hold(KeyCode key, float seconds)
     {
-        Press(key, (int)(seconds / 0.02f));
+        Press(key, (int)(seconds / Time.frameStep));
     }
 
     // Claims every flower of the level being played, for the player of the character

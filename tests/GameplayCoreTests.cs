@@ -119,8 +119,7 @@ public class GameplayCoreTests
         GameObject go = Node("Trap");
         go.AddComponent<Animator>();
         Trap trap = go.AddComponent<Trap>();
-        var state = new Scripted("S", log);
-        trap.currentState = state;
+        trap.currentState = new Scripted("S", log);
 
         Engine.Frames(3);
         Assert.Equal(new[] { "S.enter", "S.step", "S.step", "S.step" }, log);
@@ -170,7 +169,7 @@ public class GameplayCoreTests
     }
 
     [Fact]
-    public void C1_AvatarStandsWalksClimbsALadderAndTakesADoor()
+    public void AvatarStandsWalksClimbsALadderAndTakesADoor()
     {
         Engine.Reset();
         Kuku kuku = Stage<Kuku>(1, out GameObject root, -1.5f);
@@ -204,7 +203,7 @@ public class GameplayCoreTests
     }
 
     [Fact]
-    public void C3_TheStrikeKillsOrStunsAsTheEnemyTraitsSay()
+    public void TheStrikeKillsOrStunsAsTheEnemyTraitsSay()
     {
         Engine.Reset();
         Kuku kuku = Stage<Kuku>(1, out GameObject root);
@@ -231,7 +230,7 @@ public class GameplayCoreTests
     }
 
     [Fact]
-    public void C7_ATrapKillsTheAvatarThatWalksIntoIt()
+    public void ATrapKillsTheAvatarThatWalksIntoIt()
     {
         Engine.Reset();
         Kuku kuku = Stage<Kuku>(1, out GameObject root);

@@ -16,7 +16,7 @@ public class RootsTests
             return;
         }
         VersusEnd end = Root<VersusEnd>(out GameObject canvas);
-        for (int i = 1; i <= 4; i++)
+        for (int i = 1; i <= GameManager.maxNbPlayer; i++)
         {
             GameObject image = MainScene.Child("PlayerImage" + i, canvas);
             image.AddComponent<Animator>();
@@ -35,7 +35,7 @@ public class RootsTests
         Engine.Frames(100);
     }
 
-    // A2: only START leaves "PressStart"; the title's menus follow the gamepad that pressed it.
+    // Only START leaves "PressStart"; the title's menus follow the gamepad that pressed it.
     [Fact]
     public void StartOnAGamepadReachesTitleWithThatController()
     {
@@ -51,7 +51,7 @@ public class RootsTests
         Assert.Equal(2, InputModule.instance.controller);
     }
 
-    // B8: after playing in the castle, the time summary shows what GameManager counted; SUBMIT returns to the title.
+    // After playing in the castle, the time summary shows what GameManager counted; SUBMIT returns to the title.
     [Fact]
     public void TimeDisplayShowsTheTimesGameManagerCounted()
     {
@@ -78,7 +78,7 @@ public class RootsTests
         Assert.Equal("Title", SceneManager.GetActiveScene().name);
     }
 
-    // D5: a time attack won by one of three players: scores, the winner's cup, the others' poses; unused images hidden.
+    // A time attack won by one of three players: scores, the winner's cup, the others' poses; unused images hidden.
     [Fact]
     public void VersusEndShowsScoresAndTheWinner()
     {

@@ -75,7 +75,7 @@ static class SceneKit
         GameObject root = Node("Root");
         root.SetActive(false);
         Floor(root, 0f, -0.5f, 20f);
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < GameManager.maxNbPlayer; i++)
             Node("Spawn" + (i + 1), root, x + 2f * i, y).AddComponent<Register>();
         GameObject flower = Node("Flower", root, 20f, 20f);
         Box(flower, 1f, 1f, "Stepable", "Flower");
@@ -130,7 +130,7 @@ static class SceneKit
     }
 
     // A walking body: physics box on the root, hit box "Body", "Pivot/Sprite"; left inactive for its fields
-    public static GameObject Character(GameObject parent, string name, float x, float y, string bodyTag = null)
+    public static GameObject Character(GameObject parent, string name, float x, float y)
     {
         GameObject go = Node(name, parent, x, y);
         go.SetActive(false);
@@ -138,7 +138,7 @@ static class SceneKit
         go.AddComponent<Rigidbody2D>().gravityScale = 0f;
         go.AddComponent<Animator>();
         Node("Sprite", Node("Pivot", go)).AddComponent<SpriteRenderer>();
-        Box(Node("Body", go), 0.8f, 1.6f, "Body", bodyTag, true);
+        Box(Node("Body", go), 0.8f, 1.6f, "Body", null, true);
         return go;
     }
 

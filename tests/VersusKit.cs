@@ -85,7 +85,7 @@ static class VersusKit
         GameObject root = Node("Root");
         root.SetActive(false);
         Floor(root, 0f, 0f, 30f);
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < GameManager.maxNbPlayer; i++)
             Node("Spawn" + (i + 1), root, -4f + 4f * i, 1.31f).AddComponent<Register>();
         Flower(root, -2f);
         Flower(root, 2f);

@@ -11,7 +11,7 @@ using static VersusKit;
 public class VersusTests
 {
     // Controller 0 (keyboard) or 1 holds up or down while LADDER is pressed, until the next fixed step has read both
-    static void Ladder(int controller, float direction)
+    static void BuildLadder(int controller, float direction)
     {
         KeyCode arrow = direction > 0f ? KeyCode.UpArrow : KeyCode.DownArrow;
         if (controller == 0)
@@ -33,34 +33,34 @@ public class VersusTests
         return null;
     }
 
-    // C2: LADDER + up builds a ladder on the column above, + down below; none while falling or under a block.
+    // LADDER + up builds a ladder on the column above, + down below; none while falling or under a block.
     [Fact]
-    public void C2_LadderBuiltAboveOrBelow_RefusedInTheAirOrUnderABlock()
+    public void LadderBuiltAboveOrBelow_RefusedInTheAirOrUnderABlock()
     {
         Engine.Reset();
         GameManager manager = Launch();
         Play(manager, PlayMode.COOP, 1, 2);
         Avatar(0).position = new Vector2(-4f, 3f);
-        Ladder(0, 1f);
+        BuildLadder(0, 1f);
         Assert.Null(Built(1));
 
         Engine.Frames(30);
-        Ladder(0, 1f);
+        BuildLadder(0, 1f);
         Assert.Equal(-3.5f, Built(1).Value.x);
         Assert.True(Built(1).Value.y > Avatar(0).position.y);
 
         GameObject root = BaseLevel.current.gameObject;
         GameObject[] blocks = { Block(root, 0.5f, 3f), Block(root, -0.5f, 3f) };
-        Ladder(1, 1f);
+        BuildLadder(1, 1f);
         Assert.Null(Built(2));
         foreach (GameObject block in blocks)
             block.SetActive(false);
-        Ladder(1, -1f);
+        BuildLadder(1, -1f);
         Assert.Equal(0.5f, Built(2).Value.x);
         Assert.True(Built(2).Value.y < Avatar(1).position.y);
     }
 
-    static FlowerBlock Flower(float x)
+    static FlowerBlock FlowerAt(float x)
     {
         foreach (FlowerBlock flower in Object.FindObjectsOfType<FlowerBlock>())
             if (flower.transform.position.x == x)
@@ -68,10 +68,10 @@ public class VersusTests
         return null;
     }
 
-    // C4: in co-op the flower first claimed keeps its colour and fills that player's gauge toward the co-op cost;
+    // In co-op the flower first claimed keeps its colour and fills that player's gauge toward the co-op cost;
     // a flower eater walking over a flower wilts it.
     [Fact]
-    public void C4_CoopFlowersStayClaimed_AFlowerEaterWiltsThem()
+    public void CoopFlowersStayClaimed_AFlowerEaterWiltsThem()
     {
         Engine.Reset();
         GameManager manager = Launch();
@@ -80,20 +80,20 @@ public class VersusTests
         Walk(1, 1f, () => cuicui.position.x > 3f);
         Walk(0, 1f, () => kuku.position.x > 2.5f);
 
-        Assert.Equal(1, Flower(-2f).character);
-        Assert.Equal(2, Flower(2f).character);
+        Assert.Equal(1, FlowerAt(-2f).character);
+        Assert.Equal(2, FlowerAt(2f).character);
         Assert.Equal((1, kuku.nbFlowerForPowerCoop), (kuku.player.nbFlowerForSuperPower, kuku.player.nbRequiredFlowerForSuperPower));
         Assert.Equal(1, cuicui.player.nbFlowerForSuperPower);
 
         Activate(Enemy<DieOnHitTrait, CycleMoveTrait>(BaseLevel.current.gameObject, -6f, 1.31f)).gameObject.AddComponent<FlowerEaterTrait>();
         Engine.Frames(80);
-        Assert.False(Flower(-2f).isFlowered);
+        Assert.False(FlowerAt(-2f).isFlowered);
     }
 
-    // C4: in versus a flower is stolen from another player, but claiming one's own again gives nothing; a death in
+    // In versus a flower is stolen from another player, but claiming one's own again gives nothing; a death in
     // time attack costs the time attack share of the gauge.
     [Fact]
-    public void C4_VersusFlowersAreStolenNotReclaimed()
+    public void VersusFlowersAreStolenNotReclaimed()
     {
         Engine.Reset();
         GameManager manager = Launch();
@@ -103,7 +103,7 @@ public class VersusTests
         Walk(0, 1f, () => kuku.position.x > 2.5f);
         Walk(0, -1f, () => kuku.position.x < -3f);
 
-        Assert.Equal(1, Flower(2f).character);
+        Assert.Equal(1, FlowerAt(2f).character);
         Assert.Equal((2, kuku.nbFlowerForPowerTimeMatch), (kuku.player.nbFlowerForSuperPower, kuku.player.nbRequiredFlowerForSuperPower));
 
         kuku.flowerLossTimeMatch = 0.1f;
@@ -113,9 +113,9 @@ public class VersusTests
         Assert.Equal(1, kuku.player.nbFlowerForSuperPower);
     }
 
-    // C6: a power-up is picked up unless one is held, rolls on the HUD, then fires a missile that kills ahead.
+    // A power-up is picked up unless one is held, rolls on the HUD, then fires a missile that kills ahead.
     [Fact]
-    public void C6_APowerUpPickedUpRollsOnTheHudThenFiresAMissile()
+    public void APowerUpPickedUpRollsOnTheHudThenFiresAMissile()
     {
         Engine.Reset();
         GameManager manager = Launch();
@@ -143,9 +143,9 @@ public class VersusTests
         Assert.False(mine.gameObject.activeSelf);
     }
 
-    // C6: a mine is dropped onto the floor and a bomb explodes where it was dropped, each from its pool.
+    // A mine is dropped onto the floor and a bomb explodes where it was dropped, each from its pool.
     [Fact]
-    public void C6_AMineLiesOnTheFloor_ABombExplodesAroundIt()
+    public void AMineLiesOnTheFloor_ABombExplodesAroundIt()
     {
         Engine.Reset();
         GameManager manager = Launch();
@@ -170,9 +170,9 @@ public class VersusTests
         Assert.Null(Pool.GetPool("Bomb").GetOldest()); // exploded, back in its pool
     }
 
-    // C6: of a group of power-ups one is real: once it is taken the fakes vanish.
+    // Of a group of power-ups one is real: once it is taken the fakes vanish.
     [Fact]
-    public void C6_OnceTheRealPowerUpOfAGroupIsTakenTheFakesVanish()
+    public void OnceTheRealPowerUpOfAGroupIsTakenTheFakesVanish()
     {
         Engine.Reset();
         GameManager manager = Launch();
@@ -190,10 +190,10 @@ public class VersusTests
             Assert.False(powerUp.gameObject.activeSelf);
     }
 
-    // C8: after the count-down, a death match HUD shows the player's lives, flower gauge and power-up as they change
+    // After the count-down, a death match HUD shows the player's lives, flower gauge and power-up as they change
     // (a death with lives left costs half the gauge, not the power-up).
     [Fact]
-    public void C8_TheHudFollowsLivesGaugeAndPowerUpAfterTheCountDown()
+    public void TheHudFollowsLivesGaugeAndPowerUpAfterTheCountDown()
     {
         Engine.Reset();
         GameManager manager = Launch();
@@ -235,9 +235,9 @@ public class VersusTests
         Assert.True(done());
     }
 
-    // D3: when the time shown by the HUD runs out (each player's HUD counting its flowers), the players with the most flowers win together; then "VersusEnd".
+    // When the time shown by the HUD runs out (each player's HUD counting its flowers), the players with the most flowers win together; then "VersusEnd".
     [Fact]
-    public void D3_TimeAttackScoresFlowersWhenTheTimeRunsOut_TiesWinTogether()
+    public void TimeAttackScoresFlowersWhenTheTimeRunsOut_TiesWinTogether()
     {
         Engine.Reset();
         GameManager manager = Launch();
@@ -258,9 +258,9 @@ public class VersusTests
         Assert.True(Achieved("ACH_VERSUS"));
     }
 
-    // D4: each player spends its own lives; one with none left stays dead; the last one standing wins.
+    // Each player spends its own lives; one with none left stays dead; the last one standing wins.
     [Fact]
-    public void D4_DeathMatchLastOneStandingWins()
+    public void DeathMatchLastOneStandingWins()
     {
         Engine.Reset();
         GameManager manager = Launch();
@@ -283,9 +283,9 @@ public class VersusTests
         Assert.True(Achieved("ACH_VERSUS"));
     }
 
-    // D3, D4: a versus arena puts power-ups from their pool on its spawn points, never more than its maximum at once.
+    // A versus arena puts power-ups from their pool on its spawn points, never more than its maximum at once.
     [Fact]
-    public void D3_D4_TheArenaSpawnsPowerUpsUpToItsMaximum()
+    public void TheArenaSpawnsPowerUpsUpToItsMaximum()
     {
         Engine.Reset();
         GameManager manager = Launch();
@@ -303,9 +303,9 @@ public class VersusTests
         Assert.Contains(pool.GetOldest().transform.position.x, new[] { -6f, 6f });
     }
 
-    // F3: losing the focus, or the Steam overlay, stops the game's time; the overlay also pauses the sound.
+    // Losing the focus, or the Steam overlay, stops the game's time; the overlay also pauses the sound.
     [Fact]
-    public void F3_FocusLossOrTheSteamOverlayPauseTheGame()
+    public void FocusLossOrTheSteamOverlayPauseTheGame()
     {
         Engine.Reset();
         GameManager manager = Launch();
@@ -326,14 +326,7 @@ public class VersusTests
         Assert.Equal((1f, false), (Time.timeScale, AudioListener.pause));
     }
 
-    static void Open(Title t, string button, SubMenu menu)
-    {
-        TitleKit.Select(t.Find(button));
-        TitleKit.Press(KeyCode.Return);
-        TitleKit.Until(() => menu.state == UIState.SHOWN);
-    }
-
-    // The title (MenuKit's), arenas filled as they load, the versus menu's Start: its character select shown. With
+    // The title (TitleKit's), arenas filled as they load, the versus menu's Start: its character select shown. With
     // music, the menus are given theirs and the main menu shown again to play its own.
     static Title VersusCharaSelect(bool music = false)
     {
@@ -347,12 +340,12 @@ public class VersusTests
         {
             t.main.musics.menuLoop = AudioClip.Create("Title", 44100, 1, 44100, false);
             t.main.musics.charaSelectLoop = AudioClip.Create("CharaSelect", 44100, 1, 44100, false);
-            Open(t, "MainMenu/Parameters", t.parameters);
+            TitleKit.Open(t, "MainMenu/Parameters", t.parameters);
             TitleKit.Press(KeyCode.Backspace);
             TitleKit.Until(() => t.main.state == UIState.SHOWN);
         }
-        Open(t, "MainMenu/Versus", t.versus);
-        Open(t, "VersusMenu/Start", t.chara);
+        TitleKit.Open(t, "MainMenu/Versus", t.versus);
+        TitleKit.Open(t, "VersusMenu/Start", t.chara);
         return t;
     }
 
@@ -367,9 +360,9 @@ public class VersusTests
         TitleKit.Until(() => BaseLevel.current != null && BaseLevel.current.playing);
     }
 
-    // D2: three players join the versus character select, each with its own character, and play a random arena.
+    // Three players join the versus character select, each with its own character, and play a random arena.
     [Fact]
-    public void D2_ThreePlayersJoinTheVersusCharacterSelectAndPlayARandomArena()
+    public void ThreePlayersJoinTheVersusCharacterSelectAndPlayARandomArena()
     {
         Engine.Reset();
         VersusCharaSelect();
@@ -382,10 +375,10 @@ public class VersusTests
             Assert.Equal((i, i + 1, true), (manager.GetPlayer(i).controller, manager.GetPlayer(i).character, Avatar(i).gameObject.activeSelf));
     }
 
-    // F4: the character select's music crossfades from the title's; the arena's music then takes over, fades out
+    // The character select's music crossfades from the title's; the arena's music then takes over, fades out
     // and comes back.
     [Fact]
-    public void F4_MusicCrossfadesFromTheTitleToTheCharacterSelectThenTheArenaTakesOver()
+    public void MusicCrossfadesFromTheTitleToTheCharacterSelectThenTheArenaTakesOver()
     {
         Engine.Reset();
         Title t = VersusCharaSelect(true);

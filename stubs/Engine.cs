@@ -346,7 +346,7 @@ namespace UnityEngine
             return go;
         }
 
-        static readonly HashSet<string> _internalFields = new HashSet<string> { "_gameObject", "_destroyed", "_parent", "_awoken", "_startCalled", "_enabledState" };
+        static readonly HashSet<string> _internalFields = new HashSet<string> { "_gameObject", "_parent", "_awoken", "_startCalled" };
 
         static void CopyFields(Object from, Object to, Dictionary<Object, Object> map)
         {

@@ -121,7 +121,7 @@ namespace UnityEngine.EventSystems
         GameObject _selected;
         bool _selecting;
 
-        // The first enabled EventSystem unless another was made current.
+        // The first enabled EventSystem.
         public static EventSystem current
         {
             get
@@ -132,7 +132,6 @@ namespace UnityEngine.EventSystems
                     if (system.isActiveAndEnabled) return _current = system;
                 return null;
             }
-            set { _current = value; }
         }
 
         public GameObject firstSelectedGameObject { get; set; }

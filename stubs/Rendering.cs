@@ -112,10 +112,9 @@ namespace UnityEngine
 
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public float orthographicSize { get; set; } = 5f;
-        public RenderTexture targetTexture { get; set; }
 
-        public int pixelWidth { get { return targetTexture != null ? targetTexture.width : (int)(Screen.width * rect.width); } }
-        public int pixelHeight { get { return targetTexture != null ? targetTexture.height : (int)(Screen.height * rect.height); } }
+        public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
+        public int pixelHeight { get { return (int)(Screen.height * rect.height); } }
 
         // Width over height of the view, unless set.
         public float aspect

@@ -70,7 +70,6 @@ namespace UnityEngine.SceneManagement
 
         // Raised when a load finishes; objects created in the handler go into the loaded scene.
         public static event System.Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event System.Action<Scene> sceneUnloaded;
 
         internal static Scene dontDestroyOnLoadScene { get { return new Scene(dontDestroyHandle); } }
 
@@ -98,7 +97,6 @@ namespace UnityEngine.SceneManagement
                 op.frame = -1;
             }
             sceneLoaded = null;
-            sceneUnloaded = null;
             _loading = 0;
             _scenes[dontDestroyHandle] = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
             _nextHandle = dontDestroyHandle + 1;
@@ -135,7 +133,6 @@ namespace UnityEngine.SceneManagement
                 foreach (var s in _scenes)
                     if (s.Key != dontDestroyHandle) { _active = s.Key; break; }
             }
-            sceneUnloaded?.Invoke(new Scene(handle));
         }
 
         public static Scene GetActiveScene() { return new Scene(_active); }

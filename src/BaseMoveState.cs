@@ -5,8 +5,8 @@ public abstract class BaseMoveState : StateMachine.State
 {
     protected IMoveTrait av;
 
-    private Collider2D _passedLadder1;
-    private Collider2D _passedLadder2;
+    private Collider2D _passedLadderBehind;
+    private Collider2D _passedLadderBelow;
 
     public BaseMoveState(IMoveTrait s)
     {
@@ -44,8 +44,8 @@ public abstract class BaseMoveState : StateMachine.State
     // The ladders beside the character as it starts walking are those it comes from: it does not take them back
     protected void PassLadders()
     {
-        _passedLadder1 = av.character.ladderBehind;
-        _passedLadder2 = av.character.ladderBelow;
+        _passedLadderBehind = av.character.ladderBehind;
+        _passedLadderBelow = av.character.ladderBelow;
     }
 
     // Once per ladder met, centred on it: up and/or down as asked, or null to walk on
@@ -59,16 +59,16 @@ public abstract class BaseMoveState : StateMachine.State
 
         if (behind == null && below == null)
         {
-            _passedLadder1 = null;
-            _passedLadder2 = null;
+            _passedLadderBehind = null;
+            _passedLadderBelow = null;
             return null;
         }
 
         if (IsPassed(behind) || IsPassed(below))
             return null;
 
-        _passedLadder1 = behind;
-        _passedLadder2 = below;
+        _passedLadderBehind = behind;
+        _passedLadderBelow = below;
 
         if (up && behind != null)
             return trait.AscendingLadder(behind);
@@ -79,7 +79,7 @@ public abstract class BaseMoveState : StateMachine.State
 
     private bool IsPassed(Collider2D ladder)
     {
-        return ladder != null && (ladder == _passedLadder1 || ladder == _passedLadder2);
+        return ladder != null && (ladder == _passedLadderBehind || ladder == _passedLadderBelow);
     }
 
     // Climbs the ladder held, on to the next one in line, then walks again from its end
